@@ -1,0 +1,27 @@
+namespace Firebird
+{
+    /// <summary>
+    /// A logging utility.
+    /// </summary>
+    public static class DebugLog
+    {
+        private const string logfile = "log.txt";
+        private const bool WRITE_FILE = true;
+        private const bool WRITE_CONSOLE = true;
+
+        static DebugLog()
+        {
+        }
+
+        /// <param name="obj">the string to print</param>
+        public static void Write(object obj)
+        {
+        }
+
+        /// <param name="str">the string to print before the line separator</param>
+        public static void WriteLine(string str)
+        {
+            Write(str);
+        }
+    }
+}

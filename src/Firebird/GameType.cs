@@ -1,0 +1,12 @@
+/*
+ * Names the game modes a match can use.
+ */
+namespace Firebird
+{
+    public enum GameType
+    {
+        Deathmatch,
+        TimeAttack,
+        Survival,
+    }
+}

@@ -1,0 +1,13 @@
+/*
+ * Light kinds; each Tera shard carries a Point light.
+ */
+using Microsoft.Xna.Framework;
+
+namespace Firebird
+{
+    public enum LightType
+    {
+        Point,
+        Directional,
+    }
+}

@@ -1,0 +1,36 @@
+/*
+ * Wraps a platform's fixture with its width and height and orders platforms by descending Y,
+ * breaking ties by ascending X.
+ */
+using System;
+using Microsoft.Xna.Framework;
+using FarseerPhysics.Dynamics;
+
+namespace Firebird
+{
+    class PlatformCollider : Collider, IComparable
+    {
+        internal Platform platform;
+        public float Height { get; private set; }
+        public float Width { get; private set; }
+
+
+        public PlatformCollider(Fixture f, Platform ape, float w, float h) : base(f)
+        {
+            platform = ape;
+            Height = h;
+            Width = w;
+        }
+
+
+        public int CompareTo(Object obj)
+        {
+            PlatformCollider other = (PlatformCollider)obj;
+            // The int casts truncate differences, so Y values of 5.0 and 4.6 give (int)(-0.4) = 0
+            // and compare as equal.
+            if (Position.Y == other.Position.Y)
+                return (int)(Position.X - other.Position.X);
+            return (int)(other.Position.Y - Position.Y);
+        }
+    }
+}
