@@ -2,6 +2,7 @@ namespace Firebird
 {
     using Microsoft.Xna.Framework;
     using System.Linq;
+    using Talmevik;
 
     /// <summary>
     /// IControlMethod transforms user input into a very specific set of

@@ -11,7 +11,6 @@ using IndependentResolutionRendering;
 using Microsoft.Xna.Framework.Input;
 using System.Diagnostics;
 using System.Threading;
-using Microsoft.Xna.Framework.Storage;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics;
 using FarseerPhysics.Factories;

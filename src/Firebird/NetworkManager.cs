@@ -5,7 +5,6 @@ using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
-using Firebird.GameScreens.CharacterSelectLogic;
 using Firebird.GameScreens;
 using Firebird.Networking;
 using Talmevik;
@@ -289,14 +288,14 @@ namespace Firebird {
                 player.isActive = true;
                 gamer.Tag = player;
                 PacketWriter pWriter = PacketWriter;
-                pWriter.Write((byte)MessageType.PasswordVerification);
+                pWriter.Write((byte)PacketHeader.PasswordAcceptance);
                 pWriter.Write(true);
                 NetworkSession.LocalGamers[0].SendData(pWriter, SendDataOptions.InOrder, gamer);
                 return;
             }
 
             PacketWriter writer = PacketWriter;
-            writer.Write((byte)MessageType.PasswordVerification);
+            writer.Write((byte)PacketHeader.PasswordAcceptance);
             writer.Write(false);
             NetworkSession.LocalGamers[0].SendData(writer, SendDataOptions.InOrder, gamer);
             gamer.Machine.RemoveFromSession();

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Firebird.Characters;
 using Microsoft.Xna.Framework;
 namespace Firebird
 {

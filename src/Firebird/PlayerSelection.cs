@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FarseerPhysics;
-using Firebird.MonoGameAssist;
 using Firebird.GameScreens;
 using Firebird.GameScreens.SelectionParts;
 

@@ -91,7 +91,7 @@ namespace Talmevik
             if (!Guide.IsVisible)
             {
 
-                if (input.IsToggleFPS())
+                if (input.IsToggleFPS(null))
                     FpsCounter.toggled = !FpsCounter.toggled;
 
                 // Screens are copied into a working list so a screen that adds or removes screens

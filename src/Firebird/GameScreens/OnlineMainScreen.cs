@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Firebird.Cutscenes;
 using Talmevik;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Net;
@@ -274,7 +273,7 @@ namespace Firebird.GameScreens
 
                 // Locked sessions are not joined here; the join waits until Update has read the
                 // typed password.
-                if (debugSessions[choice].SessionProperties[(int)NetworkSessionProperty.PasswordProtected] == 1)
+                if (debugSessions[choice].SessionProperties[(int)SessionProperty.Passworded] == 1)
                 {
                     // The guide shows one dialog at a time, so a request made while it is visible
                     // is skipped.
@@ -378,7 +377,7 @@ namespace Firebird.GameScreens
                         if (sender == NetworkManager.NetworkSession.Host)
                         {
                             byte messageType = reader.ReadByte();
-                            if (messageType == (byte)NetworkManager.MessageType.RequestPassword)
+                            if (messageType == (byte)PacketHeader.PasswordAcceptance)
                             {
                                 gotPacket = true;
                                 validPassword = reader.ReadBoolean();
@@ -490,9 +489,9 @@ namespace Firebird.GameScreens
                         while (!sessions[i].QualityOfService.IsAvailable) { }
                         AvailableNetworkSession sesh = sessions[i];
 
-                        int matches = (int)(sesh.SessionProperties[(int)NetworkSessionProperty.Configuration]);
-                        int rounds = (int)(sesh.SessionProperties[(int)NetworkSessionProperty.Ruleset]);
-                        int passwordProtected = sesh.SessionProperties[(int)NetworkSessionProperty.PasswordProtected].Value;
+                        int matches = (int)(sesh.SessionProperties[(int)SessionProperty.MapNum]);
+                        int rounds = (int)(sesh.SessionProperties[(int)SessionProperty.NumberOfRounds]);
+                        int passwordProtected = sesh.SessionProperties[(int)SessionProperty.Passworded].Value;
                         int ping = sesh.QualityOfService.IsAvailable ? (int)sesh.QualityOfService.AverageRoundtripTime.TotalMilliseconds : -1;
 
                         // Index i ties each box to the same position in debugSessions and

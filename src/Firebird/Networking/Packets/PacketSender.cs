@@ -1,73 +1,76 @@
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework;
-using SkinnedModel;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace Firebird.Networking.Packets
 {
     static class PacketSender
     {
-        public static void PasswordAcceptance(PacketWriter packetWriter, PlayerSelection pSel) {
-            packetWriter.Write(pSel.requestedPassword);
-        }
-
-        public static void CharacterSelect(PacketWriter packetWriter, PlayerSelection pSel)
+        public static void PasswordAcceptance(PacketWriter writer, PlayerTag localPlayer)
         {
-            packetWriter.Write(pSel.isActive);
-            packetWriter.Write(pSel.isConfirmed);
-            packetWriter.Write(pSel.isAI);
-            packetWriter.Write(pSel.teamNum);
-            packetWriter.Write(pSel.SelectedCharacterName);
         }
 
-        public static void Input(PacketWriter packetWriter, NetworkedPlayerInGame netPlayer)
+        public static void CharacterSelect(PacketWriter writer, PlayerSelection localPlayer)
         {
-            packetWriter.Write(netPlayer.InputState.IsMoveLeft);
-            packetWriter.Write(netPlayer.InputState.IsMoveRight);
-            packetWriter.Write(netPlayer.InputState.IsMoveDown);
-            packetWriter.Write(netPlayer.InputState.IsJump);
-            packetWriter.Write(netPlayer.InputState.IsBlock);
-            packetWriter.Write(netPlayer.InputState.IsPause);
-            packetWriter.Write(netPlayer.InputState.IsAugment);
-            packetWriter.Write(netPlayer.InputState.IsReady);
-            packetWriter.Write(netPlayer.InputState.attackVector);
+            writer.Write(localPlayer.isActive);
+            writer.Write(localPlayer.isReady);
+            writer.Write(localPlayer.isAI);
+            writer.Write(localPlayer.teamNum);
+            writer.Write(localPlayer.SelectedCharacterName);
         }
 
-        public static void LoadingState(PacketWriter packetWriter, NetworkedPlayerInGame netPlayer)
+        public static void Input(PacketWriter writer, NetworkedPlayerInGame localPlayer)
         {
-            packetWriter.Write(netPlayer.IsLoaded);
+            var input = localPlayer.InputState;
+            writer.Write(input.IsMoveLeft);
+            writer.Write(input.IsMoveRight);
+            writer.Write(input.IsMoveDown);
+            writer.Write(input.IsJump);
+            writer.Write(input.IsBlock);
+            writer.Write(input.IsPause);
+            writer.Write(input.IsAugment);
+            writer.Write(input.IsReady);
+            writer.Write(input.attackVector);
         }
 
-        public static void PlayerState(PacketWriter packetWriter, NetworkedPlayerInGame netPlayer)
+        public static void LoadingState(PacketWriter writer, NetworkedPlayerInGame localPlayer)
         {
-            packetWriter.Write(netPlayer.playerController.IsDead);
-            packetWriter.Write(netPlayer.IsReadyForNextRound);
-            packetWriter.Write(netPlayer.playerController.Position);
+            writer.Write(localPlayer.IsLoaded);
         }
 
-        public static void ProjectileState(PacketWriter packetWriter, NetworkedPlayerInGame netPlayer) {
+        public static void PlayerState(PacketWriter writer, NetworkedPlayerInGame localPlayer)
+        {
+            writer.Write(localPlayer.IsDead);
+            writer.Write(localPlayer.IsReadyForNextRound);
+            writer.Write(localPlayer.PlayerPos);
+        }
 
-            while (netPlayer.ProjectilePackets.Count > 0) {
-                ProjectilePacket packet = netPlayer.ProjectilePackets.Dequeue();
-                packetWriter.Write((short)netPlayer.PlayerIndex);
-                packetWriter.Write(packet.Position);
-                packetWriter.Write(packet.Velocity);
+        public static void ProjectileState(PacketWriter writer, NetworkedPlayerInGame localPlayer)
+        {
+            var projectiles = localPlayer.ProjectilesToSend;
+            while (projectiles.Count > 0)
+            {
+                var projectilePacket = projectiles.Dequeue();
+                writer.Write(projectilePacket.playerNum);
+                writer.Write(projectilePacket.position);
+                writer.Write(projectilePacket.velocity);
             }
         }
 
-        public static void WorldState(PacketWriter packetWriter, NetworkedPlayerInGame netPlayer)
+        public static void WorldState(PacketWriter writer, NetworkedPlayerInGame localPlayer)
         {
-            packetWriter.Write((byte)netPlayer.roundState);
+            writer.Write((byte)localPlayer.roundState);
         }
 
-        public static void SpawnInfo(PacketWriter packetWriter, NetworkedPlayerInGame netPlayer)
+        public static void SpawnInfo(PacketWriter writer, NetworkedPlayerInGame localPlayer)
         {
-            SpawnInfoPacket[] packets = netPlayer.GetSpawnInfo();
-            foreach (SpawnInfoPacket p in packets)
+            var packets = localPlayer.spawnPackets;
+            while (packets.Count > 0)
             {
-                packetWriter.Write((short)p.Team);
-                packetWriter.Write(p.Position);
+                var info = packets.Pop();
+                writer.Write(info.playerNum);
+                writer.Write(info.spawnPos);
             }
         }
     }
+
 }

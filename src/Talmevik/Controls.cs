@@ -14,15 +14,6 @@ using Firebird;
 
 namespace Talmevik
 {
-    //These are the states that the local screen can be in
-    public enum ScreenState
-    {
-        TransitionOn,
-        Active,
-        TransitionOff,
-        Hidden,
-    }
-
     static class Controls
     {
         private const string filename = "defaultcontrols.dat";
