@@ -660,6 +660,12 @@ namespace Firebird
 
      void GetNewMovementPath(bool force)
      {
+        if (force || timeSinceLastPathfindingUpdate <= 0)
+        {
+            timeSinceLastPathfindingUpdate = timeBetweenPathfinding;
+            currentPath = pathfinder.GetPath(currentCharacter.collider.Position, currentTarget.collider.Position, (int)currentIndex - 1);
+            GetNextPosition();
+        }
     }
 
     bool GetNextPosition()
