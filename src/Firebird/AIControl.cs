@@ -663,8 +663,12 @@ namespace Firebird
         if (force || timeSinceLastPathfindingUpdate <= 0)
         {
             timeSinceLastPathfindingUpdate = timeBetweenPathfinding;
-            currentPath = pathfinder.GetPath(currentCharacter.collider.Position, currentTarget.collider.Position, (int)currentIndex - 1);
-            GetNextPosition();
+            currentPath = pathfinder.GetPath(currentCharacter.collider.Center, currentTarget.collider.Center, (int)currentIndex % 3);
+
+            // The path was searched from where we stood at the last update: resume just past its nearest point
+            float nearest = float.MaxValue;
+            while (GetNextPosition() && Vector2.Distance(currentCharacter.collider.Center, nextPosition) < nearest)
+                nearest = Vector2.Distance(currentCharacter.collider.Center, nextPosition);
         }
     }
 

@@ -16,6 +16,11 @@ namespace Firebird
         /// <param name="obj">the string to print</param>
         public static void Write(object obj)
         {
+            if (WRITE_CONSOLE)
+                System.Console.WriteLine(obj);
+            if (WRITE_FILE)
+                lock (logfile)
+                    System.IO.File.AppendAllText(logfile, obj + System.Environment.NewLine);
         }
 
         /// <param name="str">the string to print before the line separator</param>

@@ -827,7 +827,7 @@ namespace Firebird
             currentRound++;
             projectileManager.Reset();
             characterManager.Reset();
-            cameraManager.Reset(this);
+            cameraManager.Reset(this, EventArgs.Empty);
             
             if (!isNetworkedGame)
             {

@@ -59,34 +59,30 @@ namespace Firebird {
         #region Initialization
 
         /// <summary>
-        /// Initializes the NetworkManager on a new thread so network
-        /// connection becomes asynchronous
+        /// Initializes the NetworkManager so that Update pumps the session
         /// </summary>
         public static void Initialize() {
-            networkThread = new Thread(NetworkUpdate);
-            networkThread.IsBackground = true;
             active = true;
-            networkThread.Start();
         }
 
         /// <summary>
-        /// Updates the PacketTimer
+        /// Updates the PacketTimer and the network session
         /// </summary>
         /// <param name="gameTime"></param>
         public static void Update(GameTime gameTime) {
             packetTimer.Update(gameTime);
+            NetworkUpdate();
         }
 
         /// <summary>
-        /// Updates any network sessions on a separate thread
+        /// Updates any network sessions on the game thread, so their events reach the screens between frames
         /// </summary>
         static void NetworkUpdate() {
-            while (active) {
+            if (active) {
                 lock (lockObj) {
                     if (NetworkSession != null && !NetworkSession.IsDisposed)
                         NetworkSession.Update();
                 }
-                Thread.Sleep(0);
             }
         }
 
@@ -315,7 +311,6 @@ namespace Firebird {
         #endregion
         #region Members
 
-        static Thread networkThread;
         static object lockObj = new object();
         static bool active = false;
 

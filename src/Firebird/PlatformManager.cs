@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SkinnedModel;
 using Microsoft.Xna.Framework.Content;
+using Talmevik;
 
 namespace Firebird
 {

@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FarseerPhysics;
+using SkinnedModel;
 using Firebird.GameScreens;
 using Firebird.GameScreens.SelectionParts;
 

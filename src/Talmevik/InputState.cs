@@ -549,19 +549,19 @@ namespace Talmevik
             PlayerIndex pi;
             // The diagonals are tested before the single directions. Because of this, holding A
             // with Right yields NE rather than N, so the chain must keep this order.
-            if ((IsButtonPress(Buttons.A, controllingPlayer, out pi) && IsButtonPress(Buttons.Right, controllingPlayer, out pi)) || cmpval == 1)
+            if ((IsButtonPress(Buttons.A, controllingPlayer, out pi) && IsButtonPress(Buttons.DPadRight, controllingPlayer, out pi)) || cmpval == 1)
             {
                 dir = Direction.NE;
             }
-            else if ((IsButtonPress(Buttons.B, controllingPlayer, out pi) && IsButtonPress(Buttons.Right, controllingPlayer, out pi)) || cmpval == 3)
+            else if ((IsButtonPress(Buttons.B, controllingPlayer, out pi) && IsButtonPress(Buttons.DPadRight, controllingPlayer, out pi)) || cmpval == 3)
             {
                 dir = Direction.SE;
             }
-            else if ((IsButtonPress(Buttons.B, controllingPlayer, out pi) && IsButtonPress(Buttons.Left, controllingPlayer, out pi)) || cmpval == 5)
+            else if ((IsButtonPress(Buttons.B, controllingPlayer, out pi) && IsButtonPress(Buttons.DPadLeft, controllingPlayer, out pi)) || cmpval == 5)
             {
                 dir = Direction.SW;
             }
-            else if ((IsButtonPress(Buttons.A, controllingPlayer, out pi) && IsButtonPress(Buttons.Left, controllingPlayer, out pi)) || cmpval == 7)
+            else if ((IsButtonPress(Buttons.A, controllingPlayer, out pi) && IsButtonPress(Buttons.DPadLeft, controllingPlayer, out pi)) || cmpval == 7)
             {
                 dir = Direction.NW;
             }
@@ -569,7 +569,7 @@ namespace Talmevik
             {
                 dir = Direction.N;
             }
-            else if (IsButtonPress(Buttons.Right, controllingPlayer, out pi) || cmpval == 2)
+            else if (IsButtonPress(Buttons.DPadRight, controllingPlayer, out pi) || cmpval == 2)
             {
                 dir = Direction.E;
             }
@@ -577,7 +577,7 @@ namespace Talmevik
             {
                 dir = Direction.S;
             }
-            else if (IsButtonPress(Buttons.Left, controllingPlayer, out pi) || cmpval == 6)
+            else if (IsButtonPress(Buttons.DPadLeft, controllingPlayer, out pi) || cmpval == 6)
             {
                 dir = Direction.W;
             }
@@ -615,19 +615,19 @@ namespace Talmevik
             // For a button diagonal, both buttons must go down on the same frame. For the stick, a
             // diagonal fires when the sector differs from last frame's. Holding the stick at NE
             // for several frames fires only on the first.
-            if ((IsNewButtonPress(Buttons.A, controllingPlayer, out pi) && IsNewButtonPress(Buttons.Right, controllingPlayer, out pi)) || (cmpval == 1 && cmpvallast != cmpval))
+            if ((IsNewButtonPress(Buttons.A, controllingPlayer, out pi) && IsNewButtonPress(Buttons.DPadRight, controllingPlayer, out pi)) || (cmpval == 1 && cmpvallast != cmpval))
             {
                 dir = Direction.NE;
             }
-            else if ((IsNewButtonPress(Buttons.B, controllingPlayer, out pi) && IsNewButtonPress(Buttons.Right, controllingPlayer, out pi)) || (cmpval == 3 && cmpvallast != cmpval))
+            else if ((IsNewButtonPress(Buttons.B, controllingPlayer, out pi) && IsNewButtonPress(Buttons.DPadRight, controllingPlayer, out pi)) || (cmpval == 3 && cmpvallast != cmpval))
             {
                 dir = Direction.SE;
             }
-            else if ((IsNewButtonPress(Buttons.B, controllingPlayer, out pi) && IsNewButtonPress(Buttons.Left, controllingPlayer, out pi)) || (cmpval == 5 && cmpvallast != cmpval))
+            else if ((IsNewButtonPress(Buttons.B, controllingPlayer, out pi) && IsNewButtonPress(Buttons.DPadLeft, controllingPlayer, out pi)) || (cmpval == 5 && cmpvallast != cmpval))
             {
                 dir = Direction.SW;
             }
-            else if ((IsNewButtonPress(Buttons.A, controllingPlayer, out pi) && IsNewButtonPress(Buttons.Left, controllingPlayer, out pi)) || (cmpval == 7 && cmpvallast != cmpval))
+            else if ((IsNewButtonPress(Buttons.A, controllingPlayer, out pi) && IsNewButtonPress(Buttons.DPadLeft, controllingPlayer, out pi)) || (cmpval == 7 && cmpvallast != cmpval))
             {
                 dir = Direction.NW;
             }
@@ -635,7 +635,7 @@ namespace Talmevik
             {
                 dir = Direction.N;
             }
-            else if (IsNewButtonPress(Buttons.Right, controllingPlayer, out pi) || (cmpval == 2 && cmpvallast != cmpval))
+            else if (IsNewButtonPress(Buttons.DPadRight, controllingPlayer, out pi) || (cmpval == 2 && cmpvallast != cmpval))
             {
                 dir = Direction.E;
             }
@@ -643,7 +643,7 @@ namespace Talmevik
             {
                 dir = Direction.S;
             }
-            else if (IsNewButtonPress(Buttons.Left, controllingPlayer, out pi) || (cmpval == 6 && cmpvallast != cmpval))
+            else if (IsNewButtonPress(Buttons.DPadLeft, controllingPlayer, out pi) || (cmpval == 6 && cmpvallast != cmpval))
             {
                 dir = Direction.W;
             }

@@ -14,9 +14,9 @@ namespace FarseerPhysics.Dynamics
     /// </summary>
     public enum BodyType
     {
-        Static,
-        Kinematic,
-        Dynamic
+        Static = (int)ABodyType.Static,
+        Kinematic = (int)ABodyType.Kinematic,
+        Dynamic = (int)ABodyType.Dynamic
     }
 
     /// <summary>
@@ -46,27 +46,7 @@ namespace FarseerPhysics.Dynamics
         /// <summary>
         /// Static, kinematic or dynamic.
         /// </summary>
-        public BodyType BodyType
-        {
-            get
-            {
-                switch (body.BodyType)
-                {
-                    case ABodyType.Static: return BodyType.Static;
-                    case ABodyType.Kinematic: return BodyType.Kinematic;
-                    default: return BodyType.Dynamic;
-                }
-            }
-            set
-            {
-                switch (value)
-                {
-                    case BodyType.Static: body.BodyType = ABodyType.Static; break;
-                    case BodyType.Kinematic: body.BodyType = ABodyType.Kinematic; break;
-                    default: body.BodyType = ABodyType.Dynamic; break;
-                }
-            }
-        }
+        public BodyType BodyType { get { return (BodyType)body.BodyType; } set { body.BodyType = (ABodyType)value; } }
 
         /// <summary>
         /// True while the body is static; setting it makes the body static or dynamic.

@@ -47,7 +47,14 @@ namespace FarseerPhysics.Dynamics
             Body = body;
             this.fixture = fixture;
             fixture.Tag = this;
-            fixture.OnCollision += (a, b, contact) => OnCollision == null || OnCollision(this, (Fixture)b.Tag, new Contact(contact));
+            fixture.OnCollision += (a, b, contact) =>
+            {
+                bool enabled = true;
+                if (OnCollision != null)
+                    foreach (OnCollisionEventHandler handler in OnCollision.GetInvocationList())
+                        enabled = handler(this, (Fixture)b.Tag, new Contact(contact)) && enabled;
+                return enabled;
+            };
             fixture.OnSeparation += (a, b, contact) =>
             {
                 if (OnSeparation != null)

@@ -44,7 +44,7 @@ namespace Microsoft.Xna.Framework.Net
         readonly int maxGamers;
         readonly List<NetworkGamer> gamers = new List<NetworkGamer>();
         readonly List<Link> links = new List<Link>();
-        readonly List<Action> pendingEvents = new List<Action>();
+        readonly List<Action> actions = new List<Action>();
         TcpListener listener;
         LocalNetworkGamer localGamer;
         byte nextId = HostId + 1;
@@ -176,11 +176,6 @@ namespace Microsoft.Xna.Framework.Net
             {
                 if (IsDisposed)
                     return;
-                Action[] events = pendingEvents.ToArray();
-                pendingEvents.Clear();
-                foreach (Action raise in events)
-                    raise();
-
                 while (isHost && listener.Pending())
                     links.Add(new Link { Socket = Accept(listener) });
 
@@ -198,6 +193,7 @@ namespace Microsoft.Xna.Framework.Net
                         Drop(link);
                 }
             }
+            RunActions();
         }
 
         /// <summary>
@@ -211,8 +207,9 @@ namespace Microsoft.Xna.Framework.Net
             {
                 SessionState = NetworkSessionState.Playing;
                 Broadcast(Begin(Message.Start), null);
-                Raise(GameStarted, new GameStartedEventArgs());
+                Raise(() => GameStarted, new GameStartedEventArgs());
             }
+            RunActions();
         }
 
         /// <summary>
@@ -226,8 +223,9 @@ namespace Microsoft.Xna.Framework.Net
             {
                 SessionState = NetworkSessionState.Lobby;
                 Broadcast(Begin(Message.End), null);
-                Raise(GameEnded, new GameEndedEventArgs());
+                Raise(() => GameEnded, new GameEndedEventArgs());
             }
+            RunActions();
         }
 
         /// <summary>
@@ -294,11 +292,12 @@ namespace Microsoft.Xna.Framework.Net
         {
             lock (sync)
             {
-                if (machine.Link == null)
+                if (machine == localGamer.Machine)
                     Dispose();
-                else if (isHost)
+                else if (isHost && machine.Link != null)
                     Drop(machine.Link);
             }
+            RunActions();
         }
 
         void HandleAtHost(Link link, BinaryReader message)
@@ -325,8 +324,7 @@ namespace Microsoft.Xna.Framework.Net
                         links.Remove(link);
                         break;
                     }
-                    NetworkGamer joiner = new NetworkGamer(this, nextId++, gamertag, null);
-                    joiner = AddRemote(joiner.Id, gamertag, link);
+                    NetworkGamer joiner = AddRemote(nextId++, gamertag, link);
                     link.Gamer = joiner;
                     BinaryWriter welcome = Begin(Message.Welcome);
                     welcome.Write(joiner.Id);
@@ -344,7 +342,6 @@ namespace Microsoft.Xna.Framework.Net
                     joined.Write(joiner.Id);
                     joined.Write(gamertag);
                     Broadcast(joined, link);
-                    Raise(GamerJoined, new GamerJoinedEventArgs(joiner));
                     break;
                 case Message.Ready:
                     message.ReadByte();
@@ -362,7 +359,7 @@ namespace Microsoft.Xna.Framework.Net
                     if (link.Gamer == null)
                         break;
                     if (target == Everyone || target == localGamer.Id)
-                        localGamer.Deliver(link.Gamer, bytes);
+                        Deliver(link.Gamer, bytes);
                     BinaryWriter relay = Begin(Message.Data);
                     relay.Write(link.Gamer.Id);
                     relay.Write(bytes.Length);
@@ -397,17 +394,17 @@ namespace Microsoft.Xna.Framework.Net
                     break;
                 case Message.Start:
                     SessionState = NetworkSessionState.Playing;
-                    Raise(GameStarted, new GameStartedEventArgs());
+                    Raise(() => GameStarted, new GameStartedEventArgs());
                     break;
                 case Message.End:
                     SessionState = NetworkSessionState.Lobby;
-                    Raise(GameEnded, new GameEndedEventArgs());
+                    Raise(() => GameEnded, new GameEndedEventArgs());
                     break;
                 case Message.Data:
                     NetworkGamer sender = FindGamer(message.ReadByte());
                     byte[] bytes = message.ReadBytes(message.ReadInt32());
                     if (sender != null)
-                        localGamer.Deliver(sender, bytes);
+                        Deliver(sender, bytes);
                     break;
             }
         }
@@ -417,7 +414,7 @@ namespace Microsoft.Xna.Framework.Net
             localGamer = new LocalNetworkGamer(this, id, gamertag, new NetworkMachine(this, null));
             gamers.Add(localGamer);
             Refresh();
-            pendingEvents.Add(() => Raise(GamerJoined, new GamerJoinedEventArgs(localGamer)));
+            Raise(() => GamerJoined, new GamerJoinedEventArgs(localGamer));
             return localGamer;
         }
 
@@ -426,8 +423,7 @@ namespace Microsoft.Xna.Framework.Net
             NetworkGamer gamer = new NetworkGamer(this, id, gamertag, new NetworkMachine(this, link));
             gamers.Add(gamer);
             Refresh();
-            if (link == null)
-                pendingEvents.Add(() => Raise(GamerJoined, new GamerJoinedEventArgs(gamer)));
+            Raise(() => GamerJoined, new GamerJoinedEventArgs(gamer));
             return gamer;
         }
 
@@ -435,7 +431,7 @@ namespace Microsoft.Xna.Framework.Net
         {
             gamers.Remove(gamer);
             Refresh();
-            Raise(GamerLeft, new GamerLeftEventArgs(gamer));
+            Raise(() => GamerLeft, new GamerLeftEventArgs(gamer));
         }
 
         void Drop(Link link)
@@ -444,7 +440,7 @@ namespace Microsoft.Xna.Framework.Net
             links.Remove(link);
             if (!isHost)
             {
-                Raise(SessionEnded, new NetworkSessionEndedEventArgs());
+                Raise(() => SessionEnded, new NetworkSessionEndedEventArgs());
                 return;
             }
             if (link.Gamer == null)
@@ -467,10 +463,30 @@ namespace Microsoft.Xna.Framework.Net
             LocalGamers.Set(gamers.OfType<LocalNetworkGamer>());
         }
 
-        void Raise<T>(EventHandler<T> handler, T args) where T : EventArgs
+        void Raise<T>(Func<EventHandler<T>> handler, T args) where T : EventArgs
         {
-            if (handler != null)
-                handler(this, args);
+            actions.Add(() =>
+            {
+                if (handler() != null)
+                    handler()(this, args);
+            });
+        }
+
+        void Deliver(NetworkGamer sender, byte[] bytes)
+        {
+            actions.Add(() => localGamer.Deliver(sender, bytes));
+        }
+
+        void RunActions()
+        {
+            Action[] batch;
+            lock (sync)
+            {
+                batch = actions.ToArray();
+                actions.Clear();
+            }
+            foreach (Action action in batch)
+                action();
         }
 
         void Broadcast(BinaryWriter message, Link except)

@@ -1,4 +1,9 @@
 using System.Collections.Generic;
+using System.Threading;
+using FarseerPhysics.Collision.Shapes;
+using FarseerPhysics.Common;
+using FarseerPhysics.Dynamics;
+using FarseerPhysics.Factories;
 using Firebird;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -72,5 +77,35 @@ public class PathFinderTests
         items.Update(index);
         Assert.Same(changed, items.Pop());
         Assert.Equal(2, items.Pop().Key);
+    }
+
+    // Platforms as RaceToTheTop places them: a ledge between two stones far out at the sides.
+    [Fact]
+    public void AIPathfinding_GridReachesFarPlatforms_AndGivesAPathToTheTarget()
+    {
+        World world = new World(Vector2.Zero);
+        List<Platform> platforms = new List<Platform>();
+        foreach (Vector4 box in new[] { new Vector4(0, -6.5f, 12, 1), new Vector4(-24, -15, 4, 2), new Vector4(24, -15, 4, 2) })
+        {
+            Platform platform = new Platform((GModel)null);
+            Fixture fixture = BodyFactory.CreateBody(world).CreateFixture(new PolygonShape(PolygonTools.CreateRectangle(box.Z / 2, box.W / 2), 1));
+            platform.Collider = new PlatformCollider(fixture, platform, box.Z, box.W);
+            platform.Collider.Position = new Vector2(box.X, box.Y);
+            platforms.Add(platform);
+        }
+        AIPathfinding pathfinding = new AIPathfinding();
+        pathfinding.GenerateGrid(platforms);
+
+        // A search runs on a worker: a later call hands over what the first one started.
+        List<Vector2> path = pathfinding.GetPath(new Vector2(-24, -12), new Vector2(0, -4), 0);
+        for (int i = 0; i < 200 && (path == null || path.Count == 0); i++)
+        {
+            Thread.Sleep(10);
+            path = pathfinding.GetPath(new Vector2(-24, -12), new Vector2(0, -4), 0);
+        }
+
+        Assert.Equal(new Point(0, -4), new Point(pathfinding.GetWorldXPos((int)path[0].X), pathfinding.GetWorldYPos((int)path[0].Y)));
+        Vector2 start = path[path.Count - 1];
+        Assert.Equal(new Point(-24, -12), new Point(pathfinding.GetWorldXPos((int)start.X), pathfinding.GetWorldYPos((int)start.Y)));
     }
 }

@@ -45,11 +45,12 @@ namespace Firebird.GameScreens
         {
             this.trailPos = this.trailStart;
 
-            options = new string[4];
+            options = new string[5];
             options[0] = "local";
-            options[1] = "controls";
-            options[2] = "credits";
-            options[3] = "Exit";
+            options[1] = "online";
+            options[2] = "controls";
+            options[3] = "credits";
+            options[4] = "Exit";
 
             particles = new List<Particle>();
             
@@ -135,12 +136,15 @@ namespace Firebird.GameScreens
                             LoadingScreen.Load(ScreenManager, true, ControllingPlayer, new CharacterSelect());
                         break;
                         case 1:
+                            ScreenManager.AddScreen(new OnlineMainScreen(), ControllingPlayer);
+                            break;
+                        case 2:
                         ScreenManager.AddScreen(new ControlsScreen(), ControllingPlayer);
                         break;
-                        case 2:
+                        case 3:
                             ScreenManager.AddScreen(new Credits(), ControllingPlayer);
                             break;
-                        case 3:
+                        case 4:
                             Game1.HackyExit = true;
                             break;
                         default:
@@ -261,7 +265,7 @@ namespace Firebird.GameScreens
 
         private Rectangle getFrameRectangle(int option)
         {
-            return new Rectangle(m_iCurrentOption * 360 - 2, 793, selectFrame.Width, selectFrame.Height);
+            return new Rectangle(option * (Game1.ScreenWidth - selectFrame.Width) / (options.Length - 1), 793, selectFrame.Width, selectFrame.Height);
         }
 
 
@@ -275,9 +279,11 @@ namespace Firebird.GameScreens
                               new Color(1f, 1f, 1f, (1f - 2 * Math.Min(startTransTimeTotal / 2, startTransTimeCurrent) / startTransTimeTotal) * (float)Math.Abs(Math.Sin(pressStartPosition)))); 
 
 
-            Color modColor = new Color(255, 255, 255, (byte)((2 * Math.Max(startTransTimeTotal / 2, startTransTimeCurrent) / startTransTimeTotal - 1) * 255));
+            Color modColor = new Color(255, 255, 255, (int)((2 * Math.Max(startTransTimeTotal / 2, startTransTimeCurrent) / startTransTimeTotal - 1) * 255));
             spriteBatch.Draw(selectFrame, new Vector2(getFrameRectangle(m_iCurrentOption).Center.X, getFrameRectangle(m_iCurrentOption).Center.Y),
                          null, modColor, 0f, new Vector2((float)selectFrame.Width, (float)(selectFrame.Height)) / 2f, 1 + bracketPulseScale * (float)(bracketPulseCurrentTime.TotalMilliseconds / bracketPulseTime.TotalMilliseconds), SpriteEffects.None, 0.01f);
+            for (int i = 0; i < options.Length; i++)
+                Game1.font.DrawString(spriteBatch, options[i], new Vector2(getFrameRectangle(i).Center.X, getFrameRectangle(i).Center.Y - Game1.font.Height / 2), 1f, BitmapFont.Justification.CENTER, modColor);
 
             foreach (Particle p in particles)
             {

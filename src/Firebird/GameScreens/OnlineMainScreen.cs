@@ -197,11 +197,11 @@ namespace Firebird.GameScreens
         delegate void FindGamesCaller();
         private void FindGames()
         {
-            // BeginInvoke runs FindGamesProcess on a thread-pool thread, so the blocking
-            // NetworkSession.Find does not stall the frame; with no callback or EndInvoke, its
+            // Task.Run runs FindGamesProcess on a thread-pool thread, so the blocking
+            // NetworkSession.Find does not stall the frame; with no continuation or wait, its
             // results arrive only through the fields it assigns.
             FindGamesCaller func = FindGamesProcess;
-            func.BeginInvoke(null, null);
+            System.Threading.Tasks.Task.Run(() => func());
             // Set right after the search starts, so the next HandleInput pass does not start a
             // second one.
             findingGames = true;
@@ -236,7 +236,7 @@ namespace Firebird.GameScreens
             // sessionProperties, Update creates the session.
             if (!NetworkManager.IsNetworkActive)
             {
-                ScreenManager.AddScreen(new OnlineMatchConfig(), null);
+                ScreenManager.AddScreen(new OnlineMatchConfig(), ControllingPlayer);
             }
             else
             {

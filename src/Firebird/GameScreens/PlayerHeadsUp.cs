@@ -268,7 +268,7 @@ namespace Firebird.GameScreens
            if (!character.isDead)
             {
                 if (IngameScreen.levelManager.LevelRoundState == LevelManager.RoundState.Playing ||
-                    IngameScreen.levelManager.LevelRoundState == LevelManager.RoundState.AfterRound)
+                    IngameScreen.levelManager.LevelRoundState == LevelManager.RoundState.Ended)
                 {
                     sb.End();
                     IndependentResolutionRendering.Resolution.FullViewport();

@@ -1,0 +1,31 @@
+// Stand-in for the SkinnedModel library's AnimationClip: a duration and keyframes sorted by time.
+using System;
+using System.Collections.Generic;
+
+namespace SkinnedModel
+{
+    /// <summary>
+    /// A stretch of animation: keyframes for every bone, sorted by time.
+    /// </summary>
+    public class AnimationClip
+    {
+        /// <summary>
+        /// Makes a clip from its length and its keyframes (sorted by time).
+        /// </summary>
+        public AnimationClip(TimeSpan duration, List<Keyframe> keyframes)
+        {
+            Duration = duration;
+            Keyframes = keyframes;
+        }
+
+        /// <summary>
+        /// Length of the clip.
+        /// </summary>
+        public TimeSpan Duration { get; private set; }
+
+        /// <summary>
+        /// Keyframes of all bones, sorted by time.
+        /// </summary>
+        public List<Keyframe> Keyframes { get; private set; }
+    }
+}
