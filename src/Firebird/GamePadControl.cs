@@ -53,6 +53,8 @@ namespace Firebird
             }
 
             moveVector = input.GetStick(this.controllingPlayer, Stick.LEFT);
+            if (moveVector.X == 0)
+                moveVector.X = sideMovement;
             if (input.IsJump(this.controllingPlayer))
             {
                 DoJump = true;

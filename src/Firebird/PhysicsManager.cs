@@ -279,14 +279,14 @@ namespace Firebird
 			fixture.UserData = null;  //Lazy removal
 			world.RemoveBody(fixture.Body);
 
-			if (fixture.UserData is Platform)
+			if (collider is PlatformCollider)
 			{
 				foreach (CharacterCollider c in characters)
 				{
 					c.passing.Remove(fixture);
 				}
 			}
-			else if (fixture.UserData is CharacterCollider)
+			else if (collider is CharacterCollider)
 			{
 				characters.Remove(collider as CharacterCollider);
 			}

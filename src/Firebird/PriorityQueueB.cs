@@ -7,8 +7,8 @@ namespace Firebird
     /// </summary>
     public class PriorityQueueB<T> : IPriorityQueue<T>
     {
-        protected List<T> InnerList = new List<T>();
-        protected IComparer<T> mComparer;
+        private List<T> items = new List<T>();
+        private IComparer<T> comparer;
 
         /// <summary>
         /// Orders items through their own IComparable.
@@ -23,7 +23,7 @@ namespace Firebird
         /// </summary>
         public PriorityQueueB(IComparer<T> comparer)
         {
-            mComparer = comparer;
+            this.comparer = comparer;
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Firebird
         /// </summary>
         public int Count
         {
-            get { return InnerList.Count; }
+            get { return items.Count; }
         }
 
         /// <summary>
@@ -39,8 +39,8 @@ namespace Firebird
         /// </summary>
         public int Push(T item)
         {
-            InnerList.Add(item);
-            return SiftUp(InnerList.Count - 1);
+            items.Add(item);
+            return SiftUp(items.Count - 1);
         }
 
         /// <summary>
@@ -48,10 +48,10 @@ namespace Firebird
         /// </summary>
         public T Pop()
         {
-            T result = InnerList[0];
-            int last = InnerList.Count - 1;
-            InnerList[0] = InnerList[last];
-            InnerList.RemoveAt(last);
+            T result = items[0];
+            int last = items.Count - 1;
+            items[0] = items[last];
+            items.RemoveAt(last);
             if (last > 0)
                 SiftDown(0);
             return result;
@@ -62,7 +62,7 @@ namespace Firebird
         /// </summary>
         public T Peek()
         {
-            return InnerList[0];
+            return items[0];
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace Firebird
             while (i > 0)
             {
                 int parent = (i - 1) / 2;
-                if (mComparer.Compare(InnerList[i], InnerList[parent]) >= 0)
+                if (comparer.Compare(items[i], items[parent]) >= 0)
                     break;
                 Swap(i, parent);
                 i = parent;
@@ -93,9 +93,9 @@ namespace Firebird
                 int smallest = i;
                 int left = 2 * i + 1;
                 int right = left + 1;
-                if (left < InnerList.Count && mComparer.Compare(InnerList[left], InnerList[smallest]) < 0)
+                if (left < items.Count && comparer.Compare(items[left], items[smallest]) < 0)
                     smallest = left;
-                if (right < InnerList.Count && mComparer.Compare(InnerList[right], InnerList[smallest]) < 0)
+                if (right < items.Count && comparer.Compare(items[right], items[smallest]) < 0)
                     smallest = right;
                 if (smallest == i)
                     return;
@@ -106,9 +106,9 @@ namespace Firebird
 
         private void Swap(int a, int b)
         {
-            T temp = InnerList[a];
-            InnerList[a] = InnerList[b];
-            InnerList[b] = temp;
+            T temp = items[a];
+            items[a] = items[b];
+            items[b] = temp;
         }
     }
 }

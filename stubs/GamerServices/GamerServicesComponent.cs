@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.Xna.Framework.GamerServices.GamerServicesComponent: routes window text to the Guide.
+// Stand-in for Microsoft.Xna.Framework.GamerServices.GamerServicesComponent: routes window text and frames to the Guide.
 using Microsoft.Xna.Framework;
 
 namespace Microsoft.Xna.Framework.GamerServices
@@ -15,6 +15,14 @@ namespace Microsoft.Xna.Framework.GamerServices
             : base(game)
         {
             game.Window.TextInput += (sender, e) => Guide.OnTextInput(e.Character, e.Key);
+        }
+
+        /// <summary>
+        /// Lets the Guide close a finished keyboard.
+        /// </summary>
+        public override void Update(GameTime gameTime)
+        {
+            Guide.Update();
         }
     }
 }

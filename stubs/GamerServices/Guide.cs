@@ -20,7 +20,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         public static bool IsTrialMode { get; internal set; } = true;
 
         /// <summary>
-        /// True while the keyboard is collecting text.
+        /// True while the keyboard is collecting text, and for the rest of the frame whose key closed it.
         /// </summary>
         public static bool IsVisible
         {
@@ -68,12 +68,12 @@ namespace Microsoft.Xna.Framework.GamerServices
         internal static void OnTextInput(char character, Keys key)
         {
             KeyboardResult current = keyboard;
-            if (current == null)
+            if (current == null || current.IsCompleted)
                 return;
             if (key == Keys.Enter)
-                Finish(current, current.Typed.ToString());
+                current.Complete(current.Typed.ToString());
             else if (key == Keys.Escape)
-                Finish(current, current.DefaultText);
+                current.Complete(current.DefaultText);
             else if (key == Keys.Back)
             {
                 if (current.Typed.Length > 0)
@@ -83,10 +83,14 @@ namespace Microsoft.Xna.Framework.GamerServices
                 current.Typed.Append(character);
         }
 
-        static void Finish(KeyboardResult result, string text)
+        /// <summary>
+        /// Runs once a frame after the screens: hides a keyboard that has finished, so the key that
+        /// closed it does not also reach the screens.
+        /// </summary>
+        internal static void Update()
         {
-            keyboard = null;
-            result.Complete(text);
+            if (keyboard != null && keyboard.IsCompleted)
+                keyboard = null;
         }
 
         sealed class KeyboardResult : IAsyncResult

@@ -148,7 +148,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void VerifyPassword_AcceptsTheRightPasswordAndRefusesAWrongOne()
+    public void HostCharacterSelect_AcceptsTheRightPasswordAndRefusesAWrongOne()
     {
         using (Game1 game = new Game1())
         {
@@ -159,6 +159,7 @@ public class NetworkTests
             Assert.True(NetworkManager.CreateNetworkSession(properties));
             NetworkManager.Password = "secret";
             NetworkSession host = NetworkManager.NetworkSession;
+            Game1.screenManager.AddScreen(new CharacterSelect(), null);
             try
             {
                 host.Update();
@@ -167,11 +168,11 @@ public class NetworkTests
                 bool wrongEnded = false;
                 wrong.SessionEnded += (s, e) => wrongEnded = true;
                 Pump(() => host.AllGamers.Count == 3, host, right, wrong);
+                Assert.Null(host.AllGamers[1].Tag);
 
-                // Each joiner sends its typed text as OnlineMainScreen does; the host answers as CharacterSelect does.
-                Assert.True(Answer(host, right, "secret"));
+                Assert.True(Answer(game, host, right, "secret"));
                 Assert.IsType<PlayerSelection>(host.AllGamers[1].Tag);
-                Assert.False(Answer(host, wrong, "guess"));
+                Assert.False(Answer(game, host, wrong, "guess"));
                 Pump(() => wrongEnded && host.AllGamers.Count == 2, host, right, wrong);
                 right.Dispose();
                 wrong.Dispose();
@@ -185,20 +186,26 @@ public class NetworkTests
         }
     }
 
-    private static bool Answer(NetworkSession host, NetworkSession joiner, string password)
+    // The joiner sends its typed text as OnlineMainScreen does and waits for the host's verdict,
+    // while the host's game runs frames with CharacterSelect on top.
+    private static bool Answer(Game1 game, NetworkSession host, NetworkSession joiner, string password)
     {
         NetworkManager.PacketWriter.Write(password);
         joiner.LocalGamers[0].SendData(NetworkManager.PacketWriter, SendDataOptions.InOrder, joiner.Host);
-        Pump(() => host.LocalGamers[0].IsDataAvailable, host, joiner);
-        NetworkGamer sender;
-        host.LocalGamers[0].ReceiveData(NetworkManager.PacketReader, out sender);
-        Assert.Null(sender.Tag);
-        NetworkManager.VerifyPassword(NetworkManager.PacketReader.ReadString(), sender);
-
-        Pump(() => joiner.LocalGamers[0].IsDataAvailable, host, joiner);
+        bool? verdict = null;
         PacketReader reader = new PacketReader();
-        joiner.LocalGamers[0].ReceiveData(reader, out sender);
-        Assert.Equal((byte)PacketHeader.PasswordAcceptance, reader.ReadByte());
-        return reader.ReadBoolean();
+        Pump(() =>
+        {
+            game.RunOneFrame();
+            NetworkGamer sender;
+            while (verdict == null && joiner.LocalGamers[0].IsDataAvailable)
+            {
+                joiner.LocalGamers[0].ReceiveData(reader, out sender);
+                if (reader.ReadByte() == (byte)PacketHeader.PasswordAcceptance)
+                    verdict = reader.ReadBoolean();
+            }
+            return verdict != null;
+        }, host, joiner);
+        return verdict.Value;
     }
 }
