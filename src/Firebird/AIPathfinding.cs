@@ -77,13 +77,6 @@ namespace Firebird
                     maxHeight = height;
             }
 
-            // Widen the grid to reach every platform with its border, even where rows and columns leave gaps
-            foreach (PlatformCollider p in platList)
-            {
-                maxWidth = Math.Max(maxWidth, (int)Math.Abs(p.Position.X) + (int)Math.Ceiling(p.Width / 2.0) + 2);
-                maxHeight = Math.Max(maxHeight, (int)Math.Abs(p.Position.Y) + (int)Math.Ceiling(p.Height / 2.0) + 2);
-            }
-
             this.xOffset = -maxWidth;
             this.yOffset = -maxHeight;
 

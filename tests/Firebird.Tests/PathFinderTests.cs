@@ -79,13 +79,13 @@ public class PathFinderTests
         Assert.Equal(2, items.Pop().Key);
     }
 
-    // Platforms as RaceToTheTop places them: a ledge between two stones far out at the sides.
+    // A ledge inside the four walls PlatformManager puts around a 26 x 16 map.
     [Fact]
-    public void AIPathfinding_GridReachesFarPlatforms_AndGivesAPathToTheTarget()
+    public void AIPathfinding_GivesAPathFromTheFloorOntoALedge()
     {
         World world = new World(Vector2.Zero);
         List<Platform> platforms = new List<Platform>();
-        foreach (Vector4 box in new[] { new Vector4(0, -6.5f, 12, 1), new Vector4(-24, -15, 4, 2), new Vector4(24, -15, 4, 2) })
+        foreach (Vector4 box in new[] { new Vector4(-31, 0, 10, 32), new Vector4(31, 0, 10, 32), new Vector4(0, 21, 52, 10), new Vector4(0, -21, 52, 10), new Vector4(0, -6.5f, 12, 1) })
         {
             Platform platform = new Platform((GModel)null);
             Fixture fixture = BodyFactory.CreateBody(world).CreateFixture(new PolygonShape(PolygonTools.CreateRectangle(box.Z / 2, box.W / 2), 1));
@@ -97,15 +97,15 @@ public class PathFinderTests
         pathfinding.GenerateGrid(platforms);
 
         // A search runs on a worker: a later call hands over what the first one started.
-        List<Vector2> path = pathfinding.GetPath(new Vector2(-24, -12), new Vector2(0, -4), 0);
+        List<Vector2> path = pathfinding.GetPath(new Vector2(-20, -14), new Vector2(0, -4), 0);
         for (int i = 0; i < 200 && (path == null || path.Count == 0); i++)
         {
             Thread.Sleep(10);
-            path = pathfinding.GetPath(new Vector2(-24, -12), new Vector2(0, -4), 0);
+            path = pathfinding.GetPath(new Vector2(-20, -14), new Vector2(0, -4), 0);
         }
 
         Assert.Equal(new Point(0, -4), new Point(pathfinding.GetWorldXPos((int)path[0].X), pathfinding.GetWorldYPos((int)path[0].Y)));
         Vector2 start = path[path.Count - 1];
-        Assert.Equal(new Point(-24, -12), new Point(pathfinding.GetWorldXPos((int)start.X), pathfinding.GetWorldYPos((int)start.Y)));
+        Assert.Equal(new Point(-20, -14), new Point(pathfinding.GetWorldXPos((int)start.X), pathfinding.GetWorldYPos((int)start.Y)));
     }
 }

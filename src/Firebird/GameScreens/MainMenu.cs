@@ -282,8 +282,6 @@ namespace Firebird.GameScreens
             Color modColor = new Color(255, 255, 255, (int)((2 * Math.Max(startTransTimeTotal / 2, startTransTimeCurrent) / startTransTimeTotal - 1) * 255));
             spriteBatch.Draw(selectFrame, new Vector2(getFrameRectangle(m_iCurrentOption).Center.X, getFrameRectangle(m_iCurrentOption).Center.Y),
                          null, modColor, 0f, new Vector2((float)selectFrame.Width, (float)(selectFrame.Height)) / 2f, 1 + bracketPulseScale * (float)(bracketPulseCurrentTime.TotalMilliseconds / bracketPulseTime.TotalMilliseconds), SpriteEffects.None, 0.01f);
-            for (int i = 0; i < options.Length; i++)
-                Game1.font.DrawString(spriteBatch, options[i], new Vector2(getFrameRectangle(i).Center.X, getFrameRectangle(i).Center.Y - Game1.font.Height / 2), 1f, BitmapFont.Justification.CENTER, modColor);
 
             foreach (Particle p in particles)
             {
