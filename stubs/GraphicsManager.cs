@@ -146,7 +146,8 @@ namespace Firebird
         }
 
         /// <summary>
-        /// The model of a level piece (a unit box); the same names give the same model. It has a
+        /// The model of a level piece: a box sized by a "_WxH" ending of the name (as the shipped
+        /// levels name their pieces), else a unit box; the same names give the same model. It has a
         /// skeleton when a skeleton name is given.
         /// </summary>
         public GModel GetModel(ContentManager mapContent, string modelName, string modelName3, string skeletonName3)
@@ -155,7 +156,13 @@ namespace Firebird
             GModel gmodel;
             if (!models.TryGetValue(key, out gmodel))
             {
-                gmodel = MakeModel(modelName, new Vector3(-0.5f), new Vector3(0.5f), skeletonName3 != null);
+                Vector3 half = new Vector3(0.5f);
+                string[] size = modelName.Substring(modelName.LastIndexOf('_') + 1).Split('x');
+                float w, h;
+                if (size.Length == 2 && float.TryParse(size[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out w)
+                    && float.TryParse(size[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out h))
+                    half = new Vector3(w / 2, h / 2, 1f);
+                gmodel = MakeModel(modelName, -half, half, skeletonName3 != null);
                 models.Add(key, gmodel);
             }
             return gmodel;

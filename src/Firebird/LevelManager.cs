@@ -450,7 +450,7 @@ namespace Firebird
             Game1.graphics.RemoveAllLights();
             GameScreens.IngameScreen.headsUp.Clear();
             Game1.screenManager.RemoveScreen(Game1.screenManager.Peek());
-            GameScreens.LoadingScreen.Load(Game1.screenManager, true, null, new GameScreens.GameOverScreen(winner, CharacterManager.characters[winner].tag, characterManager.CharacterCount, results, gametype));
+            GameScreens.LoadingScreen.Load(Game1.screenManager, true, null, new GameScreens.GameOverScreen(winner, characterManager.GetCharacterTag(winner), characterManager.CharacterCount, results, gametype));
         }
 
         // A second for each displayed '3' '2' '1' or 'GO!'

@@ -20,7 +20,7 @@ namespace Talmevik
         private static float musicvolume;
 
         public static float MusicVolume {
-            get { return (muted) ? 0 : musicvolume; }
+            get { return musicvolume; }
             set {
                 musicvolume = value;
                 MediaPlayer.Volume = value;
@@ -29,7 +29,7 @@ namespace Talmevik
 
         private static float soundvolume;
         public static float SoundVolume {
-            get { return (muted) ? 0 : soundvolume; }
+            get { return soundvolume; }
             set {
                 soundvolume = value;
             }

@@ -1,0 +1,156 @@
+using System;
+using System.Linq;
+using Firebird;
+using Firebird.GameScreens;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Talmevik;
+using Xunit;
+
+// Local match setup as player one runs it from the keyboard: character select, match options, level select.
+public class SetupTests : IDisposable
+{
+    private readonly Game1 game;
+    private readonly CharacterSelect select;
+    private readonly InputState input = new InputState();
+
+    public SetupTests()
+    {
+        game = new Game1();
+        game.RunOneFrame();
+        CharacterSelect.players.Clear();
+        LocalMatchConfig.matchOptions = new MatchOptions();
+        select = new CharacterSelect();
+        Game1.screenManager.AddScreen(select, PlayerIndex.One);
+    }
+
+    public void Dispose()
+    {
+        Guide.IsTrialMode = true;
+        CharacterSelect.players.Clear();
+        LocalMatchConfig.matchOptions = new MatchOptions();
+        game.Dispose();
+    }
+
+    private static PlayerSelection Slot(int i) { return CharacterSelect.players[i]; }
+
+    private static GameScreen Top { get { return Game1.screenManager.Peek(); } }
+
+    // Each key is one press seen by the screen on top; character select then runs its own Update
+    // when it was that screen.
+    private void Press(params Keys[] keys)
+    {
+        foreach (Keys key in keys)
+        {
+            GameScreen top = Top;
+            input.LastKeyboardStates[0] = new KeyboardState();
+            input.CurrentKeyboardStates[0] = new KeyboardState(key);
+            top.HandleInput(input);
+            if (top == select)
+                select.Update(new GameTime(), false, false);
+        }
+    }
+
+    // Player one joins and takes Nox, then adds a computer player in the slot to the right.
+    private void JoinAndAddComputer()
+    {
+        Press(Keys.Enter, Keys.Enter, Keys.Right, Keys.Enter);
+    }
+
+    [Fact]
+    public void PlayerOneSetsUpAMatch_AndTheChosenLevelLoadsWithTheChosenFightersAndOptions()
+    {
+        JoinAndAddComputer();
+        Press(Keys.Right, Keys.Enter, Keys.Right, Keys.Enter);
+        Assert.Equal(new[] { "Nox", "Caleo" }, CharacterSelect.players.Take(2).Select(p => p.SelectedCharacterName));
+        Assert.Equal(3, Slot(1).AIdifficulty);
+
+        Press(Keys.Tab);
+        Assert.IsType<LocalMatchConfig>(Top);
+        Press(Keys.Enter, Keys.Down, Keys.Right, Keys.Down, Keys.Enter, Keys.Escape);
+        Assert.IsType<CharacterSelect>(Top);
+
+        Press(Keys.Enter);
+        Assert.IsType<LevelSelect>(Top);
+        Press(Keys.Right, Keys.Enter);
+        Assert.Equal(1, select.MapNum);
+
+        select.Update(new GameTime(), false, false);
+        Assert.Contains(Game1.screenManager.GetScreens(), s => s is LoadingScreen);
+        for (int i = 0; i < 600 && !(Top is IngameScreen); i++)
+            game.RunOneFrame();
+        Assert.IsType<IngameScreen>(Top);
+
+        Assert.Equal(4, LocalMatchConfig.matchOptions.GameTypeModifier);
+        Assert.Equal(GameType.Deathmatch, LocalMatchConfig.matchOptions.Mode);
+        Assert.Collection(CharacterManager.characters,
+            c => { Assert.IsType<Nox>(c); Assert.IsType<GamePadControl>(c.ControlMethod); Assert.Equal(4, c.maxHealth); },
+            c => { Assert.IsType<Caleo>(c); Assert.IsType<CaleoControl>(c.ControlMethod); Assert.Equal(4, c.maxHealth); });
+    }
+
+    [Fact]
+    public void StartIsRefused_UntilEveryActiveSlotIsReady_TwoAreActive_AndOneIsHuman()
+    {
+        Press(Keys.Enter, Keys.Enter);
+        Assert.True(Slot(0).isReady);
+        Press(Keys.Enter);
+        Assert.IsType<CharacterSelect>(Top);
+        Assert.False(Slot(0).isReady);
+
+        Press(Keys.Enter, Keys.Right, Keys.Enter);
+        Press(Keys.Enter);
+        Assert.IsType<CharacterSelect>(Top);
+
+        // Space selects without starting: a second computer player, then player one leaves.
+        Press(Keys.Space, Keys.Down, Keys.Space, Keys.Space, Keys.Space, Keys.Escape);
+        Assert.True(Slot(1).isActive && Slot(3).isActive && !Slot(0).isActive);
+        Press(Keys.Enter);
+        Assert.IsType<CharacterSelect>(Top);
+        Assert.True(Slot(0).isActive);
+    }
+
+    [Fact]
+    public void InTrial_LockedCharactersAndLevelsAreRefused_AndAcceptedOnceUnlocked()
+    {
+        Press(Keys.Enter, Keys.Right, Keys.Right, Keys.Enter);
+        Assert.Equal("Vitreus", Slot(0).SelectedCharacterName);
+        Assert.False(Slot(0).isReady);
+
+        Press(Keys.Left, Keys.Left, Keys.Enter, Keys.Right, Keys.Enter, Keys.Left, Keys.Left, Keys.Enter);
+        Assert.Equal("Tera", Slot(1).SelectedCharacterName);
+        Assert.False(Slot(0).isReady);
+        Press(Keys.Left, Keys.Left, Keys.Enter, Keys.Enter);
+
+        Press(Keys.Enter);
+        LevelSelect levels = Assert.IsType<LevelSelect>(Top);
+        Press(Keys.Down, Keys.Enter, Keys.Right, Keys.Enter);
+        Assert.Same(levels, Top);
+        Assert.Equal(-1, select.MapNum);
+
+        Guide.IsTrialMode = false;
+        Press(Keys.Enter);
+        Assert.Equal(4, select.MapNum);
+    }
+
+    [Fact]
+    public void ComputerSlot_CancelFreesIt_DifficultyStaysOneToThree_AndTheTeamKeyTogglesMatchOptions()
+    {
+        JoinAndAddComputer();
+        Press(Keys.Escape);
+        Assert.False(Slot(1).isActive || Slot(1).isAI);
+        Assert.True(Slot(0).isReady);
+
+        Press(Keys.Enter, Keys.Enter, Keys.Right, Keys.Right, Keys.Right);
+        Assert.Equal(3, Slot(1).AIdifficulty);
+        Press(Keys.Left, Keys.Left, Keys.Left, Keys.Left, Keys.Enter);
+        Assert.Equal(1, Slot(1).AIdifficulty);
+        Assert.True(Slot(1).isActive && Slot(1).isAI && Slot(0).isReady);
+
+        Press(Keys.LeftShift);
+        Assert.IsType<LocalMatchConfig>(Top);
+        Press(Keys.Left, Keys.Left, Keys.Left, Keys.Tab);
+        Assert.IsType<CharacterSelect>(Top);
+        Assert.Equal(1, LocalMatchConfig.matchOptions.GameTypeModifier);
+    }
+}
