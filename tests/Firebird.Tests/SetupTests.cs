@@ -3,6 +3,7 @@ using System.Linq;
 using Firebird;
 using Firebird.GameScreens;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Talmevik;
@@ -18,6 +19,8 @@ public class SetupTests : IDisposable
     public SetupTests()
     {
         game = new Game1();
+        // A Game1 disposed earlier in this process shut the sound system down; a new sound starts it again.
+        new SoundEffect(new byte[4], 44100, AudioChannels.Mono).Dispose();
         game.RunOneFrame();
         CharacterSelect.players.Clear();
         LocalMatchConfig.matchOptions = new MatchOptions();
@@ -102,8 +105,9 @@ public class SetupTests : IDisposable
         Press(Keys.Enter);
         Assert.IsType<CharacterSelect>(Top);
 
-        // Space selects without starting: a second computer player, then player one leaves.
-        Press(Keys.Space, Keys.Down, Keys.Space, Keys.Space, Keys.Space, Keys.Escape);
+        // Space selects without starting: a second computer player, then player one reopens the
+        // choice of fighter and leaves, so two ready computers are the only active slots.
+        Press(Keys.Space, Keys.Down, Keys.Space, Keys.Space, Keys.Space, Keys.Up, Keys.Left, Keys.Space, Keys.Back);
         Assert.True(Slot(1).isActive && Slot(3).isActive && !Slot(0).isActive);
         Press(Keys.Enter);
         Assert.IsType<CharacterSelect>(Top);
