@@ -119,6 +119,17 @@ namespace Firebird
 
                     this.AddCharacter(player.SelectedCharacterName, controller, player.teamNum, player.PlayerIndex, options.HitsToKill);
                 }
+
+                if (NetworkManager.IsLocalPlayerHost)
+                {
+                    NetworkedPlayerInGame localPlayer = NetworkManager.LocalGamer.Tag as NetworkedPlayerInGame;
+                    foreach (AbstractCharacter character in CharacterManager.characters)
+                    {
+                        localPlayer.spawnPackets.Push(new SpawnInfoPacket(character.playerIndex, character.collider.Position));
+                    }
+                    PacketProcessor.WritePacket(PacketHeader.SpawnInfo, NetworkManager.PacketWriter, localPlayer);
+                    NetworkManager.LocalGamer.SendData(NetworkManager.PacketWriter, SendDataOptions.Reliable);
+                }
             }
 
             platformManager.ResetSpawnSequence();
@@ -396,7 +407,7 @@ namespace Firebird
 
                                 if (roundsToWin == currentRound)
                                 {
-                                    EndGame();
+                                    roundState = RoundState.GameOver;
                                 }
                                 else
                                 {
@@ -539,6 +550,7 @@ namespace Firebird
 
                             if (roundState == RoundState.Reset)
                             {
+                                platformManager.ResetSpawnSequence();
                                 foreach (AbstractCharacter character in CharacterManager.characters)
                                 {
                                     Vector2 spawnPoint = platformManager.GetRandomSpawn();
@@ -565,6 +577,10 @@ namespace Firebird
                         {
                             roundState = host.roundState;
                         }
+                        if (prevRoundState == RoundState.Ended && roundState == RoundState.Countdown)
+                        {
+                            roundState = RoundState.Reset;
+                        }
 
                         switch (roundState)
                         {
@@ -577,7 +593,7 @@ namespace Firebird
 
                         if (prevRoundState != roundState)
                         {
-                            if (roundState == RoundState.Reset)
+                            if (roundState == RoundState.Reset && prevRoundState == RoundState.Ended)
                             {
                                 UpdateRoundState();
                             }

@@ -252,6 +252,7 @@ namespace Firebird {
             }
 
             if (screenRemoved) {
+                IngameScreen.headsUp.Clear();
                 Game1.screenManager.AddScreen(new DialogScreen("Network connection lost"), null);
             }
 

@@ -186,6 +186,57 @@ public class NetworkTests
         }
     }
 
+    // The host picks every spawn point and sends them, so both machines start the fighters at the same places.
+    [Fact]
+    public void HostMatch_SendsItsSpawnPointsToTheJoiner()
+    {
+        using (Game1 game = new Game1())
+        {
+            game.RunOneFrame();
+            Guide.ShowSignIn(1, false);
+            NetworkSessionProperties properties = new NetworkSessionProperties();
+            properties[0] = 0;
+            properties[1] = 2;
+            properties[2] = 0;
+            Assert.True(NetworkManager.CreateNetworkSession(properties));
+            NetworkSession host = NetworkManager.NetworkSession;
+            // A password keeps the pumping thread from making the joiner's cursor; it is made here instead.
+            NetworkManager.Password = "secret";
+            try
+            {
+                host.Update();
+                using (NetworkSession joiner = JoinOnlySession(host))
+                {
+                    Pump(() => host.AllGamers.Count == 2, host, joiner);
+                    host.AllGamers[1].Tag = new PlayerSelection(PlayerIndex.Two, true);
+                    List<PlayerSelection> players = new List<PlayerSelection>();
+                    foreach (NetworkGamer gamer in host.AllGamers)
+                        players.Add((PlayerSelection)gamer.Tag);
+                    host.StartGame();
+                    new LevelManager(null, players, new MatchOptions(2, 1, false, GameType.Deathmatch));
+
+                    Pump(() => joiner.LocalGamers[0].IsDataAvailable, host, joiner);
+                    PacketReader reader = new PacketReader();
+                    NetworkGamer sender;
+                    joiner.LocalGamers[0].ReceiveData(reader, out sender);
+                    Assert.Equal((byte)PacketHeader.SpawnInfo, reader.ReadByte());
+                    for (int i = 0; i < 2; i++)
+                    {
+                        AbstractCharacter fighter = CharacterManager.getPlayer((PlayerIndex)reader.ReadInt16());
+                        Assert.Equal(fighter.collider.Position, reader.ReadVector2());
+                    }
+                    Assert.NotEqual(CharacterManager.characters[0].collider.Position, CharacterManager.characters[1].collider.Position);
+                }
+            }
+            finally
+            {
+                NetworkManager.Password = null;
+                NetworkManager.EndNetworkSession();
+                CharacterSelect.players.Clear();
+            }
+        }
+    }
+
     // The joiner sends its typed text as OnlineMainScreen does and waits for the host's verdict,
     // while the host's game runs frames with CharacterSelect on top.
     private static bool Answer(Game1 game, NetworkSession host, NetworkSession joiner, string password)
