@@ -3,7 +3,7 @@
  * background search, and its results replace the lobby boxes, click rectangles and session
  * collection together. Later passes route cursor clicks to join, quick-join or create. Joining a
  * locked session opens the keyboard guide without blocking; Update polls it, joins, sends the
- * typed password to the host, then waits for the host's RequestPassword reply before loading
+ * typed password to the host, then waits for the host's PasswordAcceptance reply before loading
  * character select. Creating is two steps: the config screen's result arrives through
  * sessionProperties and Password, which the next Update turns into a session and then clears.
  */
@@ -352,7 +352,7 @@ namespace Firebird.GameScreens
             }
 
             // Every frame while a password is pending, reads all incoming packets looking for the
-            // host's RequestPassword reply.
+            // host's PasswordAcceptance reply.
             if (!string.IsNullOrEmpty(sentPassword))
             {
                 bool gotPacket = false;
