@@ -91,15 +91,19 @@ namespace Talmevik
 
         public static int StartProfile(Color color, string name, ProfileType type)
         {
-            return -1;
+            return profile.StartProfile(color, name, type);
         }
 
         public static void EndProfile(int id)
         {
+            profile.EndProfile(id);
         }
 
         public static void EventHit(Color color)
         {
+            foreach (FpsSampleGraph sample in samples)
+                sample.EventHit(color);
+            profile.EventHit(color);
         }
 
         public static void Draw()
