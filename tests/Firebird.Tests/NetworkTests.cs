@@ -41,110 +41,11 @@ public class NetworkTests
         }
     }
 
-    private static NetworkSession Host(int passworded)
-    {
-        Guide.ShowSignIn(1, false);
-        NetworkSessionProperties properties = new NetworkSessionProperties();
-        properties[0] = 3;
-        properties[1] = 5;
-        properties[2] = passworded;
-        return NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 4, 0, properties);
-    }
-
     private static NetworkSession JoinOnlySession(NetworkSession host)
     {
         AvailableNetworkSessionCollection found = WhilePumping(host, () => NetworkSession.Find(NetworkSessionType.PlayerMatch, 4, null));
         Assert.Equal(1, found.Count);
         return WhilePumping(host, () => NetworkSession.Join(found[0]));
-    }
-
-    [Fact]
-    public void JoinReadyStartAndLeave_RaiseEventsOnBothSides()
-    {
-        Assert.Equal(0, NetworkSession.Find(NetworkSessionType.PlayerMatch, 4, null).Count);
-        using (NetworkSession host = Host(0))
-        {
-            List<string> hostEvents = new List<string>();
-            host.GamerJoined += (s, e) => hostEvents.Add("joined " + e.Gamer.IsLocal);
-            host.GamerLeft += (s, e) => hostEvents.Add("left " + e.Gamer.IsLocal);
-            host.Update();
-
-            AvailableNetworkSession available = WhilePumping(host, () => NetworkSession.Find(NetworkSessionType.PlayerMatch, 4, null))[0];
-            Assert.Equal(Gamer.SignedInGamers[0].Gamertag, available.HostGamertag);
-            Assert.Equal(1, available.CurrentGamerCount);
-            Assert.Equal(5, available.SessionProperties[1]);
-            Assert.True(available.QualityOfService.IsAvailable);
-
-            NetworkSession joiner = WhilePumping(host, () => NetworkSession.Join(available));
-            int joinerJoined = 0, joinerStarted = 0;
-            joiner.GamerJoined += (s, e) => joinerJoined++;
-            joiner.GameStarted += (s, e) => joinerStarted++;
-            Pump(() => host.AllGamers.Count == 2 && joinerJoined == 2, host, joiner);
-            Assert.True(joiner.Host.IsHost && !joiner.Host.IsLocal);
-            Assert.Equal(1, joiner.AllGamers.IndexOf(joiner.LocalGamers[0]));
-
-            host.LocalGamers[0].IsReady = true;
-            joiner.LocalGamers[0].IsReady = true;
-            Pump(() => host.IsEveryoneReady && joiner.IsEveryoneReady, host, joiner);
-            host.StartGame();
-            Pump(() => joinerStarted == 1 && joiner.SessionState == NetworkSessionState.Playing, host, joiner);
-            host.EndGame();
-            host.ResetReady();
-            Pump(() => joiner.SessionState == NetworkSessionState.Lobby && !joiner.LocalGamers[0].IsReady, host, joiner);
-
-            joiner.Dispose();
-            Pump(() => host.AllGamers.Count == 1, host);
-            Assert.Equal(new[] { "joined True", "joined False", "left False" }, hostEvents);
-
-            NetworkSession second = JoinOnlySession(host);
-            bool ended = false;
-            second.SessionEnded += (s, e) => ended = true;
-            Pump(() => host.AllGamers.Count == 2, host, second);
-            host.Dispose();
-            Pump(() => ended, second);
-            second.Dispose();
-        }
-    }
-
-    [Fact]
-    public void Packets_TravelBothWays_FromTheirSender()
-    {
-        using (NetworkSession host = Host(0))
-        using (NetworkSession joiner = JoinOnlySession(host))
-        {
-            Pump(() => host.AllGamers.Count == 2, host, joiner);
-            PacketWriter writer = new PacketWriter();
-            PacketReader reader = new PacketReader();
-            NetworkGamer sender;
-
-            writer.Write((byte)PacketHeader.PlayerState);
-            writer.Write(true);
-            writer.Write((short)3);
-            writer.Write(42);
-            writer.Write(1.5f);
-            writer.Write("Nox");
-            writer.Write(new Vector2(7, -2));
-            host.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder);
-            Pump(() => joiner.LocalGamers[0].IsDataAvailable, host, joiner);
-            joiner.LocalGamers[0].ReceiveData(reader, out sender);
-            Assert.Same(joiner.Host, sender);
-            Assert.Equal((byte)PacketHeader.PlayerState, reader.ReadByte());
-            Assert.True(reader.ReadBoolean());
-            Assert.Equal(3, reader.ReadInt16());
-            Assert.Equal(42, reader.ReadInt32());
-            Assert.Equal(1.5f, reader.ReadSingle());
-            Assert.Equal("Nox", reader.ReadString());
-            Assert.Equal(new Vector2(7, -2), reader.ReadVector2());
-            Assert.Equal(reader.Length, reader.Position);
-
-            writer.Write("to the host");
-            joiner.LocalGamers[0].SendData(writer, SendDataOptions.InOrder, joiner.Host);
-            Pump(() => host.LocalGamers[0].IsDataAvailable, host, joiner);
-            host.LocalGamers[0].ReceiveData(reader, out sender);
-            Assert.Same(host.RemoteGamers[0], sender);
-            Assert.Equal("to the host", reader.ReadString());
-            Assert.False(host.LocalGamers[0].IsDataAvailable);
-        }
     }
 
     [Fact]

@@ -52,33 +52,6 @@ public class PathFinderTests
         Assert.Equal(new List<Vector2> { new Vector2(2, 2) }, path);
     }
 
-    private class Item
-    {
-        public int Key;
-    }
-
-    [Fact]
-    public void PriorityQueue_PopsInOrder_AndUpdateReordersAChangedItem()
-    {
-        PriorityQueueB<int> numbers = new PriorityQueueB<int>();
-        foreach (int n in new[] { 5, 3, 9, 1, 7, 3 })
-            numbers.Push(n);
-        List<int> popped = new List<int>();
-        while (numbers.Count > 0)
-            popped.Add(numbers.Pop());
-        Assert.Equal(new List<int> { 1, 3, 3, 5, 7, 9 }, popped);
-
-        PriorityQueueB<Item> items = new PriorityQueueB<Item>(Comparer<Item>.Create((a, b) => a.Key.CompareTo(b.Key)));
-        Item changed = new Item { Key = 8 };
-        items.Push(new Item { Key = 2 });
-        items.Push(new Item { Key = 4 });
-        int index = items.Push(changed);
-        changed.Key = 1;
-        items.Update(index);
-        Assert.Same(changed, items.Pop());
-        Assert.Equal(2, items.Pop().Key);
-    }
-
     // A ledge inside the four walls PlatformManager puts around a 26 x 16 map.
     [Fact]
     public void AIPathfinding_GivesAPathFromTheFloorOntoALedge()

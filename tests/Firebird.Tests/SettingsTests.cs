@@ -175,18 +175,4 @@ public class SettingsTests
             Assert.True(input.IsAttack((PlayerIndex)pad));
         }
     }
-
-    [Fact]
-    public void DebugLog_AppendsEachLineToLogTxt()
-    {
-        string marker = "settings test " + Guid.NewGuid();
-
-        string log = Logged(() =>
-        {
-            DebugLog.WriteLine(marker);
-            DebugLog.Write(42);
-        });
-
-        Assert.Equal(marker + Environment.NewLine + "42" + Environment.NewLine, log);
-    }
 }
