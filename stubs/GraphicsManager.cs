@@ -1,4 +1,4 @@
-// Stand-in for the game's deferred 3D renderer (GraphicsManager, HiDefGraphicsManager): blank placeholder models drawn as flat-coloured boxes, lights and scene settings kept, no shading.
+// Stand-in for the game's deferred 3D renderer (GraphicsManager, HiDefGraphicsManager): blank placeholder models drawn as flat-coloured boxes, scene settings kept, no lights or shading.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -11,7 +11,7 @@ namespace Firebird
 {
     /// <summary>
     /// Sets up the back buffer, hands out placeholder models and draws them as plain boxes through
-    /// the camera it is given. Lights, fog and background settings are kept but not shaded.
+    /// the camera it is given. Fog and background settings are kept but not shaded; lights are not kept.
     /// </summary>
     public class GraphicsManager
     {
@@ -24,16 +24,12 @@ namespace Firebird
         class Placeholder
         {
             public Vector3 Min, Max;
-            public Color Color;
         }
 
         protected GraphicsDeviceManager deviceManager;
         protected ContentManager content;
 
         Dictionary<string, GModel> models = new Dictionary<string, GModel>();
-        List<Light> sceneLights = new List<Light>();
-        List<Light> dynamicLights = new List<Light>();
-        Dictionary<RenderTarget2D, Color[]> pieSources = new Dictionary<RenderTarget2D, Color[]>();
         Matrix[][] transformCache;
         Texture2D sky;
 
@@ -176,37 +172,31 @@ namespace Firebird
         }
 
         /// <summary>
-        /// Adds a light of the level.
+        /// Lights are not shaded, so none is kept.
         /// </summary>
         public void AddSceneLight(Light light)
         {
-            sceneLights.Add(light);
         }
 
         /// <summary>
-        /// Adds a light that moves (a projectile's).
+        /// Lights are not shaded, so none is kept.
         /// </summary>
         public void AddDynamicLight(Light light)
         {
-            dynamicLights.Add(light);
         }
 
         /// <summary>
-        /// Removes a light.
+        /// Lights are not shaded, so none is kept.
         /// </summary>
         public void RemoveLight(Light light)
         {
-            if (!dynamicLights.Remove(light))
-                sceneLights.Remove(light);
         }
 
         /// <summary>
-        /// Removes every light.
+        /// Lights are not shaded, so none is kept.
         /// </summary>
         public void RemoveAllLights()
         {
-            sceneLights.Clear();
-            dynamicLights.Clear();
         }
 
         /// <summary>
@@ -360,36 +350,18 @@ namespace Firebird
         }
 
         /// <summary>
-        /// Fills each cooldown target with its pie: the part of its first image swept clockwise
-        /// from the top by the proportion (0 to 1), the rest transparent.
+        /// Fills the bottom part of each cooldown target, of the proportion (0 to 1) of its height,
+        /// in white; the rest is transparent.
         /// </summary>
         public void RenderAugmentCooldowns(RenderTarget2D[] targets, float[] proportions)
         {
             for (int i = 0; i < targets.Length; i++)
             {
-                RenderTarget2D target = targets[i];
-                Color[] source;
-                if (!pieSources.TryGetValue(target, out source))
-                {
-                    source = new Color[target.Width * target.Height];
-                    target.GetData(source);
-                    pieSources.Add(target, source);
-                }
-                float sweep = MathHelper.Clamp(proportions[i], 0f, 1f) * MathHelper.TwoPi;
-                float cx = target.Width / 2f, cy = target.Height / 2f;
-                Color[] pie = new Color[source.Length];
-                for (int y = 0; y < target.Height; y++)
-                {
-                    for (int x = 0; x < target.Width; x++)
-                    {
-                        float angle = (float)Math.Atan2(x + 0.5f - cx, cy - y - 0.5f);
-                        if (angle < 0)
-                            angle += MathHelper.TwoPi;
-                        int p = y * target.Width + x;
-                        pie[p] = angle <= sweep ? source[p] : Color.Transparent;
-                    }
-                }
-                target.SetData(pie);
+                Color[] fill = new Color[targets[i].Width * targets[i].Height];
+                int rows = (int)(MathHelper.Clamp(proportions[i], 0f, 1f) * targets[i].Height);
+                for (int p = fill.Length - rows * targets[i].Width; p < fill.Length; p++)
+                    fill[p] = Color.White;
+                targets[i].SetData(fill);
             }
         }
 
@@ -408,11 +380,6 @@ namespace Firebird
             Placeholder shape = new Placeholder();
             shape.Min = min;
             shape.Max = max;
-            int hash = 0;
-            foreach (char ch in name ?? "")
-                hash = hash * 31 + ch;
-            hash &= 0x7fffffff;
-            shape.Color = new Color(90 + hash % 140, 90 + (hash / 140) % 140, 90 + (hash / 19600) % 140);
 
             GModel gmodel = new GModel();
             gmodel.model = new Model(Device, new List<ModelBone> { bone }, new List<ModelMesh> { mesh });
@@ -421,15 +388,12 @@ namespace Firebird
             return gmodel;
         }
 
-        // One bone with a clip of ClipFrames frames in which it bobs a little.
+        // One bone with a clip of ClipFrames frames in which it stays still.
         static SkinningData MakeSkinningData()
         {
             List<Keyframe> keyframes = new List<Keyframe>();
             for (int i = 0; i < ClipFrames; i++)
-            {
-                float bob = 2f * (float)Math.Abs(Math.Sin(i * Math.PI / ClipFramesPerSecond));
-                keyframes.Add(new Keyframe(0, TimeSpan.FromSeconds(i / ClipFramesPerSecond), Matrix.CreateTranslation(0f, bob, 0f)));
-            }
+                keyframes.Add(new Keyframe(0, TimeSpan.FromSeconds(i / ClipFramesPerSecond), Matrix.Identity));
             Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
             clips.Add("Take 001", new AnimationClip(TimeSpan.FromSeconds(ClipFrames / ClipFramesPerSecond), keyframes));
             return new SkinningData(clips, new List<Matrix> { Matrix.Identity }, new List<Matrix> { Matrix.Identity }, new List<int> { -1 });
@@ -438,15 +402,12 @@ namespace Firebird
         void DrawBox(GModel gmodel, Matrix world)
         {
             Placeholder shape = (Placeholder)gmodel.model.Tag;
-            Color color = shape.Color;
-            if (gmodel.MaterialColors != null && gmodel.MaterialColors.Length > 0)
-                color = new Color(Vector3.Clamp(gmodel.MaterialColors[0] / 4f, Vector3.Zero, Vector3.One));
             VertexPositionColor[] corners = new VertexPositionColor[8];
             for (int i = 0; i < 8; i++)
             {
                 Vector3 corner = new Vector3((i & 1) == 0 ? shape.Min.X : shape.Max.X,
                     (i & 2) == 0 ? shape.Min.Y : shape.Max.Y, (i & 4) == 0 ? shape.Min.Z : shape.Max.Z);
-                corners[i] = new VertexPositionColor(corner, color);
+                corners[i] = new VertexPositionColor(corner, Color.LightGray);
             }
             short[] faces = { 0, 1, 3, 0, 3, 2, 4, 5, 7, 4, 7, 6, 0, 1, 5, 0, 5, 4,
                               2, 3, 7, 2, 7, 6, 0, 2, 6, 0, 6, 4, 1, 3, 7, 1, 7, 5 };

@@ -16,20 +16,18 @@ namespace Firebird
         private static readonly sbyte[,] directions = { { 1, 0 }, { -1, 0 }, { 0, 1 }, { 0, -1 }, { 1, 1 }, { 1, -1 }, { -1, 1 }, { -1, -1 } };
 
         private byte[,] grid;
-        private HeuristicFormula formula;
 
         /// <summary>
-        /// Reports each step of a search: nodes opened and closed, and the nodes of the path found.
+        /// Declared for IPathFinder; searches do not raise it.
         /// </summary>
-        public event PathFinderDebugHandler PathFinderDebug;
+        public event PathFinderDebugHandler PathFinderDebug { add { } remove { } }
 
         /// <summary>
         /// Creates a pathfinder over the grid, indexed [x, y].
         /// </summary>
-        public PathFinderFast(byte[,] grid, HeuristicFormula formula = HeuristicFormula.DiagonalShortCut)
+        public PathFinderFast(byte[,] grid)
         {
             this.grid = grid;
-            this.formula = formula;
         }
 
         /// <summary>
@@ -51,7 +49,6 @@ namespace Firebird
             nodes[start.X, start.Y] = node;
             state[start.X, start.Y] = (byte)PathFinderNodeType.Open;
             open.Push(node);
-            Debug(node, PathFinderNodeType.Start);
 
             while (open.Count > 0)
             {
@@ -59,7 +56,6 @@ namespace Firebird
                 if (state[node.X, node.Y] == (byte)PathFinderNodeType.Close)
                     continue;
                 state[node.X, node.Y] = (byte)PathFinderNodeType.Close;
-                Debug(node, PathFinderNodeType.Close);
 
                 if (node.X == end.X && node.Y == end.Y)
                     return BuildPath(nodes, end);
@@ -84,7 +80,6 @@ namespace Firebird
                     nodes[x, y] = next;
                     state[x, y] = (byte)PathFinderNodeType.Open;
                     open.Push(next);
-                    Debug(next, PathFinderNodeType.Open);
                 }
             }
             return null;
@@ -97,7 +92,6 @@ namespace Firebird
             while (true)
             {
                 path.Add((Vector2)node);
-                Debug(node, PathFinderNodeType.Path);
                 if (node.X == node.PX && node.Y == node.PY)
                     return path;
                 node = nodes[node.PX, node.PY];
@@ -114,25 +108,7 @@ namespace Firebird
         {
             int dx = Math.Abs(x - end.X);
             int dy = Math.Abs(y - end.Y);
-            switch (formula)
-            {
-                case HeuristicFormula.Manhattan:
-                    return StraightCost * (dx + dy);
-                case HeuristicFormula.MaxDXDY:
-                    return StraightCost * Math.Max(dx, dy);
-                case HeuristicFormula.Euclidean:
-                    return (int)(StraightCost * Math.Sqrt(dx * dx + dy * dy));
-                case HeuristicFormula.EuclideanNoSQR:
-                    return StraightCost * (dx * dx + dy * dy);
-                default:
-                    return DiagonalCost * Math.Min(dx, dy) + StraightCost * Math.Abs(dx - dy);
-            }
-        }
-
-        private void Debug(PathFinderNode node, PathFinderNodeType type)
-        {
-            if (PathFinderDebug != null)
-                PathFinderDebug(node.PX, node.PY, node.X, node.Y, type, node.F, node.G);
+            return DiagonalCost * Math.Min(dx, dy) + StraightCost * Math.Abs(dx - dy);
         }
     }
 }

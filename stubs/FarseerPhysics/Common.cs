@@ -42,14 +42,14 @@ namespace FarseerPhysics.Common
     }
 
     /// <summary>
-    /// A 2x2 matrix given row by row.
+    /// A 2x2 rotation matrix given row by row; only its first column is kept.
     /// </summary>
     public struct Mat22
     {
         /// <summary>
-        /// First and second columns.
+        /// First column.
         /// </summary>
-        public Vector2 Col1, Col2;
+        public Vector2 Col1;
 
         /// <summary>
         /// Creates the matrix [a11 a12; a21 a22].
@@ -57,7 +57,6 @@ namespace FarseerPhysics.Common
         public Mat22(float a11, float a12, float a21, float a22)
         {
             Col1 = new Vector2(a11, a21);
-            Col2 = new Vector2(a12, a22);
         }
     }
 

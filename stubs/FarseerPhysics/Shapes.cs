@@ -15,14 +15,11 @@ namespace FarseerPhysics.Collision.Shapes
     {
         internal AShape shape;
 
+        // Only polygons are asked for (a fighter's fixture); any other shape gives null.
         internal static Shape Wrap(AShape shape)
         {
-            if (shape is ACircleShape)
-                return new CircleShape((ACircleShape)shape);
             if (shape is APolygonShape)
                 return new PolygonShape((APolygonShape)shape);
-            if (shape is AEdgeShape)
-                return new EdgeShape((AEdgeShape)shape);
             return null;
         }
     }
@@ -38,11 +35,6 @@ namespace FarseerPhysics.Collision.Shapes
         public CircleShape(float radius, float density)
         {
             shape = new ACircleShape(radius, density);
-        }
-
-        internal CircleShape(ACircleShape shape)
-        {
-            this.shape = shape;
         }
 
         /// <summary>
@@ -66,11 +58,6 @@ namespace FarseerPhysics.Collision.Shapes
         public EdgeShape(Vector2 start, Vector2 end)
         {
             shape = new AEdgeShape(start, end);
-        }
-
-        internal EdgeShape(AEdgeShape shape)
-        {
-            this.shape = shape;
         }
     }
 

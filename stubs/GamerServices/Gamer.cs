@@ -1,7 +1,5 @@
 // Stand-in for Microsoft.Xna.Framework.GamerServices: Gamer, SignedInGamer and the signed-in list.
-using System.Collections;
 using System.Collections.Generic;
-using Microsoft.Xna.Framework;
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
@@ -36,16 +34,12 @@ namespace Microsoft.Xna.Framework.GamerServices
     /// </summary>
     public class SignedInGamer : Gamer
     {
-        /// <summary>
-        /// The controller the gamer signed in with.
-        /// </summary>
-        public PlayerIndex PlayerIndex { get; internal set; }
     }
 
     /// <summary>
     /// The gamers signed in on this machine.
     /// </summary>
-    public class SignedInGamerCollection : IEnumerable<SignedInGamer>
+    public class SignedInGamerCollection
     {
         internal readonly List<SignedInGamer> items = new List<SignedInGamer>();
 
@@ -63,19 +57,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         public SignedInGamer this[int index]
         {
             get { return items[index]; }
-        }
-
-        /// <summary>
-        /// Walks the signed-in gamers.
-        /// </summary>
-        public IEnumerator<SignedInGamer> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

@@ -36,19 +36,19 @@ namespace Microsoft.Xna.Framework.GamerServices
                 return;
             SignedInGamer gamer = new SignedInGamer();
             gamer.Gamertag = "Player" + Environment.ProcessId;
-            gamer.PlayerIndex = PlayerIndex.One;
             Gamer.SignedInGamers.items.Add(gamer);
         }
 
         /// <summary>
         /// Starts collecting the text typed into the game window, beginning from defaultText;
-        /// Enter finishes it and Escape cancels it (giving back defaultText).
+        /// Enter finishes it and Escape cancels it (giving back defaultText). The callback and state
+        /// are not used.
         /// </summary>
         public static IAsyncResult BeginShowKeyboardInput(PlayerIndex player, string title, string description, string defaultText, AsyncCallback callback, object state)
         {
             if (keyboard != null)
                 throw new InvalidOperationException("The guide is already visible.");
-            keyboard = new KeyboardResult(defaultText ?? "", callback, state);
+            keyboard = new KeyboardResult(defaultText ?? "");
             return keyboard;
         }
 
@@ -96,20 +96,17 @@ namespace Microsoft.Xna.Framework.GamerServices
         sealed class KeyboardResult : IAsyncResult
         {
             readonly ManualResetEvent done = new ManualResetEvent(false);
-            readonly AsyncCallback callback;
 
-            public KeyboardResult(string defaultText, AsyncCallback callback, object state)
+            public KeyboardResult(string defaultText)
             {
                 DefaultText = defaultText;
                 Typed = new StringBuilder(defaultText);
-                this.callback = callback;
-                AsyncState = state;
             }
 
             public string DefaultText { get; private set; }
             public StringBuilder Typed { get; private set; }
             public string Text { get; private set; }
-            public object AsyncState { get; private set; }
+            public object AsyncState { get { return null; } }
             public WaitHandle AsyncWaitHandle { get { return done; } }
             public bool CompletedSynchronously { get { return false; } }
             public bool IsCompleted { get; private set; }
@@ -119,8 +116,6 @@ namespace Microsoft.Xna.Framework.GamerServices
                 Text = text;
                 IsCompleted = true;
                 done.Set();
-                if (callback != null)
-                    callback(this);
             }
         }
     }

@@ -126,11 +126,11 @@ namespace Microsoft.Xna.Framework.Net
                     available.Address = HostAddress;
                     available.HostGamertag = reply.ReadString();
                     available.CurrentGamerCount = reply.ReadInt32();
-                    available.OpenPublicGamerSlots = reply.ReadInt32() - available.CurrentGamerCount;
+                    int maxGamers = reply.ReadInt32();
                     bool inLobby = reply.ReadByte() == (byte)NetworkSessionState.Lobby;
                     available.SessionProperties = ReadProperties(reply);
                     available.QualityOfService = new QualityOfService { IsAvailable = true, AverageRoundtripTime = roundtrip };
-                    if (inLobby && available.OpenPublicGamerSlots > 0)
+                    if (inLobby && maxGamers > available.CurrentGamerCount)
                         found.Add(available);
                 }
             }

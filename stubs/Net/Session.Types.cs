@@ -86,11 +86,6 @@ namespace Microsoft.Xna.Framework.Net
         public int CurrentGamerCount { get; internal set; }
 
         /// <summary>
-        /// Free places left.
-        /// </summary>
-        public int OpenPublicGamerSlots { get; internal set; }
-
-        /// <summary>
         /// The properties the host created the session with.
         /// </summary>
         public NetworkSessionProperties SessionProperties { get; internal set; }

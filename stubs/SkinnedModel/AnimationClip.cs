@@ -1,4 +1,4 @@
-// Stand-in for the SkinnedModel library's AnimationClip: a duration and keyframes sorted by time.
+// Stand-in for the SkinnedModel library's AnimationClip: keyframes sorted by time.
 using System;
 using System.Collections.Generic;
 
@@ -10,18 +10,12 @@ namespace SkinnedModel
     public class AnimationClip
     {
         /// <summary>
-        /// Makes a clip from its length and its keyframes (sorted by time).
+        /// Makes a clip from its length and its keyframes (sorted by time); the length is not kept.
         /// </summary>
         public AnimationClip(TimeSpan duration, List<Keyframe> keyframes)
         {
-            Duration = duration;
             Keyframes = keyframes;
         }
-
-        /// <summary>
-        /// Length of the clip.
-        /// </summary>
-        public TimeSpan Duration { get; private set; }
 
         /// <summary>
         /// Keyframes of all bones, sorted by time.

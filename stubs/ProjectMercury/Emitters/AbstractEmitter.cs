@@ -1,4 +1,4 @@
-// Stand-in for ProjectMercury.Emitters.AbstractEmitter: releases, ages, moves and fades particles.
+// Stand-in for ProjectMercury.Emitters.AbstractEmitter: releases, ages and moves particles.
 namespace ProjectMercury.Emitters
 {
     using Microsoft.Xna.Framework;
@@ -7,8 +7,7 @@ namespace ProjectMercury.Emitters
 
     /// <summary>
     /// An emitter: on each trigger it releases ReleaseQuantity particles that live Term seconds,
-    /// moving at ReleaseSpeed pixels a second and fading from the release colour, opacity and
-    /// scale (size in pixels) to the final ones.
+    /// moving at ReleaseSpeed pixels a second, in the release colour, opacity and scale (size in pixels).
     /// </summary>
     public abstract class AbstractEmitter
     {
@@ -18,7 +17,6 @@ namespace ProjectMercury.Emitters
         internal Vector2[] Velocities;
         internal float[] Ages;
         internal float[] Sizes;
-        internal float[] Rotations;
         internal int ActiveCount;
 
         /// <summary>
@@ -57,31 +55,6 @@ namespace ProjectMercury.Emitters
         public float ReleaseOpacity { get; set; } = 1f;
 
         /// <summary>
-        /// Colour a particle reaches at the end of its life.
-        /// </summary>
-        public Vector3 FinalColour { get; set; } = Vector3.One;
-
-        /// <summary>
-        /// Opacity a particle reaches at the end of its life.
-        /// </summary>
-        public float FinalOpacity { get; set; }
-
-        /// <summary>
-        /// Factor of its release size that a particle reaches at the end of its life.
-        /// </summary>
-        public float FinalScale { get; set; } = 1f;
-
-        /// <summary>
-        /// Acceleration on every particle in pixels a second squared.
-        /// </summary>
-        public Vector2 Force { get; set; }
-
-        /// <summary>
-        /// Whether particles are drawn with additive blending.
-        /// </summary>
-        public bool Additive { get; set; }
-
-        /// <summary>
         /// Asset name of the particle texture, under the game's particle texture folder.
         /// </summary>
         public string ParticleTextureAssetPath { get; set; }
@@ -107,7 +80,6 @@ namespace ProjectMercury.Emitters
             Velocities = new Vector2[Budget];
             Ages = new float[Budget];
             Sizes = new float[Budget];
-            Rotations = new float[Budget];
             ActiveCount = 0;
             Initialised = true;
         }
@@ -126,7 +98,6 @@ namespace ProjectMercury.Emitters
                 Velocities[ActiveCount] = direction * ReleaseSpeed.Sample(Random);
                 Ages[ActiveCount] = 0f;
                 Sizes[ActiveCount] = ReleaseScale.Sample(Random);
-                Rotations[ActiveCount] = (float)(Random.NextDouble() * MathHelper.TwoPi);
                 ActiveCount++;
             }
         }
@@ -147,10 +118,8 @@ namespace ProjectMercury.Emitters
                     Velocities[i] = Velocities[ActiveCount];
                     Ages[i] = Ages[ActiveCount];
                     Sizes[i] = Sizes[ActiveCount];
-                    Rotations[i] = Rotations[ActiveCount];
                     continue;
                 }
-                Velocities[i] += Force * deltaSeconds;
                 Positions[i] += Velocities[i] * deltaSeconds;
                 i++;
             }
@@ -166,7 +135,6 @@ namespace ProjectMercury.Emitters
             copy.Velocities = null;
             copy.Ages = null;
             copy.Sizes = null;
-            copy.Rotations = null;
             copy.ActiveCount = 0;
             copy.Initialised = false;
             return copy;

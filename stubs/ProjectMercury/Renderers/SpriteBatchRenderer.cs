@@ -45,16 +45,12 @@ namespace ProjectMercury.Renderers
                 }
                 Texture2D texture = emitter.ParticleTexture;
                 Vector2 origin = new Vector2(texture.Width / 2f, texture.Height / 2f);
-                spriteBatch.Begin(SpriteSortMode.Deferred, emitter.Additive ? BlendState.Additive : BlendState.AlphaBlend,
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend,
                                   null, null, null, null, transform);
                 for (int i = 0; i < emitter.ActiveCount; i++)
                 {
-                    float life = emitter.Ages[i] / emitter.Term;
-                    Vector3 colour = Vector3.Lerp(emitter.ReleaseColour, emitter.FinalColour, life);
-                    float opacity = MathHelper.Lerp(emitter.ReleaseOpacity, emitter.FinalOpacity, life);
-                    float size = emitter.Sizes[i] * MathHelper.Lerp(1f, emitter.FinalScale, life);
-                    spriteBatch.Draw(texture, emitter.Positions[i], null, new Color(colour) * opacity,
-                                     emitter.Rotations[i], origin, size / texture.Width, SpriteEffects.None, 0f);
+                    spriteBatch.Draw(texture, emitter.Positions[i], null, new Color(emitter.ReleaseColour) * emitter.ReleaseOpacity,
+                                     0f, origin, emitter.Sizes[i] / texture.Width, SpriteEffects.None, 0f);
                 }
                 spriteBatch.End();
             }
