@@ -439,12 +439,17 @@ namespace Firebird
             foreach (AbstractCharacter character in characters)
             {
                 // Remote state is matched to a fighter by the NetControl's PlayerIndex, and its
-                // dead, ready and position values overwrite the local copy with no blending.
+                // dead and ready values overwrite the local copy with no blending; a received
+                // position is put in once, and the fighter walks from there by its input.
                 if (character.ControlMethod is NetControl && player.playerIndex == (character.ControlMethod as NetControl).PlayerIndex)
                 {
                     character.isDead = player.IsDead;
                     character.isReadyForNextRound = player.IsReadyForNextRound;
-                    character.collider.Position = player.PlayerPos;
+                    if (player.IsPlayerPosNew)
+                    {
+                        character.collider.Position = player.PlayerPos;
+                        player.IsPlayerPosNew = false;
+                    }
                     break;
                 }
             }

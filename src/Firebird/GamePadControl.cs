@@ -28,7 +28,7 @@ namespace Firebird
 
         public override void TakeControllerInput(InputState input)
         {
-            // Aiming direction comes from the right stick, or the side movement while it is at rest
+            // Aiming direction comes from the right stick
             attackVector = input.GetStick(this.controllingPlayer, Stick.RIGHT);
 
             //movement
@@ -54,9 +54,9 @@ namespace Firebird
 
             moveVector = input.GetStick(this.controllingPlayer, Stick.LEFT);
             if (moveVector.X == 0)
+            {
                 moveVector.X = sideMovement;
-            if (attackVector == Vector2.Zero)
-                attackVector.X = sideMovement;
+            }
             if (input.IsJump(this.controllingPlayer))
             {
                 DoJump = true;

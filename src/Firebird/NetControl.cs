@@ -31,6 +31,7 @@ namespace Firebird
 
             DoMoveLeft = inputState.IsMoveLeft;
             DoMoveRight = inputState.IsMoveRight;
+            moveVector.X = inputState.IsMoveLeft ? -1 : inputState.IsMoveRight ? 1 : 0;
             DoJump = inputState.IsMoveDown; //Instead of Jump
             DoBlock = inputState.IsBlock;
             DoPause = inputState.IsPause;

@@ -202,7 +202,7 @@ namespace Firebird {
 
                 PlayerIndex? localPlayerIndex = null;
                 if (gamer.IsLocal) { // if its local, add them as a local data member
-                    localPlayerIndex = playerCursor.PlayerIndex;
+                    localPlayerIndex = ((LocalNetworkGamer)gamer).SignedInGamer.PlayerIndex;
                 }
                 gamer.Tag = new NetworkedPlayerInGame(playerCursor.PlayerIndex, localPlayerIndex);
             }

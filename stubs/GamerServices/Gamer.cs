@@ -34,6 +34,10 @@ namespace Microsoft.Xna.Framework.GamerServices
     /// </summary>
     public class SignedInGamer : Gamer
     {
+        /// <summary>
+        /// The controller the gamer signed in with.
+        /// </summary>
+        public PlayerIndex PlayerIndex { get; internal set; }
     }
 
     /// <summary>

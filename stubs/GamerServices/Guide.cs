@@ -36,6 +36,7 @@ namespace Microsoft.Xna.Framework.GamerServices
                 return;
             SignedInGamer gamer = new SignedInGamer();
             gamer.Gamertag = "Player" + Environment.ProcessId;
+            gamer.PlayerIndex = PlayerIndex.One;
             Gamer.SignedInGamers.items.Add(gamer);
         }
 

@@ -77,6 +77,14 @@ namespace Microsoft.Xna.Framework.Net
         }
 
         /// <summary>
+        /// The gamer signed in on this machine that plays as this network gamer.
+        /// </summary>
+        public SignedInGamer SignedInGamer
+        {
+            get { return Gamer.SignedInGamers[0]; }
+        }
+
+        /// <summary>
         /// True while received packets wait to be read.
         /// </summary>
         public bool IsDataAvailable

@@ -347,22 +347,21 @@ public class MatchTests
     }
 
     [Fact]
-    public void KeyboardPlayer_AimsTheWayHeLastMoved()
+    public void KeyboardAndRemotePlayers_WalkTheWayTheirKeysSay()
     {
         Start(GameType.Survival, 3, 3, "Caleo", "Nox");
         try
         {
-            AbstractCharacter player = Fighter(0);
+            AbstractCharacter player = Fighter(0), remote = Fighter(1);
             player.ControlMethod = new GamePadControl(PlayerIndex.One);
-            input.CurrentKeyboardStates[0] = new KeyboardState(Keys.Left, Keys.J);
-            Run(0.05, false);
-            AbstractProjectile moving = player.lastProjectiles[0];
-            Assert.True(moving.collider.Velocity.X < 0);
-
-            input.CurrentKeyboardStates[0] = new KeyboardState(Keys.J);
-            Run(0.3, false);
-            Assert.NotSame(moving, player.lastProjectiles[0]);
-            Assert.True(player.lastProjectiles[0].collider.Velocity.X < 0);
+            NetworkedPlayerInGame remoteTag = new NetworkedPlayerInGame(PlayerIndex.Two, null);
+            remote.ControlMethod = new NetControl(remoteTag);
+            float playerX = player.collider.Position.X, remoteX = remote.collider.Position.X;
+            input.CurrentKeyboardStates[0] = new KeyboardState(Keys.Left);
+            remoteTag.InputState.IsMoveRight = true;
+            Run(0.3);
+            Assert.True(player.collider.Position.X < playerX - 0.5f);
+            Assert.True(remote.collider.Position.X > remoteX + 0.5f);
         }
         finally { Finish(); }
     }

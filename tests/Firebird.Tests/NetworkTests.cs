@@ -6,7 +6,9 @@ using Firebird;
 using Firebird.GameScreens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
+using Talmevik;
 using Xunit;
 
 public class NetworkTests
@@ -80,62 +82,117 @@ public class NetworkTests
             }
             finally
             {
-                NetworkManager.Password = null;
-                NetworkManager.EndNetworkSession();
-                CharacterSelect.players.Clear();
+                EndSession();
             }
         }
     }
 
-    // The host picks every spawn point and sends them, so both machines start the fighters at the same places.
-    [Fact]
-    public void HostMatch_SendsItsSpawnPointsToTheJoiner()
+    // Hosts a two-round session on the first level through NetworkManager, joins it from a second
+    // session and runs the test with both. A password keeps the pumping thread from making the
+    // joiner's cursor; it is made here instead.
+    private static void HostAndJoin(Action<Game1, NetworkSession, NetworkSession> test)
     {
         using (Game1 game = new Game1())
         {
-            game.RunOneFrame();
-            Guide.ShowSignIn(1, false);
-            NetworkSessionProperties properties = new NetworkSessionProperties();
-            properties[0] = 0;
-            properties[1] = 2;
-            properties[2] = 0;
-            Assert.True(NetworkManager.CreateNetworkSession(properties));
-            NetworkSession host = NetworkManager.NetworkSession;
-            // A password keeps the pumping thread from making the joiner's cursor; it is made here instead.
-            NetworkManager.Password = "secret";
             try
             {
+                game.RunOneFrame();
+                Guide.ShowSignIn(1, false);
+                NetworkSessionProperties properties = new NetworkSessionProperties();
+                properties[0] = 0;
+                properties[1] = 2;
+                properties[2] = 0;
+                NetworkManager.Password = "secret";
+                Assert.True(NetworkManager.CreateNetworkSession(properties));
+                NetworkSession host = NetworkManager.NetworkSession;
                 host.Update();
                 using (NetworkSession joiner = JoinOnlySession(host))
                 {
                     Pump(() => host.AllGamers.Count == 2, host, joiner);
                     host.AllGamers[1].Tag = new PlayerSelection(PlayerIndex.Two, true);
-                    List<PlayerSelection> players = new List<PlayerSelection>();
-                    foreach (NetworkGamer gamer in host.AllGamers)
-                        players.Add((PlayerSelection)gamer.Tag);
-                    host.StartGame();
-                    new LevelManager(null, players, new MatchOptions(2, 1, false, GameType.Deathmatch));
-
-                    Pump(() => joiner.LocalGamers[0].IsDataAvailable, host, joiner);
-                    PacketReader reader = new PacketReader();
-                    NetworkGamer sender;
-                    joiner.LocalGamers[0].ReceiveData(reader, out sender);
-                    Assert.Equal((byte)PacketHeader.SpawnInfo, reader.ReadByte());
-                    for (int i = 0; i < 2; i++)
-                    {
-                        AbstractCharacter fighter = CharacterManager.getPlayer((PlayerIndex)reader.ReadInt16());
-                        Assert.Equal(fighter.collider.Position, reader.ReadVector2());
-                    }
-                    Assert.NotEqual(CharacterManager.characters[0].collider.Position, CharacterManager.characters[1].collider.Position);
+                    test(game, host, joiner);
                 }
             }
             finally
             {
-                NetworkManager.Password = null;
-                NetworkManager.EndNetworkSession();
-                CharacterSelect.players.Clear();
+                EndSession();
             }
         }
+    }
+
+    private static void EndSession()
+    {
+        NetworkManager.Password = null;
+        NetworkManager.EndNetworkSession();
+        CharacterSelect.players.Clear();
+    }
+
+    // The host picks every spawn point and sends them, so both machines start the fighters at the same places.
+    [Fact]
+    public void HostMatch_SendsItsSpawnPointsToTheJoiner_AndTheJoinerWalksByItsInput()
+    {
+        HostAndJoin((game, host, joiner) =>
+        {
+            List<PlayerSelection> players = new List<PlayerSelection>();
+            foreach (NetworkGamer gamer in host.AllGamers)
+                players.Add((PlayerSelection)gamer.Tag);
+            host.StartGame();
+            LevelManager level = new LevelManager(null, players, new MatchOptions(2, 1, false, GameType.Deathmatch));
+
+            Pump(() => joiner.LocalGamers[0].IsDataAvailable, host, joiner);
+            PacketReader reader = new PacketReader();
+            NetworkGamer sender;
+            joiner.LocalGamers[0].ReceiveData(reader, out sender);
+            Assert.Equal((byte)PacketHeader.SpawnInfo, reader.ReadByte());
+            for (int i = 0; i < 2; i++)
+            {
+                AbstractCharacter fighter = CharacterManager.getPlayer((PlayerIndex)reader.ReadInt16());
+                Assert.Equal(fighter.collider.Position, reader.ReadVector2());
+            }
+            Assert.NotEqual(CharacterManager.characters[0].collider.Position, CharacterManager.characters[1].collider.Position);
+
+            // Between the joiner's position reports its fighter walks by the input it sends.
+            AbstractCharacter remote = CharacterManager.getPlayer(PlayerIndex.Two);
+            ((NetworkedPlayerInGame)host.AllGamers[1].Tag).InputState.IsMoveRight = true;
+            float start = remote.collider.Position.X;
+            TimeSpan clock = TimeSpan.Zero, frame = TimeSpan.FromSeconds(1 / 60.0);
+            for (int i = 0; i < 20; i++)
+            {
+                clock += frame;
+                level.characterManager.Update(new GameTime(clock, frame));
+                level.physicsManager.Update(2 / 60f);
+                level.physicsManager.SerialResponses();
+            }
+            Assert.True(remote.collider.Position.X > start + 0.5f);
+        });
+    }
+
+    // At a networked game over each machine waits for its own player only, and leaving the screen
+    // ends the session's game: both sides are back in the lobby with their character select cursors.
+    [Fact]
+    public void NetworkedGameOver_WaitsForTheLocalPlayer_AndReturnsBothToCharacterSelect()
+    {
+        HostAndJoin((game, host, joiner) =>
+        {
+            Game1.screenManager.AddScreen(new CharacterSelect(), null);
+            IngameScreen.levelManager = null;
+            host.StartGame();
+            for (int i = 0; i < 400 && IngameScreen.levelManager == null; i++)
+                game.RunOneFrame();
+            IngameScreen.levelManager.EndGame();
+            for (int i = 0; i < 400 && !(Game1.screenManager.Peek() is GameOverScreen); i++)
+                game.RunOneFrame();
+
+            InputState input = new InputState();
+            input.CurrentKeyboardStates[0] = new KeyboardState(Keys.Enter);
+            Game1.screenManager.Peek().HandleInput(input);
+            for (int i = 0; i < 100 && Game1.screenManager.Peek() is GameOverScreen; i++)
+                game.RunOneFrame();
+
+            Assert.IsType<CharacterSelect>(Game1.screenManager.Peek());
+            Assert.All(host.AllGamers, g => Assert.IsType<PlayerSelection>(g.Tag));
+            Pump(() => joiner.SessionState == NetworkSessionState.Lobby, host, joiner);
+        });
     }
 
     // The joiner sends its typed text as OnlineMainScreen does and waits for the host's verdict,

@@ -133,7 +133,7 @@ namespace Firebird.GameScreens
             loserTags = new List<string>();
             foreach (AbstractCharacter c in CharacterManager.characters)
             {
-                playerInfoList.Add(new PlayerInfo(c.stats.roundsWon(), c.playerIndex, c.ControlMethod is AIControl, c.tag));
+                playerInfoList.Add(new PlayerInfo(c.stats.roundsWon(), c.playerIndex, c.ControlMethod is AIControl || c.ControlMethod is NetControl, c.tag));
                 if (c.playerIndex != this.winner) {
                     loserTags.Add(c.tag);
                 }
@@ -314,7 +314,7 @@ namespace Firebird.GameScreens
         {
             foreach (PlayerInfo player in playerInfoList)
             {
-                if (input.IsMenuSelect(player.playerNumber))
+                if (input.IsMenuSelect(NetworkManager.IsNetworkActive ? null : (PlayerIndex?)player.playerNumber))
                 {
                     player.isReady = true;
                 }
@@ -330,6 +330,10 @@ namespace Firebird.GameScreens
             }
             if (NumPlayersReadyToTransition == playerInfoList.Count)
             {
+                if (NetworkManager.IsNetworkActive && NetworkManager.IsInGame)
+                {
+                    NetworkManager.NetworkSession.EndGame();
+                }
                 ExitScreen();
             }
 

@@ -9,7 +9,7 @@ namespace Firebird.Networking
     {
         private const int IntervalCharacterSelect = 0;   // ms between packet sends
         private const int IntervalInput = 100;   // ms between packet sends
-        private const int IntervalPlayerState = 100;  // Rate at which we send game state information
+        private const int IntervalPlayerState = 1000;  // Rate at which we send game state information
         private const int IntervalProjectileState = 200; // ms between packet sends
 
         // Keep track of the current time
