@@ -438,17 +438,17 @@ namespace Firebird
             NetworkedPlayerInGame player = gamer.Tag as NetworkedPlayerInGame;
             foreach (AbstractCharacter character in characters)
             {
-                // Remote state is matched to a fighter by the NetControl's PlayerIndex, and its
-                // dead and ready values overwrite the local copy with no blending; a received
-                // position is put in once, and the fighter walks from there by its input.
+                // Remote state is matched to a fighter by the NetControl's PlayerIndex. A received
+                // dead, ready and position state is put in once, with no blending, so a local
+                // hit stands until the next report and the fighter walks from there by its input.
                 if (character.ControlMethod is NetControl && player.playerIndex == (character.ControlMethod as NetControl).PlayerIndex)
                 {
-                    character.isDead = player.IsDead;
-                    character.isReadyForNextRound = player.IsReadyForNextRound;
-                    if (player.IsPlayerPosNew)
+                    if (player.IsPlayerStateNew)
                     {
+                        character.isDead = player.IsDead;
+                        character.isReadyForNextRound = player.IsReadyForNextRound;
                         character.collider.Position = player.PlayerPos;
-                        player.IsPlayerPosNew = false;
+                        player.IsPlayerStateNew = false;
                     }
                     break;
                 }

@@ -385,25 +385,7 @@ namespace Firebird
                         {
                             if (roundBasedGame)
                             {
-                                int winningPlayerIndex = -1;
-                                int maxKills = -1;
-                                bool ties = false;
-
-                                for (int i = 0; i < CharacterManager.characters.Count; i++)
-                                {
-                                    if (CharacterManager.characters[i].stats.kills > maxKills)
-                                    {
-                                        winningPlayerIndex = i;
-                                        maxKills = CharacterManager.characters[i].stats.kills;
-                                        ties = false;
-                                    }
-                                    else if (CharacterManager.characters[i].stats.kills == maxKills)
-                                    {
-                                        ties = true;
-                                    }
-                                }
-
-                                winner = ties ? -1 : winningPlayerIndex;
+                                SetWinnerByKills();
 
                                 if (roundsToWin == currentRound)
                                 {
@@ -455,6 +437,30 @@ namespace Firebird
                 IsPaused = roundState != RoundState.Playing || Guide.IsVisible;
             }
         }
+        // The match winner is the fighter with the most kills, or -1 when the most are tied.
+        private void SetWinnerByKills()
+        {
+            int winningPlayerIndex = -1;
+            int maxKills = -1;
+            bool ties = false;
+
+            for (int i = 0; i < CharacterManager.characters.Count; i++)
+            {
+                if (CharacterManager.characters[i].stats.kills > maxKills)
+                {
+                    winningPlayerIndex = i;
+                    maxKills = CharacterManager.characters[i].stats.kills;
+                    ties = false;
+                }
+                else if (CharacterManager.characters[i].stats.kills == maxKills)
+                {
+                    ties = true;
+                }
+            }
+
+            winner = ties ? -1 : winningPlayerIndex;
+        }
+
         public void EndGame()
         {
             String[] results = characterManager.getResults();
@@ -599,6 +605,8 @@ namespace Firebird
                             }
                             else if (roundState == RoundState.GameOver)
                             {
+                                // The joiner skips the Ended case, so it takes the host's winner by kills here.
+                                SetWinnerByKills();
                                 UpdateRoundState();
                             }
                         }

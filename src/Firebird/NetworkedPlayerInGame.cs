@@ -10,7 +10,7 @@ namespace Firebird
         public bool IsDead;
         public bool IsReadyForNextRound;
         public Vector2 PlayerPos;
-        public bool IsPlayerPosNew;
+        public bool IsPlayerStateNew;
         public float attackAngle { get; private set; }
 
         public LevelManager.RoundState roundState;

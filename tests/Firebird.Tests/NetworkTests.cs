@@ -50,22 +50,28 @@ public class NetworkTests
         return WhilePumping(host, () => NetworkSession.Join(found[0]));
     }
 
+    // Signs in, hosts a session through NetworkManager and opens the networked character select.
+    private static NetworkSession HostCharacterSelect(Game1 game)
+    {
+        game.RunOneFrame();
+        Guide.ShowSignIn(1, false);
+        NetworkSessionProperties properties = new NetworkSessionProperties();
+        properties[2] = 1;
+        Assert.True(NetworkManager.CreateNetworkSession(properties));
+        Game1.screenManager.AddScreen(new CharacterSelect(), null);
+        NetworkManager.NetworkSession.Update();
+        return NetworkManager.NetworkSession;
+    }
+
     [Fact]
     public void HostCharacterSelect_AcceptsTheRightPasswordAndRefusesAWrongOne()
     {
         using (Game1 game = new Game1())
         {
-            game.RunOneFrame();
-            Guide.ShowSignIn(1, false);
-            NetworkSessionProperties properties = new NetworkSessionProperties();
-            properties[2] = 1;
-            Assert.True(NetworkManager.CreateNetworkSession(properties));
+            NetworkSession host = HostCharacterSelect(game);
             NetworkManager.Password = "secret";
-            NetworkSession host = NetworkManager.NetworkSession;
-            Game1.screenManager.AddScreen(new CharacterSelect(), null);
             try
             {
-                host.Update();
                 NetworkSession right = JoinOnlySession(host);
                 NetworkSession wrong = JoinOnlySession(host);
                 bool wrongEnded = false;
@@ -79,6 +85,31 @@ public class NetworkTests
                 Pump(() => wrongEnded && host.AllGamers.Count == 2, host, right, wrong);
                 right.Dispose();
                 wrong.Dispose();
+            }
+            finally
+            {
+                EndSession();
+            }
+        }
+    }
+
+    // A lone host who is not ready leaves the networked character select with Escape. The screen
+    // shares the screen manager's input, so its Update sees the press before its HandleInput does.
+    [Fact]
+    public void NetworkedCharacterSelect_EscapeLeavesWhileTheLocalPlayerIsNotReady()
+    {
+        using (Game1 game = new Game1())
+        {
+            HostCharacterSelect(game);
+            GameScreen select = Game1.screenManager.Peek();
+            try
+            {
+                InputState input = new InputState();
+                select.HandleInput(input);
+                input.CurrentKeyboardStates[0] = new KeyboardState(Keys.Escape);
+                select.Update(new GameTime(), false, false);
+                select.HandleInput(input);
+                Assert.Null(NetworkManager.NetworkSession);
             }
             finally
             {
@@ -127,17 +158,23 @@ public class NetworkTests
         CharacterSelect.players.Clear();
     }
 
+    // Starts the session's game and loads the host's match with every gamer's pick.
+    private static LevelManager StartHostMatch(NetworkSession host)
+    {
+        List<PlayerSelection> players = new List<PlayerSelection>();
+        foreach (NetworkGamer gamer in host.AllGamers)
+            players.Add((PlayerSelection)gamer.Tag);
+        host.StartGame();
+        return new LevelManager(null, players, new MatchOptions(2, 1, false, GameType.Deathmatch));
+    }
+
     // The host picks every spawn point and sends them, so both machines start the fighters at the same places.
     [Fact]
     public void HostMatch_SendsItsSpawnPointsToTheJoiner_AndTheJoinerWalksByItsInput()
     {
         HostAndJoin((game, host, joiner) =>
         {
-            List<PlayerSelection> players = new List<PlayerSelection>();
-            foreach (NetworkGamer gamer in host.AllGamers)
-                players.Add((PlayerSelection)gamer.Tag);
-            host.StartGame();
-            LevelManager level = new LevelManager(null, players, new MatchOptions(2, 1, false, GameType.Deathmatch));
+            LevelManager level = StartHostMatch(host);
 
             Pump(() => joiner.LocalGamers[0].IsDataAvailable, host, joiner);
             PacketReader reader = new PacketReader();
@@ -164,6 +201,22 @@ public class NetworkTests
                 level.physicsManager.SerialResponses();
             }
             Assert.True(remote.collider.Position.X > start + 0.5f);
+        });
+    }
+
+    // A remote fighter killed on this machine stays dead until its next state report, so the round
+    // is credited here at once rather than undone by the last report.
+    [Fact]
+    public void HostMatch_CreditsTheRoundWhenTheRemoteFighterFallsHere()
+    {
+        HostAndJoin((game, host, joiner) =>
+        {
+            LevelManager level = StartHostMatch(host);
+
+            CharacterManager.getPlayer(PlayerIndex.Two).isDead = true;
+            level.characterManager.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)));
+            Assert.Equal(1, CharacterManager.getPlayer(PlayerIndex.One).stats.roundsWon());
+            Assert.Equal(0, CharacterManager.getPlayer(PlayerIndex.Two).stats.roundsWon());
         });
     }
 

@@ -275,16 +275,16 @@ namespace Firebird.GameScreens
         {
             NetworkSession session = NetworkManager.NetworkSession;
 
+            // Readiness over the network is whatever the session reports, not the local count used
+            // offline, read before this frame's input as isLocalPlayerReady is.
+            IsReadyToStart = session.IsEveryoneReady;
+
             // Read inputs for the local gamers.
             foreach (LocalNetworkGamer gamer in session.LocalGamers)
             {
                 UpdateLocalGamer(gamer, gameTime);
                 ReadIncomingPackets(gamer);
             }
-
-            // Readiness over the network is whatever the session reports, not the local count used
-            // offline.
-            IsReadyToStart = session.IsEveryoneReady;
         }
 
         private void UpdateLocalGamer(LocalNetworkGamer gamer, GameTime gameTime)

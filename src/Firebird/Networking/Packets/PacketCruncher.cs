@@ -43,7 +43,7 @@ namespace Firebird.Networking.Packets
             networkPlayer.IsDead = packetReader.ReadBoolean();
             networkPlayer.IsReadyForNextRound = packetReader.ReadBoolean();
             networkPlayer.PlayerPos = packetReader.ReadVector2();
-            networkPlayer.IsPlayerPosNew = true;
+            networkPlayer.IsPlayerStateNew = true;
         }
 
         public static void ProjectileState(PacketReader packetReader, NetworkedPlayerInGame networkPlayer)
