@@ -388,6 +388,7 @@ namespace Firebird
             // ready and position values are copied into the gamer's tag, which is what gets
             // serialised.
             NetworkedPlayerInGame player = gamer.Tag as NetworkedPlayerInGame;
+            bool wasDead = player.IsDead;
             foreach (AbstractCharacter character in characters)
             {
                 if (character.ControlMethod is GamePadControl)
@@ -400,8 +401,9 @@ namespace Firebird
             }
 
             // The packet timer rate-limits sending; between sends the tag is still kept current
-            // every frame.
-            if (NetworkManager.PacketTimer.IsTimeToSendPacket(PacketHeader.PlayerState))
+            // every frame. A change in the dead state goes out at once, ahead of the host's round
+            // state in the same frame.
+            if (player.IsDead != wasDead || NetworkManager.PacketTimer.IsTimeToSendPacket(PacketHeader.PlayerState))
             {
                 Networking.PacketProcessor.WritePacket(PacketHeader.PlayerState, writer, player);
                 gamer.SendData(writer, SendDataOptions.None);
@@ -438,15 +440,16 @@ namespace Firebird
             NetworkedPlayerInGame player = gamer.Tag as NetworkedPlayerInGame;
             foreach (AbstractCharacter character in characters)
             {
-                // Remote state is matched to a fighter by the NetControl's PlayerIndex. A received
-                // dead, ready and position state is put in once, with no blending, so a local
-                // hit stands until the next report and the fighter walks from there by its input.
+                // Remote state is matched to a fighter by the NetControl's PlayerIndex. Its dead and
+                // ready values overwrite the local copy, so its own machine decides its death; a
+                // received position is put in once, with no blending, and the fighter walks from
+                // there by its input.
                 if (character.ControlMethod is NetControl && player.playerIndex == (character.ControlMethod as NetControl).PlayerIndex)
                 {
+                    character.isDead = player.IsDead;
+                    character.isReadyForNextRound = player.IsReadyForNextRound;
                     if (player.IsPlayerStateNew)
                     {
-                        character.isDead = player.IsDead;
-                        character.isReadyForNextRound = player.IsReadyForNextRound;
                         character.collider.Position = player.PlayerPos;
                         player.IsPlayerStateNew = false;
                     }

@@ -204,19 +204,37 @@ public class NetworkTests
         });
     }
 
-    // A remote fighter killed on this machine stays dead until its next state report, so the round
-    // is credited here at once rather than undone by the last report.
+    // Each fighter's own machine decides its death: a hit seen here on the remote fighter is undone
+    // by its last report, while the local fighter's death is reported at once, ahead of the round
+    // state the host sends in the same frame, so the joiner credits the same round.
     [Fact]
-    public void HostMatch_CreditsTheRoundWhenTheRemoteFighterFallsHere()
+    public void HostMatch_RoundsFollowTheDeathThatEachFightersOwnMachineReports()
     {
         HostAndJoin((game, host, joiner) =>
         {
             LevelManager level = StartHostMatch(host);
+            GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0));
 
             CharacterManager.getPlayer(PlayerIndex.Two).isDead = true;
-            level.characterManager.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)));
-            Assert.Equal(1, CharacterManager.getPlayer(PlayerIndex.One).stats.roundsWon());
-            Assert.Equal(0, CharacterManager.getPlayer(PlayerIndex.Two).stats.roundsWon());
+            level.characterManager.Update(frame);
+            Assert.Equal(0, CharacterManager.getPlayer(PlayerIndex.One).stats.roundsWon());
+
+            CharacterManager.getPlayer(PlayerIndex.One).isDead = true;
+            level.characterManager.Update(frame);
+            Assert.Equal(1, CharacterManager.getPlayer(PlayerIndex.Two).stats.roundsWon());
+
+            NetworkedPlayerInGame report = new NetworkedPlayerInGame(PlayerIndex.One, null);
+            PacketReader reader = new PacketReader();
+            Pump(() =>
+            {
+                NetworkGamer sender;
+                while (!report.IsDead && joiner.LocalGamers[0].IsDataAvailable)
+                {
+                    joiner.LocalGamers[0].ReceiveData(reader, out sender);
+                    Firebird.Networking.PacketProcessor.ReadPacket(reader, report);
+                }
+                return report.IsDead;
+            }, host, joiner);
         });
     }
 
