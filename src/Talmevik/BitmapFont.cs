@@ -152,7 +152,7 @@ namespace Talmevik
                     grid = GetGrid((char)charVal);
                     grid.X = grid.X + leftmost;
 
-                    grid.Width = grid.Width - (leftmost + ((int)gridSize.X - rightmost));
+                    grid.Width = Math.Max(0, grid.Width - (leftmost + ((int)gridSize.X - 1 - rightmost)));
 
                     if (charVal == ASCII_FIRST)
                     {
@@ -361,9 +361,9 @@ namespace Talmevik
                 {
                     // Can draw stuff now!
                     batch.Draw(image[index],
-                               position + new Vector2(posX, 0) + charOffsets[i] + scale * new Vector2(image[index].Width, image[index].Height) / 2,
+                               position + new Vector2(posX, 0) + charOffsets[i] + scale * new Vector2(grids[(byte)chars[i]].Width, grids[(byte)chars[i]].Height) / 2,
                                grids[(byte)chars[i]], color,
-                               charAngles[i], new Vector2(image[index].Width / 2, image[index].Height / 2), scale, SpriteEffects.None, 0);
+                               charAngles[i], new Vector2(grids[(byte)chars[i]].Width / 2, grids[(byte)chars[i]].Height / 2), scale, SpriteEffects.None, 0);
 
                     posX += (int)((grids[(byte)chars[i]].Width + kern) * scale);
                 }
@@ -399,10 +399,10 @@ namespace Talmevik
             switch (align)
             {
                 case Justification.CENTER:
-                    destination.X = destination.X - stringWidth / 2 + destination.Width / 2;
+                    destination.X = destination.X - (int)(stringWidth * scale) / 2 + destination.Width / 2;
                     break;
                 case Justification.RIGHT:
-                    destination.X = destination.X - stringWidth + destination.Width / 2;
+                    destination.X = destination.X - (int)(stringWidth * scale) + destination.Width;
                     break;
             }
 
@@ -414,16 +414,19 @@ namespace Talmevik
                 if (isSplit)
                     index = (byte)chars[i] - ASCII_FIRST;
                 // Draw letters
-                batch.Draw(image[index],
-                            new Rectangle(
-                                destination.X + posX,
-                                destination.Y,
-                                (int)(grids[(byte)chars[i]].Width * scale),
-                                (int)(grids[(byte)chars[i]].Height * yscale)
-                            ),
-                            grids[(byte)chars[i]], color, 0, Vector2.Zero, SpriteEffects.None, 0);
+                if (image[index] != null)
+                {
+                    batch.Draw(image[index],
+                                new Rectangle(
+                                    destination.X + posX,
+                                    destination.Y,
+                                    (int)(grids[(byte)chars[i]].Width * scale),
+                                    (int)(grids[(byte)chars[i]].Height * yscale)
+                                ),
+                                grids[(byte)chars[i]], color, 0, Vector2.Zero, SpriteEffects.None, 0);
 
-                posX += (int)((grids[(byte)chars[i]].Width + kern) * scale);
+                    posX += (int)((grids[(byte)chars[i]].Width + kern) * scale);
+                }
             }
         }
         #endregion

@@ -38,26 +38,31 @@ namespace Talmevik
             IniParser parser = new IniParser(filename);
             values = new Dictionary<string, float>();
 
-            // start going through the file
-            while (!parser.EndOfStream)
+            try
             {
-                // get the next key/value pair
-                KeyValuePair<string, string> curr = parser.GetNext();
-                
-                // test that values are floats
-                try
+                // start going through the file
+                while (!parser.EndOfStream)
                 {
-                    values.Add(curr.Key, float.Parse(curr.Value, CultureInfo.InvariantCulture));
+                    // get the next key/value pair
+                    KeyValuePair<string, string> curr = parser.GetNext();
+                    
+                    // test that values are floats
+                    try
+                    {
+                        values.Add(curr.Key, float.Parse(curr.Value, CultureInfo.InvariantCulture));
+                    }
+                    catch (FormatException e)
+                    {
+                        // not a float, skip this one and move on
+                        DebugLog.WriteLine("Warning: value is not a float in file '" + parser.File + "'");
+                    }                
                 }
-                catch (FormatException e)
-                {
-                    // not a float, skip this one and move on
-                    DebugLog.WriteLine("Warning: value is not a float in file '" + parser.File + "'");
-                }                
             }
-
-            // close file
-            parser.Close();
+            finally
+            {
+                // close file
+                parser.Close();
+            }
         }
 
         /// <summary>

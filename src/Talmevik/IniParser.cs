@@ -9,6 +9,7 @@ namespace Talmevik
     {
         private StreamReader reader;
         private KeyValuePair<string,string> next;
+        private int nextLine, linesRead;
         public bool EndOfStream { get; private set; }
         public string File { get; private set; }
         public int CurrentLine { get; private set; }
@@ -22,11 +23,12 @@ namespace Talmevik
 
         public KeyValuePair<string, string> GetNext()
         {
-            CurrentLine++;
+            CurrentLine = nextLine;
             KeyValuePair<string, string> ret = next;
             while (!reader.EndOfStream)
             {
                 string line = reader.ReadLine();
+                linesRead++;
                 // Skip empty lines and commented lines.
                 if (line.Length > 0 && line[0] != '#')
                 {
@@ -37,6 +39,7 @@ namespace Talmevik
                     if (split.Length >= 2)
                     {
                         next = new KeyValuePair<string, string>(TrimWhitespace(split[0]), TrimWhitespace(split[1]));
+                        nextLine = linesRead;
                         return ret;
                     }
                     else

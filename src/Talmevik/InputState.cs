@@ -540,9 +540,9 @@ namespace Talmevik
             //kind of cheezy. Only applies to gamepad controls.
             if (controllingPlayer.HasValue)
             {
-                // When a player is given and the left stick is shorter than 0.2, cmpval becomes
+                // When a player is given and the stick is shorter than 0.2, cmpval becomes
                 // -1, so no stick sector matches and only buttons can give a direction.
-                if (CurrentGamePadStates[(int)controllingPlayer.Value].ThumbSticks.Left.Length() < 0.2f)
+                if (GetStick(controllingPlayer, stick).Length() < 0.2f)
                     cmpval = -1;
             }
 

@@ -78,7 +78,7 @@ namespace Talmevik
                 if (muted)
                     MediaPlayer.Pause();
             }
-            isPlaying = muted;
+            isPlaying = true;
         }
 
         public static void PauseMusic()

@@ -39,10 +39,10 @@ namespace Talmevik
         InputState input = new InputState();
 
         /// <summary>
-        /// Starts true, so AddScreen and RemoveScreen load and unload screen content even before
-        /// Initialize has run.
+        /// Starts false, so screens added before Initialize has run load their content in LoadContent,
+        /// once the graphics device is ready.
         /// </summary>
-        private bool isInitialized = true;
+        private bool isInitialized = false;
 
         private bool traceEnabled;
 

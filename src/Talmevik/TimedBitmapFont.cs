@@ -100,7 +100,8 @@ namespace Talmevik
         public void Animate()
         {
             currentLetter = 0;
-            progresses[currentLetter] = letterAnimTime;
+            if (currentLetter < progresses.Length)
+                progresses[currentLetter] = letterAnimTime;
             nextLetter = letterAnimDelay;
         }
 

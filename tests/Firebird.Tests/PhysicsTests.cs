@@ -14,6 +14,9 @@ public class PhysicsTests
     // A 1 x 3 fighter (feet at Position), gravity 30, jumps of 25 for 0.15 s, shields of radius 3.
     public PhysicsTests()
     {
+        // The physics step is timed by the profiler, which a started game sets up.
+        using (Game1 game = new Game1())
+            game.RunOneFrame();
         File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "physicstests.dat"),
             "Gravity = 30\nPlayerWidth = 1\nPlayerHeight = 3\nPlayerScale = 1\nMoveJumpVelocity = 25\nMoveJumpDuration = 0.15\n" +
             "MoveMaxGroundSpeed = 10\nMoveGroundAcceleration = 60\nMoveAirAcceleration = 30\nIceBlockFrictionReduction = 4\n" +

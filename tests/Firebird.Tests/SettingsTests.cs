@@ -141,6 +141,21 @@ public class SettingsTests
         Assert.All(warnings, warning => Assert.EndsWith("line 7", warning));
     }
 
+    private class StickProbe : InputState
+    {
+        public Direction? HeldDirection(Stick stick) { return GetDirection(PlayerIndex.One, stick); }
+    }
+
+    [Fact]
+    public void HeldStickDirection_ReadsTheStickItIsAskedFor()
+    {
+        StickProbe input = new StickProbe();
+        input.CurrentGamePadStates[0] = new GamePadState(Vector2.Zero, new Vector2(1, 0), 0, 0, new Buttons[0]);
+
+        Assert.Equal(Direction.E, input.HeldDirection(Stick.RIGHT));
+        Assert.Null(input.HeldDirection(Stick.LEFT));
+    }
+
     [Fact]
     public void ShippedControls_BindEveryControl_KeysToPlayerOne_ButtonsToEveryPad()
     {
