@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Firebird;
 using Firebird.GameScreens;
 using Firebird.GameScreens.SelectionParts;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Talmevik;
 using Xunit;
@@ -179,6 +182,10 @@ public class MatchTests
 
             Assert.Equal("It's a draw!", level.WinString());
             AssertGameOverShows();
+            // A draw has no winner: both fighters stand among the losers.
+            GameOverScreen over = Game1.screenManager.GetScreens().OfType<GameOverScreen>().Single();
+            Assert.Equal(new[] { "Nox", "Caleo" },
+                (List<string>)typeof(GameOverScreen).GetField("loserTags", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(over));
         }
         finally { Finish(); }
     }
@@ -209,6 +216,34 @@ public class MatchTests
             Assert.Equal(LevelManager.RoundState.Ended, level.LevelRoundState);
             Run(0.5, false);
             AssertGameOverShows();
+        }
+        finally { Finish(); }
+    }
+
+    [Fact]
+    public void HeadsUp_TintsTheCooldownPieWithTheFightersColour()
+    {
+        Start(GameType.Deathmatch, 1, 1, "Nox", "Caleo");
+        try
+        {
+            PlayerHeadsUp hud = new PlayerHeadsUp(Fighter(0), Game1.inGameFont, GameType.Deathmatch);
+            hud.LoadContent();
+            float proportion;
+            Game1.graphics.RenderAugmentCooldowns(new[] { hud.GetPieCooldownInfo(out proportion) }, new[] { 1f });
+            Color[] pixels = new Color[Game1.ScreenWidth * Game1.ScreenHeight];
+            using (RenderTarget2D target = new RenderTarget2D(game.GraphicsDevice, Game1.ScreenWidth, Game1.ScreenHeight))
+            using (SpriteBatch batch = new SpriteBatch(game.GraphicsDevice))
+            {
+                game.GraphicsDevice.SetRenderTarget(target);
+                game.GraphicsDevice.Clear(Color.Transparent);
+                batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
+                hud.Draw(batch, level.cameraManager);
+                batch.End();
+                game.GraphicsDevice.SetRenderTarget(null);
+                target.GetData(pixels);
+            }
+            // Nox's pie colour.
+            Assert.Contains(new Color(57, 0, 53), pixels);
         }
         finally { Finish(); }
     }

@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Firebird;
 using Firebird.GameScreens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Talmevik;
 using Xunit;
@@ -90,6 +93,42 @@ public class SetupTests : IDisposable
         Assert.Collection(CharacterManager.characters,
             c => { Assert.IsType<Nox>(c); Assert.IsType<GamePadControl>(c.ControlMethod); Assert.Equal(4, c.maxHealth); },
             c => { Assert.IsType<Caleo>(c); Assert.IsType<CaleoControl>(c.ControlMethod); Assert.Equal(4, c.maxHealth); });
+    }
+
+    // The middle row of the tip's first line, as the loading screen draws the tip on a slow load.
+    private Color[] FirstTipLineRow(string tip)
+    {
+        List<string> tips = (List<string>)typeof(LoadingScreen).GetField("loadingTips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        tips.Clear();
+        tips.Add(tip);
+        Game1.random = new Random(1);
+        LoadingScreen.Load(Game1.screenManager, true, null);
+        SpriteBatch batch = Game1.screenManager.SpriteBatch;
+
+        IndependentResolutionRendering.Resolution.BeginDraw();
+        batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null,
+            IndependentResolutionRendering.Resolution.getTransformationMatrix());
+        Top.Draw(new GameTime());
+        batch.End();
+        Viewport viewport = game.GraphicsDevice.Viewport;
+        int width = game.GraphicsDevice.PresentationParameters.BackBufferWidth;
+        Color[] screen = new Color[width * game.GraphicsDevice.PresentationParameters.BackBufferHeight];
+        game.GraphicsDevice.GetBackBufferData(screen);
+        tips.Clear();
+        return screen.Skip(width * (viewport.Y + viewport.Height * (Game1.ScreenHeight / 2 + 16) / Game1.ScreenHeight)).Take(width).ToArray();
+    }
+
+    [Fact]
+    public void LoadingTip_KeepsItsWordsInOrder_OnceOneWrapsToTheSecondLine()
+    {
+        string longWord = new string('M', 70);
+        Assert.Equal(FirstTipLineRow("A " + longWord), FirstTipLineRow("A " + longWord + " b"));
+    }
+
+    [Fact]
+    public void CharacterSelect_MoveAnywherePastTheLastBox_StopsOnIt()
+    {
+        Assert.Equal(CharacterSelect.selRect.cBox.Count - 1, CharacterSelect.selRect.MoveAnywhere(0, 7));
     }
 
     [Fact]

@@ -89,6 +89,11 @@ namespace Firebird.GameScreens
                 animationPlayer.Update(gameTime.ElapsedGameTime, Matrix.Identity);
             }
         }
+        public void UnloadContent()
+        {
+            renderTarget.Dispose();
+        }
+
         public void Draw(GameTime gameTime, SpriteBatch sb)
         {
             RenderCharacter(new Viewport(0, 0, renderBounds.Width, renderBounds.Height), sb, characterName, characterRect);

@@ -134,9 +134,6 @@ namespace Firebird.GameScreens
             foreach (AbstractCharacter c in CharacterManager.characters)
             {
                 playerInfoList.Add(new PlayerInfo(c.stats.roundsWon(), c.playerIndex, c.ControlMethod is AIControl || c.ControlMethod is NetControl, c.tag));
-                if (c.playerIndex != this.winner) {
-                    loserTags.Add(c.tag);
-                }
             }
 
             SortPlaceWinners();
@@ -154,6 +151,13 @@ namespace Firebird.GameScreens
                         maxKills = c.stats.kills;
                         this.winner = c.playerIndex;
                     }
+                }
+            }
+
+            foreach (AbstractCharacter c in CharacterManager.characters)
+            {
+                if (tieGame || c.playerIndex != this.winner) {
+                    loserTags.Add(c.tag);
                 }
             }
 
@@ -286,6 +290,13 @@ namespace Firebird.GameScreens
 
         }
 
+        public override void UnloadContent()
+        {
+            winnerCharacterDisplay.UnloadContent();
+            foreach (CharacterDisplayGameOver clDisplay in loserCharacterDisplay)
+                clDisplay.UnloadContent();
+        }
+
         private void SortPlaceWinners()
         {
             bool didSwap = true;
@@ -347,8 +358,9 @@ namespace Firebird.GameScreens
                 }
                 else
                 {
-                    MusicManager.PlayVoice(playerInfoList[0].characterTag + "_Victory", true);
-                    MusicManager.PlayVoice(playerInfoList[1].characterTag + "_Loss", true);
+                    PlayerInfo victor = playerInfoList.Find(p => p.playerNumber == winner);
+                    MusicManager.PlayVoice(victor.characterTag + "_Victory", true);
+                    MusicManager.PlayVoice(playerInfoList.Find(p => p != victor).characterTag + "_Loss", true);
 
                 }
 

@@ -166,6 +166,7 @@ namespace Firebird.GameScreens
             // Physics responses are applied only after the worker has signalled, so they run on
             // this thread and never overlap the step.
             WaitHandle.WaitAll(waitForPhysics);
+            waitForPhysics[0].Dispose();
             levelManager.physicsManager.SerialResponses();
         }
         float lastElapsedSeconds;

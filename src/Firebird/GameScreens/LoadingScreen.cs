@@ -157,8 +157,8 @@ namespace Firebird.GameScreens
                     word += tip[i];
                     if (tip[i] == ' ' || i == tip.Length - 1)
                     {
-                        //check if adding the word goes over our limit width
-                        if (Game1.font.GetStringWidth(line1 + word, 0.5f) > maxWidth)
+                        //check if a word already went to line2, or adding the word goes over our limit width
+                        if (line2.Length > 0 || Game1.font.GetStringWidth(line1 + word, 0.5f) > maxWidth)
                         {
                             //add it to line2 (which will be the next line)
                             line2 += word;

@@ -77,6 +77,11 @@ namespace Firebird.GameScreens
 			currentMenuOption = 0;
 		}
 
+		public override void UnloadContent()
+		{
+			pixel.Dispose();
+		}
+
 		public override void HandleInput(InputState input)
 		{
 			if (input.IsMenuSelect(ControllingPlayer))

@@ -215,6 +215,7 @@ namespace Firebird.GameScreens
             
             if (isGoingLeft)
             {
+                timeBetweenParticles -= gameTime.ElapsedGameTime;
                 return;
             }
             else

@@ -151,7 +151,7 @@ namespace Firebird.GameScreens
 
             // Setting the texture of each menu
             spriteBatch.Draw(menu, new Vector2(Game1.ScreenWidth, Game1.ScreenHeight) / 2, null, transitionColor, 0, new Vector2(menu.Width, menu.Height) / 2, 1, SpriteEffects.None, .003f);
-            spriteBatch.Draw(selectionFrame, new Vector2(Game1.ScreenWidth / 2, (Game1.ScreenHeight - menu.Width) / 2 + currentOption * 156 - 7), null, transitionColor, 0, new Vector2(selectionFrame.Width, selectionFrame.Height) / 2, 1, SpriteEffects.None, 0f);
+            spriteBatch.Draw(selectionFrame, new Vector2(Game1.ScreenWidth / 2, (Game1.ScreenHeight - menu.Height) / 2 + currentOption * 156 - 7), null, transitionColor, 0, new Vector2(selectionFrame.Width, selectionFrame.Height) / 2, 1, SpriteEffects.None, 0f);
         }
 
         #endregion

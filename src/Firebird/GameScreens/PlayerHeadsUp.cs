@@ -229,7 +229,7 @@ namespace Firebird.GameScreens
         {
             Color c = drawColor;
             sb.Draw(coolDownBase, basePosition + currentShakeOffset, null, c, 0f, Vector2.Zero, 1.0f, baseEffect, 0.7f);
-            sb.Draw(renderedPie, piePosition + currentShakeOffset, null, new Color((float)cooldownColor.R, (float)cooldownColor.G, (float)cooldownColor.B, drawAlpha), 0,
+            sb.Draw(renderedPie, piePosition + currentShakeOffset, null, new Color(cooldownColor.R / 255f, cooldownColor.G / 255f, cooldownColor.B / 255f, drawAlpha), 0,
                 new Vector2(renderedPie.Width,renderedPie.Height)/2f, 1.0f, SpriteEffects.None,
                 0.5f);
             sb.Draw(emblem, piePosition + currentShakeOffset - new Vector2(1,0), null, c, 0, new Vector2(emblem.Width / 2, emblem.Height / 2), 1.0f, SpriteEffects.None, 0.1f);

@@ -187,8 +187,8 @@ namespace Firebird.GameScreens.SelectionParts
          */
         public int MoveAnywhere(int currentSelection, int newSelection)
         {
-            if (newSelection > 5)
-                newSelection = 5;
+            if (newSelection > cBox.Count - 1)
+                newSelection = cBox.Count - 1;
             if (cBox[newSelection].isUsed == false)
             {
                 cBox[currentSelection].isUsed = false;

@@ -33,6 +33,7 @@ namespace Firebird.GameScreens.SelectionParts
                     Lock[i] = sub[3].Equals("true");
                     i++;
                 }catch(Exception e){
+                    reader.Close();
                     throw new FormatException("Invaid syntax in uselevels.txt file: " + e.Message);
                 }
             }
