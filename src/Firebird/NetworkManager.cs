@@ -198,6 +198,8 @@ namespace Firebird {
             savedPlayerCursors.Clear();
             foreach (NetworkGamer gamer in NetworkSession.AllGamers) {
                 PlayerSelection playerCursor = gamer.Tag as PlayerSelection; // save the playercursor, make sure they had one
+                if (playerCursor == null)
+                    continue;
                 savedPlayerCursors.Add(playerCursor);
 
                 PlayerIndex? localPlayerIndex = null;

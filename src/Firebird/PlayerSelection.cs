@@ -73,6 +73,7 @@ namespace Firebird
         public bool isReady
         {
             get { return !(choosingCharacter || choosingAICharacter || choosingAIDifficulty) || isAI; }
+            set { choosingCharacter = !value; }
         }
 
         public bool isAI;

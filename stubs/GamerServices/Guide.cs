@@ -42,7 +42,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         /// <summary>
         /// Starts collecting the text typed into the game window, beginning from defaultText;
-        /// Enter finishes it and Escape cancels it (giving back defaultText). The callback and state
+        /// Enter finishes it and Escape cancels it (giving back null). The callback and state
         /// are not used.
         /// </summary>
         public static IAsyncResult BeginShowKeyboardInput(PlayerIndex player, string title, string description, string defaultText, AsyncCallback callback, object state)
@@ -74,7 +74,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             if (key == Keys.Enter)
                 current.Complete(current.Typed.ToString());
             else if (key == Keys.Escape)
-                current.Complete(current.DefaultText);
+                current.Complete(null);
             else if (key == Keys.Back)
             {
                 if (current.Typed.Length > 0)
@@ -100,11 +100,9 @@ namespace Microsoft.Xna.Framework.GamerServices
 
             public KeyboardResult(string defaultText)
             {
-                DefaultText = defaultText;
                 Typed = new StringBuilder(defaultText);
             }
 
-            public string DefaultText { get; private set; }
             public StringBuilder Typed { get; private set; }
             public string Text { get; private set; }
             public object AsyncState { get { return null; } }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Firebird;
 using Firebird.GameScreens;
@@ -80,7 +82,20 @@ public class NetworkTests
                 Assert.Null(host.AllGamers[1].Tag);
 
                 Assert.True(Answer(game, host, right, "secret"));
-                Assert.IsType<PlayerSelection>(host.AllGamers[1].Tag);
+                PlayerSelection remote = Assert.IsType<PlayerSelection>(host.AllGamers[1].Tag);
+
+                // The joiner's confirmed pick shows as ready on its cursor here.
+                PacketWriter pick = new PacketWriter();
+                pick.Write((byte)PacketHeader.CharacterSelect);
+                pick.Write(true);
+                pick.Write(true);
+                pick.Write(false);
+                pick.Write((byte)2);
+                pick.Write("Caleo");
+                right.LocalGamers[0].SendData(pick, SendDataOptions.InOrder, right.Host);
+                Pump(() => { game.RunOneFrame(); return remote.SelectedCharacterName == "Caleo"; }, host, right, wrong);
+                Assert.True(remote.isReady);
+
                 Assert.False(Answer(game, host, wrong, "guess"));
                 Pump(() => wrongEnded && host.AllGamers.Count == 2, host, right, wrong);
                 right.Dispose();
@@ -89,6 +104,106 @@ public class NetworkTests
             finally
             {
                 EndSession();
+            }
+        }
+    }
+
+    // A gamer whose password is still unchecked has no cursor, and sits out a game the host starts.
+    [Fact]
+    public void HostStartsTheGame_WithoutAGamerWhosePasswordIsUnchecked()
+    {
+        HostAndJoin((game, host, joiner) =>
+        {
+            host.AllGamers[1].Tag = null;
+            host.StartGame();
+            Assert.IsType<NetworkedPlayerInGame>(host.AllGamers[0].Tag);
+            Assert.Null(host.AllGamers[1].Tag);
+        });
+    }
+
+    // On the joiner's online screen Enter picks the button under the cursor.
+    private static void PressEnter(OnlineMainScreen online, InputState input)
+    {
+        input.CurrentKeyboardStates[0] = new KeyboardState(Keys.Enter);
+        online.HandleInput(input);
+        input.CurrentKeyboardStates[0] = new KeyboardState();
+    }
+
+    [Fact]
+    public void PasswordKeyboard_CancelKeepsTheOldPasswordAndJoinsNothing_AnEmptyOneIsAnswered()
+    {
+        using (Game1 game = new Game1())
+        {
+            game.RunOneFrame();
+            Guide.ShowSignIn(1, false);
+            OnlineMatchConfig config = new OnlineMatchConfig();
+            Game1.screenManager.AddScreen(config, PlayerIndex.One);
+            config.ChangePassword();
+            Guide.OnTextInput('p', Keys.P);
+            Guide.OnTextInput('\r', Keys.Enter);
+            config.Update(new GameTime(), false, false);
+            game.RunOneFrame();
+            config.ChangePassword();
+            Guide.OnTextInput('\u001b', Keys.Escape);
+            config.Update(new GameTime(), false, false);
+            Assert.Equal("p", config.password);
+            Game1.screenManager.RemoveScreen(config);
+            game.RunOneFrame();
+
+            NetworkSessionProperties properties = new NetworkSessionProperties();
+            properties[0] = 0;
+            properties[1] = 2;
+            properties[2] = 1;
+            OnlineMainScreen online = new OnlineMainScreen();
+            InputState input = new InputState();
+            using (NetworkSession host = NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 4, 0, properties))
+            {
+                try
+                {
+                    Game1.screenManager.AddScreen(online, PlayerIndex.One);
+                    online.HandleInput(input);
+                    FieldInfo listed = typeof(OnlineMainScreen).GetField("debugSessions", BindingFlags.NonPublic | BindingFlags.Instance);
+                    Pump(() => listed.GetValue(online) != null, host);
+
+                    // The locked session is listed; the cursor moves from the screen's centre onto
+                    // the Join button, and Enter opens the password keyboard.
+                    Point neutral = InputState.MouseNeutral;
+                    input.CurrentMouseState = new MouseState(neutral.X + 160 - Game1.ScreenWidth / 2, neutral.Y + 710 - Game1.ScreenHeight / 2, 0,
+                        ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+                    online.HandleInput(input);
+                    online.Update(new GameTime(), false, false);
+                    input.CurrentMouseState = new MouseState(neutral.X, neutral.Y, 0,
+                        ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+                    PressEnter(online, input);
+                    Assert.True(Guide.IsVisible);
+                    Guide.OnTextInput('\u001b', Keys.Escape);
+                    WhilePumping(host, () => { online.Update(new GameTime(), false, false); return 0; });
+                    Assert.Null(NetworkManager.NetworkSession);
+                    game.RunOneFrame();
+
+                    PressEnter(online, input);
+                    Guide.OnTextInput('\r', Keys.Enter);
+                    WhilePumping(host, () => { online.Update(new GameTime(), false, false); return 0; });
+                    Pump(() => host.LocalGamers[0].IsDataAvailable, host);
+                    PacketReader reader = new PacketReader();
+                    NetworkGamer sender;
+                    host.LocalGamers[0].ReceiveData(reader, out sender);
+                    Assert.Equal("", reader.ReadString());
+                    PacketWriter answer = new PacketWriter();
+                    answer.Write((byte)PacketHeader.PasswordAcceptance);
+                    answer.Write(true);
+                    host.LocalGamers[0].SendData(answer, SendDataOptions.InOrder, sender);
+                    Pump(() =>
+                    {
+                        online.Update(new GameTime(), false, false);
+                        return Game1.screenManager.GetScreens().Any(s => s is LoadingScreen);
+                    }, host);
+                }
+                finally
+                {
+                    InputState.LockMouse = false;
+                    EndSession();
+                }
             }
         }
     }

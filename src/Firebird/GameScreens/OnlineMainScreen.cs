@@ -68,8 +68,8 @@ namespace Firebird.GameScreens
         // Debug menu options
         AvailableNetworkSessionCollection debugSessions = null;
         /// <summary>
-        /// Set when the first search starts and never cleared, so HandleInput searches
-        /// automatically only once; later searches come from the refresh input.
+        /// Set when the first search starts and cleared only if it fails, so HandleInput searches
+        /// automatically until one succeeds; later searches come from the refresh input.
         /// </summary>
         bool findingGames = false;
 
@@ -248,9 +248,12 @@ namespace Firebird.GameScreens
         {
             try
             {
-                // Runs its own synchronous search and replaces debugSessions, but does not rebuild
-                // the lobby boxes or rectangles.
-                debugSessions = NetworkSession.Find(NetworkManager.NetworkSessionType, NetworkManager.MaxGamers, null);
+                // Runs its own synchronous search and replaces debugSessions, disposing the one it
+                // replaces, but does not rebuild the lobby boxes or rectangles.
+                AvailableNetworkSessionCollection found = NetworkSession.Find(NetworkManager.NetworkSessionType, NetworkManager.MaxGamers, null);
+                if (debugSessions != null)
+                    debugSessions.Dispose();
+                debugSessions = found;
                 // With no sessions Count is 0, so the modulo throws DivideByZeroException and the
                 // catch reports that no games are available; with 3 sessions, Next() returning 7
                 // picks index 1.
@@ -339,21 +342,25 @@ namespace Firebird.GameScreens
                 KeyboardResult = null;
 
                 // Joins first, then sends the password to the host in order through the shared
-                // PacketWriter; the host's answer is read further down.
-                bool success = NetworkManager.JoinSession(debugSessions[currentGameChoice]);
-                if (!success)
-                    errorMessage = "Failed to find game to join.";
-                else
+                // PacketWriter; the host's answer is read further down. A cancelled keyboard gives
+                // no text, and the session is not joined.
+                if (sentPassword != null)
                 {
-                    var writer = NetworkManager.PacketWriter;
-                    writer.Write(sentPassword);
-                    NetworkManager.NetworkSession.LocalGamers[0].SendData(writer, SendDataOptions.InOrder, NetworkManager.NetworkSession.Host);
+                    bool success = NetworkManager.JoinSession(debugSessions[currentGameChoice]);
+                    if (!success)
+                        errorMessage = "Failed to find game to join.";
+                    else
+                    {
+                        var writer = NetworkManager.PacketWriter;
+                        writer.Write(sentPassword);
+                        NetworkManager.NetworkSession.LocalGamers[0].SendData(writer, SendDataOptions.InOrder, NetworkManager.NetworkSession.Host);
+                    }
                 }
             }
 
-            // Every frame while a password is pending, reads all incoming packets looking for the
-            // host's PasswordAcceptance reply.
-            if (!string.IsNullOrEmpty(sentPassword))
+            // Every frame while a password is pending, even an empty one, reads all incoming packets
+            // looking for the host's PasswordAcceptance reply.
+            if (sentPassword != null)
             {
                 bool gotPacket = false;
                 bool validPassword = false;
@@ -471,53 +478,56 @@ namespace Firebird.GameScreens
 
         /// <summary>
         /// Runs on a background thread. It builds new lists locally and assigns all three fields
-        /// only after every session has been read; a search that throws is swallowed by the catch
-        /// and leaves the previous results in place.
+        /// only after every session has been read, then disposes the collection it replaced; a
+        /// search that throws shows an error and leaves the previous results in place.
         /// </summary>
         void FindGamesProcess()
         {
             try
             {
-                using (var sessions = NetworkSession.Find(NetworkManager.NetworkSessionType,
-                                          NetworkManager.MaxGamers, null))
+                AvailableNetworkSessionCollection sessions = NetworkSession.Find(NetworkManager.NetworkSessionType,
+                                          NetworkManager.MaxGamers, null);
+                List<GameLobbyBox> tempList = new List<GameLobbyBox>();
+                List<Rectangle> tempButtons = new List<Rectangle>();
+
+                for (int i = 0; i < sessions.Count; i++)
                 {
-                    List<GameLobbyBox> tempList = new List<GameLobbyBox>();
-                    List<Rectangle> tempButtons = new List<Rectangle>();
+                    while (!sessions[i].QualityOfService.IsAvailable) { }
+                    AvailableNetworkSession sesh = sessions[i];
 
-                    for (int i = 0; i < sessions.Count; i++)
-                    {
-                        while (!sessions[i].QualityOfService.IsAvailable) { }
-                        AvailableNetworkSession sesh = sessions[i];
+                    int matches = (int)(sesh.SessionProperties[(int)SessionProperty.MapNum]);
+                    int rounds = (int)(sesh.SessionProperties[(int)SessionProperty.NumberOfRounds]);
+                    int passwordProtected = sesh.SessionProperties[(int)SessionProperty.Passworded].Value;
+                    int ping = sesh.QualityOfService.IsAvailable ? (int)sesh.QualityOfService.AverageRoundtripTime.TotalMilliseconds : -1;
 
-                        int matches = (int)(sesh.SessionProperties[(int)SessionProperty.MapNum]);
-                        int rounds = (int)(sesh.SessionProperties[(int)SessionProperty.NumberOfRounds]);
-                        int passwordProtected = sesh.SessionProperties[(int)SessionProperty.Passworded].Value;
-                        int ping = sesh.QualityOfService.IsAvailable ? (int)sesh.QualityOfService.AverageRoundtripTime.TotalMilliseconds : -1;
-
-                        // Index i ties each box to the same position in debugSessions and
-                        // lobbyButtons; the capacity shown is always 4.
-                        tempList.Add(new GameLobbyBox(i, matches, rounds, sesh.CurrentGamerCount, 4, passwordProtected == 1, sesh.HostGamertag, ping));
-                        // Rows are 100 high with a 10-pixel gap: session 0 starts at Y 100 and
-                        // session 2 at Y 320.
-                        tempButtons.Add(new Rectangle(300, 100 + 110 * i, 200, 100));
-                    }
-
-                    listOfGames = tempList;
-                    lobbyButtons = tempButtons;
-                    debugSessions = sessions;
-
-                    // Keeps the earlier choice in range: a choice of 5 with 3 sessions becomes 2,
-                    // and -1 becomes 0, so something is selected whenever results exist.
-                    if (debugSessions.Count > 0)
-                        currentGameChoice = (int)(MathHelper.Clamp(currentGameChoice, 0, debugSessions.Count - 1));
-                    else
-                        currentGameChoice = -1;
-
+                    // Index i ties each box to the same position in debugSessions and
+                    // lobbyButtons; the capacity shown is always 4.
+                    tempList.Add(new GameLobbyBox(i, matches, rounds, sesh.CurrentGamerCount, 4, passwordProtected == 1, sesh.HostGamertag, ping));
+                    // Rows are 100 high with a 10-pixel gap: session 0 starts at Y 100 and
+                    // session 2 at Y 320.
+                    tempButtons.Add(new Rectangle(300, 100 + 110 * i, 200, 100));
                 }
+
+                AvailableNetworkSessionCollection replaced = debugSessions;
+                listOfGames = tempList;
+                lobbyButtons = tempButtons;
+                debugSessions = sessions;
+                if (replaced != null)
+                    replaced.Dispose();
+
+                // Keeps the earlier choice in range: a choice of 5 with 3 sessions becomes 2,
+                // and -1 becomes 0, so something is selected whenever results exist.
+                if (debugSessions.Count > 0)
+                    currentGameChoice = (int)(MathHelper.Clamp(currentGameChoice, 0, debugSessions.Count - 1));
+                else
+                    currentGameChoice = -1;
             }
             catch (Exception)
             {
-
+                errorMessage = "Failed to find games.";
+                // After a failed first search the next input pass searches again.
+                if (debugSessions == null)
+                    findingGames = false;
             }
         }
     }

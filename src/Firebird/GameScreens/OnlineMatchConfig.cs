@@ -137,7 +137,7 @@ namespace Firebird.GameScreens
         {
             if (KeyboardResult != null && KeyboardResult.IsCompleted)
             {
-                password = Guide.EndShowKeyboardInput(KeyboardResult);
+                password = Guide.EndShowKeyboardInput(KeyboardResult) ?? password;
                 KeyboardResult = null;
             }
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);

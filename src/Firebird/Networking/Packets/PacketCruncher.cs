@@ -13,7 +13,7 @@ namespace Firebird.Networking.Packets
         public static void CharacterSelect(PacketReader packetReader, PlayerSelection networkPlayer)
         {
             networkPlayer.isActive = packetReader.ReadBoolean();
-            packetReader.ReadBoolean();
+            networkPlayer.isReady = packetReader.ReadBoolean();
             networkPlayer.isAI = packetReader.ReadBoolean();
             networkPlayer.teamNum = packetReader.ReadByte();
             networkPlayer.SelectedCharacterName = packetReader.ReadString();
