@@ -416,7 +416,8 @@ namespace Firebird
     {
         //Perform raycast to target in order to check if there is an obstacle in between. 
         hitAny = false;
-        point = Vector2.Zero;
+        // A ray that hits nothing reaches the target.
+        point = targetPosition;
         normal = Vector2.Zero;
         world.RayCast((f, p, n, fr) =>
         {
@@ -451,7 +452,8 @@ namespace Firebird
     {
         //Perform raycast to target in order to check if there is an obstacle in between. 
         hitAny = false;
-        point = Vector2.Zero;
+        // A ray that hits nothing reaches the target.
+        point = targetPosition;
         normal = Vector2.Zero;
 
         world.RayCast((f, p, n, fr) =>
@@ -473,13 +475,13 @@ namespace Firebird
 
         }, sourcePosition, targetPosition);
 
+        //Calculate the distance between the point of contact with another object and the target position.
+        rayDistance = Vector2.Distance(sourcePosition, point);
+        curDistance = Vector2.Distance(sourcePosition, targetPosition);
         if (targetingAffected)
         {
             DebugLog.WriteLine(rayDistance + " " + curDistance);
         }
-        //Calculate the distance between the point of contact with another object and the target position.
-        rayDistance = Vector2.Distance(sourcePosition, point);
-        curDistance = Vector2.Distance(sourcePosition, targetPosition);
     }
 
     private void LeadShot()

@@ -77,13 +77,24 @@ namespace Firebird
                     maxHeight = height;
             }
 
-            this.xOffset = -maxWidth;
-            this.yOffset = -maxHeight;
+            // The platforms' outer edges, with the border cell around each, wherever the level lies
+            int left = int.MaxValue, right = int.MinValue, bottom = int.MaxValue, top = int.MinValue;
+            foreach (PlatformCollider p in platList)
+            {
+                left = Math.Min(left, (int)p.Position.X - (int)Math.Ceiling(p.Width / 2.0) - 1);
+                right = Math.Max(right, (int)p.Position.X + (int)Math.Ceiling(p.Width / 2.0) + 1);
+                bottom = Math.Min(bottom, (int)p.Position.Y - (int)Math.Ceiling(p.Height / 2.0) - 1);
+                top = Math.Max(top, (int)p.Position.Y + (int)Math.Ceiling(p.Height / 2.0) + 1);
+            }
 
             // Pad the grid size to the nearest next power of two to be efficient enough for the A* Search
             // (we don't want to hit non-power-of-two rows/column addressing issues)
-            maxWidth = (int)PathFinderHelper.RoundToNearestPowerOfTwo(maxWidth) * 2;
-            maxHeight = (int)PathFinderHelper.RoundToNearestPowerOfTwo(maxHeight) * 2;
+            maxWidth = (int)PathFinderHelper.RoundToNearestPowerOfTwo(Math.Max(maxWidth, right - left)) * 2;
+            maxHeight = (int)PathFinderHelper.RoundToNearestPowerOfTwo(Math.Max(maxHeight, top - bottom)) * 2;
+
+            // The grid is centred on the platforms
+            this.xOffset = (left + right) / 2 - maxWidth / 2;
+            this.yOffset = (bottom + top) / 2 - maxHeight / 2;
             grid = new byte[maxWidth, maxHeight];
 
             // Set grid to all walkable

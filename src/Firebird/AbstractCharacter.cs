@@ -231,7 +231,7 @@ namespace Firebird
             shieldPoints = maxShieldPoints;
             shieldBroken = false;
             shieldDuration = TimeSpan.FromSeconds(shieldDurationRate);
-            shieldRegeneration = TimeSpan.FromMilliseconds(shieldRegenRate);
+            shieldRegeneration = TimeSpan.FromSeconds(shieldRegenRate);
             augmentCooldown = TimeSpan.Zero;
             lastProjectiles.Clear();
             lastProjectileVector = new Vector2(1, 0);
@@ -631,7 +631,7 @@ namespace Firebird
             {
                 float zModel = 0f;
                 Game1.graphics.DrawBoundingBox(new BoundingBox(new Vector3(position.X - ColliderWidth / 2, 
-                    position.Y + ColliderHeight, -1), new Vector3(position.X + ColliderWidth, position.Y, 1)), new Vector3(0, 0, zModel));
+                    position.Y, -1), new Vector3(position.X + ColliderWidth / 2, position.Y + ColliderHeight, 1)), new Vector3(0, 0, zModel));
                 Vector3 partPosition = position;
                 // Draw shield                
                 if (collider.shield != null) 

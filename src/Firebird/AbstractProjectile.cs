@@ -112,7 +112,8 @@ namespace Firebird
         public virtual void Draw(bool deferred) {
             if (deferred) {
                 Vector2 direction = velocity;
-                direction.Normalize();
+                if (direction != Vector2.Zero)
+                    direction.Normalize();
                 float angle = (float)Math.Atan2(direction.Y, direction.X);
                 // The model is scaled to four times the collider radius and rolled about Z so that
                 // it points along the velocity.

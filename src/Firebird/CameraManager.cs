@@ -58,6 +58,7 @@ namespace Firebird
         public CameraManager(int width, int height)
         {
             position = new Vector3(0, 0, depth);
+            rootPosition = targetPosition = position;
             // The cast keeps the division in floating point; for example, 1280 by 720 gives about
             // 1.78.
             aspectRatio = (float)width / height;

@@ -124,13 +124,13 @@ namespace Firebird
 
         public void Reset()
         {
+            // The fighters stay in the list, so the counter counts their AI fighters again.
+            AiCount = 0;
             foreach (AbstractCharacter character in characters)
             {
                 character.Reset();
+                if (character.ControlMethod is AIControl) AiCount = AiCount + 1;
             }
-            // The counter is zeroed while the fighters stay in the list, so after a Reset it
-            // counts only AI fighters added later.
-            AiCount = 0;
         }
 
         public void AddCharacter(AbstractCharacter character, Vector2 spawnPoint)
@@ -317,9 +317,10 @@ namespace Firebird
                 if (numAlive <= 1 && characters.Count > 1)
                 {
                     // All fighters are flagged round-over together, so checking the first one
-                    // stops the win from being credited again on every following frame of the same
-                    // round. A last of -1 (everyone dead) credits nobody.
-                    if (last != -1 && !characters[0].isRoundOver)
+                    // stops the win from being credited, and the event raised, again on every
+                    // following frame of the same round. A last of -1 (everyone dead) credits nobody.
+                    bool roundWasOver = characters[0].isRoundOver;
+                    if (last != -1 && !roundWasOver)
                         characters[last].stats.winRound();
 
                     foreach (AbstractCharacter character in characters)
@@ -331,13 +332,14 @@ namespace Firebird
                     }
                     // The event receives the list position of the survivor, or -1 when nobody
                     // survived.
-                    if (gametype.Equals(GameType.Deathmatch)) { t(last); }
+                    if (gametype.Equals(GameType.Deathmatch) && !roundWasOver) { t(last); }
 
                 }
-                else if (numAlive == 0 && characters.Count == 1)
+                else if (numAlive == 0 && characters.Count == 1 && !characters[0].isRoundOver)
                 {
                     // With only one fighter in the match, its death reports its own PlayerIndex as
-                    // a number.
+                    // a number, once.
+                    characters[0].isRoundOver = true;
                     t((int)characters[0].playerIndex);
                 }
             }

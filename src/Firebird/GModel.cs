@@ -28,6 +28,8 @@ namespace Firebird
             Emissive = gm.Emissive;
             EmissiveTexture = gm.EmissiveTexture;
             IsWaterfall = gm.IsWaterfall;
+            TexturePath = gm.TexturePath;
+            EmissivePath = gm.EmissivePath;
         }
 
         public override bool Equals(object obj)

@@ -155,8 +155,9 @@ namespace Firebird
             {
                 UpdateGame(gameTime);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                DebugLog.Write(e);
             }
         }
 
@@ -189,9 +190,10 @@ namespace Firebird
 			{
             	DrawGame(gameTime);
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
-				// throw away the Exception. hopefully the game didn't crash
+				// logged and dropped, so the game carries on with the next frame
+				DebugLog.Write(e);
 			}
         }
 

@@ -84,8 +84,12 @@ namespace Firebird
             if (input.IsAttack(this.controllingPlayer))
             {
                 DoAttack = true;
-                attackVector.Normalize();
-                attackAngle = input.GetStickVectorAngle(this.attackVector);
+                // A centred right stick keeps the last angle
+                if (attackVector != Vector2.Zero)
+                {
+                    attackVector.Normalize();
+                    attackAngle = input.GetStickVectorAngle(this.attackVector);
+                }
             }
 
             if (input.IsAugment(this.controllingPlayer))

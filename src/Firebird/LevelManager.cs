@@ -839,7 +839,7 @@ namespace Firebird
 
         public String WinString()
         {
-            String winString = "Player " + winner.ToString() + " Wins!"; 
+            String winString = "Player " + (winner + 1) + " Wins!"; 
             if (winner == -1) 
             {
                 winString = "It's a draw!";

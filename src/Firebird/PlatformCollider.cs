@@ -26,11 +26,11 @@ namespace Firebird
         public int CompareTo(Object obj)
         {
             PlatformCollider other = (PlatformCollider)obj;
-            // The int casts truncate differences, so Y values of 5.0 and 4.6 give (int)(-0.4) = 0
-            // and compare as equal.
+            // The signs of the differences order them, so Y values of 5.0 and 4.6 do not compare
+            // as equal.
             if (Position.Y == other.Position.Y)
-                return (int)(Position.X - other.Position.X);
-            return (int)(other.Position.Y - Position.Y);
+                return Math.Sign(Position.X - other.Position.X);
+            return Math.Sign(other.Position.Y - Position.Y);
         }
     }
 }

@@ -72,29 +72,33 @@ namespace Firebird
             }
 
             BinaryReader reader = new BinaryReader(TitleContainer.OpenStream(filename));
-
-            int version = reader.ReadInt32();
-            if (version >= 4)
+            try
             {
-                LoadMapObjects4(reader, version);
-            }
-            else if (version <= 3)
-            {
-                LoadMapObjects3(reader, version);
-            }
+                int version = reader.ReadInt32();
+                if (version >= 4)
+                {
+                    LoadMapObjects4(reader, version);
+                }
+                else if (version <= 3)
+                {
+                    LoadMapObjects3(reader, version);
+                }
 
-            LoadCameraInfo(reader, version);
+                LoadCameraInfo(reader, version);
 
-            if (version >= 4)
-            {
-                LoadGlobalLights(reader, version);
+                if (version >= 4)
+                {
+                    LoadGlobalLights(reader, version);
+                }
+                if (version <= 3)
+                {
+                    LoadLights3(reader, version);
+                }
             }
-            if (version <= 3)
+            finally
             {
-                LoadLights3(reader, version);
+                reader.Close();
             }
-
-            reader.Close();
 
             ResetSpawnSequence();
 
@@ -460,7 +464,9 @@ namespace Firebird
                 List<SpawnPoint> highestSpawns = new List<SpawnPoint>();
                 for (int i = 0; i < SpawnBuffer.Count; i++)
                 {
-                    if (highestSpawns.Count == 0 || highestSpawns[0].priority >= SpawnBuffer[i].priority)
+                    if (highestSpawns.Count > 0 && highestSpawns[0].priority < SpawnBuffer[i].priority)
+                        highestSpawns.Clear();
+                    if (highestSpawns.Count == 0 || highestSpawns[0].priority == SpawnBuffer[i].priority)
                         highestSpawns.Add(SpawnBuffer[i]);
                     
                 }
@@ -529,7 +535,9 @@ namespace Firebird
                         // this geometry can't be instanced; draw the slow way
                         foreach (Platform p in objects)
                         {
-                            p.Draw();
+                            // mercy and destructible platforms are drawn with the dynamic ones below
+                            if (!p.Mercy && !p.Destructible)
+                                p.Draw();
                         }
                     }
                     else
@@ -537,7 +545,7 @@ namespace Firebird
                         // instance the models
                         if (instanceTransformsPerModel[index] > 0)
                         {
-                            Game1.graphics.DrawInstancedPlatformsCached(model, index, objects.Count);
+                            Game1.graphics.DrawInstancedPlatformsCached(model, index, instanceTransformsPerModel[index]);
                         }
                     }
 

@@ -253,6 +253,12 @@ namespace Firebird
                 }
             }
 
+            // A second load replaces the texture and target of the first
+            if (renderTarget != null)
+            {
+                meshRender.Dispose();
+                renderTarget.Dispose();
+            }
             meshRender = new Texture2D(Game1.graphics.Device, meshRenderWidth, meshRenderHeight);
             renderTarget = new RenderTarget2D(Game1.graphics.Device, meshRenderWidth, meshRenderHeight, false, SurfaceFormat.Color, DepthFormat.Depth16);
             renderCamera = new CameraManager(meshRenderWidth, meshRenderHeight);
@@ -719,7 +725,7 @@ namespace Firebird
                         Color.White);
                 }
 
-                int offSet = charRectList.cBox[(int)PlayerIndex].rect.Width / 2 + charRectList.cBox[(int)PlayerIndex].rect.X - SelectedCharacterName.Length / 2;
+                int offSet = charRectList.cBox[(int)PlayerIndex].rect.Width / 2 + charRectList.cBox[(int)PlayerIndex].rect.X - Game1.font.GetStringWidth(SelectedCharacterName, .7f) / 2;
                 int y = charRectList.cBox[(int)PlayerIndex].rect.Y + 350;
 
                 Game1.font.DrawString(spriteBatch, SelectedCharacterName, new Vector2(offSet, y), .7f, Talmevik.BitmapFont.Justification.LEFT, Color.White);

@@ -135,6 +135,8 @@ public class MatchTests
         try
         {
             AbstractCharacter a = Fighter(0), b = Fighter(1);
+            int roundEnds = 0;
+            level.characterManager.RoundIsOver += survivor => roundEnds++;
             WaitCountdown();
             Shoot(a, b);
             Assert.Equal(1, b.playerHealth);
@@ -144,6 +146,9 @@ public class MatchTests
             Step();
             Assert.Equal(LevelManager.RoundState.Ended, level.LevelRoundState);
             Assert.Equal(1, a.stats.roundsWon());
+            // The fighters updated again before the next round: the round ends once.
+            level.characterManager.Update(new GameTime(clock, TimeSpan.FromSeconds(1 / 60.0)));
+            Assert.Equal(1, roundEnds);
             Assert.False(level.cameraManager.ZoomDone);
 
             // After the zoom the next round counts down with everyone back at full health.
@@ -158,7 +163,7 @@ public class MatchTests
             Assert.Equal(2, a.stats.roundsWon());
             Run(1.2);
 
-            Assert.Equal("Player 0 Wins!", level.WinString());
+            Assert.Equal("Player 1 Wins!", level.WinString());
             Assert.Equal(new[] { "1\n2\n2\n0", "2\n0\n0\n2", null, null }, level.characterManager.getResults());
             AssertGameOverShows();
         }
@@ -221,6 +226,39 @@ public class MatchTests
     }
 
     [Fact]
+    public void Camera_UpdatedBeforeItIsPlaced_StaysWhereItStarts()
+    {
+        CameraManager camera = new CameraManager(1280, 720);
+        Matrix view = camera.View;
+        camera.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)));
+        Assert.Equal(view, camera.View);
+    }
+
+    [Fact]
+    public void Spawns_TakeTheHighestPriorityFirst_AndTheAISeesAClearShotThroughEmptySpace()
+    {
+        Start(GameType.Survival, 3, 3, "Nox", "Caleo");
+        try
+        {
+            PlatformManager platforms = level.platformManager;
+            platforms.spawnPoints.Clear();
+            foreach (int priority in new[] { 1, 3, 2 })
+                platforms.spawnPoints.Add(new SpawnPoint(priority, new Vector2(priority, 0)));
+            platforms.ResetSpawnSequence();
+            Assert.Equal(new[] { 3f, 2f, 1f }, new[] { platforms.GetRandomSpawn().X, platforms.GetRandomSpawn().X, platforms.GetRandomSpawn().X });
+
+            // A ray from the computer's fighter, high above the level, to a point beside it.
+            AIControl ai = new AIControl();
+            ai.InitializeAIControl(Fighter(1), PlayerIndex.Two);
+            Fighter(1).collider.Position = new Vector2(0, 300);
+            typeof(AIControl).GetMethod("getRayCastDistance", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Vector2) }, null)
+                .Invoke(ai, new object[] { new Vector2(20, 300) });
+            Assert.Equal(20f, (float)typeof(AIControl).GetField("rayDistance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ai), 3);
+        }
+        finally { Finish(); }
+    }
+
+    [Fact]
     public void HeadsUp_TintsTheCooldownPieWithTheFightersColour()
     {
         Start(GameType.Deathmatch, 1, 1, "Nox", "Caleo");
@@ -266,7 +304,7 @@ public class MatchTests
             Assert.Equal(0, b.remainingLives);
             Step();
 
-            Assert.Equal("Player 0 Wins!", level.WinString());
+            Assert.Equal("Player 1 Wins!", level.WinString());
             AssertGameOverShows();
         }
         finally { Finish(); }
@@ -397,6 +435,12 @@ public class MatchTests
             Run(0.3);
             Assert.True(player.collider.Position.X < playerX - 0.5f);
             Assert.True(remote.collider.Position.X > remoteX + 0.5f);
+
+            // An attack from the keyboard, with the right stick centred, keeps a real aim angle.
+            input.CurrentKeyboardStates[0] = new KeyboardState(Keys.J);
+            player.ControlMethod.TakeControllerInput(input);
+            Assert.True(player.ControlMethod.DoAttack);
+            Assert.False(float.IsNaN(player.ControlMethod.attackAngle));
         }
         finally { Finish(); }
     }

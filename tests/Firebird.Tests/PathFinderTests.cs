@@ -52,9 +52,11 @@ public class PathFinderTests
         Assert.Equal(new List<Vector2> { new Vector2(2, 2) }, path);
     }
 
-    // A ledge inside the four walls PlatformManager puts around a 26 x 16 map.
-    [Fact]
-    public void AIPathfinding_GivesAPathFromTheFloorOntoALedge()
+    // A ledge inside the four walls PlatformManager puts around a 26 x 16 map, wherever the map lies.
+    [Theory]
+    [InlineData(0, 0)]
+    [InlineData(500, -300)]
+    public void AIPathfinding_GivesAPathFromTheFloorOntoALedge(float mapX, float mapY)
     {
         World world = new World(Vector2.Zero);
         List<Platform> platforms = new List<Platform>();
@@ -63,22 +65,28 @@ public class PathFinderTests
             Platform platform = new Platform((GModel)null);
             Fixture fixture = BodyFactory.CreateBody(world).CreateFixture(new PolygonShape(PolygonTools.CreateRectangle(box.Z / 2, box.W / 2), 1));
             platform.Collider = new PlatformCollider(fixture, platform, box.Z, box.W);
-            platform.Collider.Position = new Vector2(box.X, box.Y);
+            platform.Collider.Position = new Vector2(box.X + mapX, box.Y + mapY);
             platforms.Add(platform);
         }
         AIPathfinding pathfinding = new AIPathfinding();
         pathfinding.GenerateGrid(platforms);
 
         // A search runs on a worker: a later call hands over what the first one started.
-        List<Vector2> path = pathfinding.GetPath(new Vector2(-20, -14), new Vector2(0, -4), 0);
+        Vector2 from = new Vector2(-20 + mapX, -14 + mapY), to = new Vector2(mapX, -4 + mapY);
+        List<Vector2> path = pathfinding.GetPath(from, to, 0);
         for (int i = 0; i < 200 && (path == null || path.Count == 0); i++)
         {
             Thread.Sleep(10);
-            path = pathfinding.GetPath(new Vector2(-20, -14), new Vector2(0, -4), 0);
+            path = pathfinding.GetPath(from, to, 0);
         }
 
-        Assert.Equal(new Point(0, -4), new Point(pathfinding.GetWorldXPos((int)path[0].X), pathfinding.GetWorldYPos((int)path[0].Y)));
+        Assert.Equal(new Point((int)to.X, (int)to.Y), new Point(pathfinding.GetWorldXPos((int)path[0].X), pathfinding.GetWorldYPos((int)path[0].Y)));
         Vector2 start = path[path.Count - 1];
-        Assert.Equal(new Point(-20, -14), new Point(pathfinding.GetWorldXPos((int)start.X), pathfinding.GetWorldYPos((int)start.Y)));
+        Assert.Equal(new Point((int)from.X, (int)from.Y), new Point(pathfinding.GetWorldXPos((int)start.X), pathfinding.GetWorldYPos((int)start.Y)));
+
+        // The grid sorts platforms by descending Y, even a fraction apart.
+        platforms[4].Collider.Position = platforms[2].Collider.Position - new Vector2(0, 0.4f);
+        Assert.True(platforms[2].Collider.CompareTo(platforms[4].Collider) < 0);
+        Assert.True(platforms[4].Collider.CompareTo(platforms[2].Collider) > 0);
     }
 }
