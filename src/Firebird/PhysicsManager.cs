@@ -367,12 +367,12 @@ namespace Firebird
 					velocity *= cc.character.isBlocking ? Config.GetValue(cc.character.tag + "DefenseVelocityMultiplier") : 1;//Increase or decrease jump if defending
 					b.LinearVelocity = new Vector2(b.LinearVelocity.X, velocity);
 					cc.jumpDuration -= dt;
-					cc.jumpState = CharacterCollider.JumpState.JumpingInput;  //So we can charge up a jump during jump animation
 				}
 				else
 				{
 					cc.jumpState = CharacterCollider.JumpState.Cooldown;
 				}
+				cc.jumpState = CharacterCollider.JumpState.JumpingInput;  //So we can charge up a jump during jump animation
 			}
 			else if (cc.jumpState == CharacterCollider.JumpState.JumpingInput)
 			{

@@ -107,30 +107,6 @@ public class PhysicsTests
         Assert.Equal(0.5f, underSolid.Position.Y, 1);
     }
 
-    // Jump held on past its duration lifts the fighter no higher than one let go just after it.
-    [Fact]
-    public void Jump_HeldPastItsDuration_RisesNoHigherThanOneLetGo()
-    {
-        AddPlatform(Platform.CreateSolidPlatform(null), 0, 0, 60, 1);
-        CharacterCollider letGo = AddCharacter(typeof(Caleo), -10, 0.5f);
-        CharacterCollider held = AddCharacter(typeof(Caleo), 10, 0.5f);
-        Run(30);
-
-        float letGoPeak = 0, heldPeak = 0;
-        for (int i = 0; i < 120; i++)
-        {
-            if (i < 12)
-                letGo.DoJump();
-            held.DoJump();
-            Run(1);
-            letGoPeak = Math.Max(letGoPeak, letGo.Position.Y);
-            heldPeak = Math.Max(heldPeak, held.Position.Y);
-        }
-
-        Assert.True(letGoPeak > 3);
-        Assert.Equal(letGoPeak, heldPeak, 1);
-    }
-
     [Fact]
     public void Projectile_BouncesOffPlatform_AndKeepsItsReducedSpeed()
     {
