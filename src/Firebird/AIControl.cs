@@ -34,7 +34,7 @@ namespace Firebird
         private float stuckTime = 0;
         private float timeSinceLastJump = 0;
         private float timeToJump = 0;
-        private float timeSinceLastPathfindingUpdate = 0;
+        private float timeUntilPathfindingUpdate = 0;
         private float timeBetweenJumps = 0;
         private float timeBetweenPathfinding = 0;
         private bool isTrackingMethodInstant = false;
@@ -147,7 +147,7 @@ namespace Firebird
              attackDuration -= gameTime.ElapsedGameTime;
              projectileDeductionTime -= gameTime.ElapsedGameTime;
              timeSinceLastJump += (float)gameTime.ElapsedGameTime.TotalSeconds;
-             timeSinceLastPathfindingUpdate -= (float)gameTime.ElapsedGameTime.TotalSeconds;
+             timeUntilPathfindingUpdate -= (float)gameTime.ElapsedGameTime.TotalSeconds;
              timeToJump -= (float)gameTime.ElapsedGameTime.TotalSeconds;
              augmentationUpdateInterval -= gameTime.ElapsedGameTime;
              randomNumberUpdate -= gameTime.ElapsedGameTime;
@@ -309,7 +309,7 @@ namespace Firebird
             attackAngle = (float)Math.Atan2(currentTarget.collider.Position.X - currentCharacter.collider.Position.X, currentTarget.collider.Position.Y - currentCharacter.collider.Position.Y);
             
             //Find an angle variance based on difficulty
-            angleVariance = ((float)(Game1.random.NextDouble() * ((5.0f - (difficulty * 5.0f) % 5.0f) / 100f)) * ((float)Math.Pow(-1, (double)Game1.random.Next())));
+            angleVariance = ((float)(Game1.random.NextDouble() * ((5.0f - (difficulty * 5.0f) % 5.0f) / 100f)) * ((float)Math.Pow(-1, Game1.random.Next())));
             
             //Find the final attack vector, for tracking methods gradually move the attack vector towards this one.
             finalAttackVector = new Vector2((float)Math.Sin(attackAngle + angleVariance), (float)Math.Cos(attackAngle + angleVariance));
@@ -426,8 +426,8 @@ namespace Firebird
             //Make sure the body is not null
             if (body.UserData != null)
             {
-                int n_tag = (int)body.UserData;
-                if (n_tag == 0)
+                int tag = (int)body.UserData;
+                if (tag == 0)
                     return -1.0f;
             }
 
@@ -463,8 +463,8 @@ namespace Firebird
             //Make sure the body is not null
             if (body.UserData != null)
             {
-                int n_tag = (int) body.UserData;
-                if (n_tag == 0)
+                int tag = (int)body.UserData;
+                if (tag == 0)
                     return -1.0f;
             }
 
@@ -662,9 +662,9 @@ namespace Firebird
 
      void GetNewMovementPath(bool force)
      {
-        if (force || timeSinceLastPathfindingUpdate <= 0)
+        if (force || timeUntilPathfindingUpdate <= 0)
         {
-            timeSinceLastPathfindingUpdate = timeBetweenPathfinding;
+            timeUntilPathfindingUpdate = timeBetweenPathfinding;
             currentPath = pathfinder.GetPath(currentCharacter.collider.Center, currentTarget.collider.Center, (int)currentIndex % 3);
 
             // The path was searched from where we stood at the last update: resume just past its nearest point

@@ -32,7 +32,7 @@ namespace Firebird
 
         static AIPathfinding()
         {
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < threads.Length; i++)
             {
                 threads[i] = new PathfindingThreadInfo();
             }
@@ -41,7 +41,7 @@ namespace Firebird
         public void GenerateGrid(List<Platform> levelElements)
         {
             List<int> rows = new List<int>(), cols = new List<int>();
-            PriorityQueueB<PlatformCollider> pq = new PriorityQueueB<PlatformCollider>(); // Sort our platforms by y-position in ascending order
+            PriorityQueueB<PlatformCollider> pq = new PriorityQueueB<PlatformCollider>(); // Sort our platforms by y-position in descending order
 
             foreach (Platform p in levelElements)
             {
@@ -89,8 +89,8 @@ namespace Firebird
 
             // Pad the grid size to the nearest next power of two to be efficient enough for the A* Search
             // (we don't want to hit non-power-of-two rows/column addressing issues)
-            maxWidth = (int)PathFinderHelper.RoundToNearestPowerOfTwo(Math.Max(maxWidth, right - left)) * 2;
-            maxHeight = (int)PathFinderHelper.RoundToNearestPowerOfTwo(Math.Max(maxHeight, top - bottom)) * 2;
+            maxWidth = PathFinderHelper.RoundUpToPowerOfTwo(Math.Max(maxWidth, right - left)) * 2;
+            maxHeight = PathFinderHelper.RoundUpToPowerOfTwo(Math.Max(maxHeight, top - bottom)) * 2;
 
             // The grid is centred on the platforms
             this.xOffset = (left + right) / 2 - maxWidth / 2;
@@ -102,7 +102,7 @@ namespace Firebird
             {
                 for (int j = 0; j < maxHeight; j++)
                 {
-                    grid[i, j] = 1;
+                    grid[i, j] = PathFinderHelper.EMPTY_TILE;
                 }
             }
 
@@ -120,7 +120,7 @@ namespace Firebird
                 {
                     for (int j = -halfHeight; j <= halfHeight; j++)
                     {
-                        grid[x + i, y + j] = 0;
+                        grid[x + i, y + j] = PathFinderHelper.BLOCKED_TILE;
                     }
                 }
             }

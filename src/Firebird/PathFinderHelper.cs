@@ -16,7 +16,7 @@ namespace Firebird
         /// </summary>
         /// <param name="n">The positive number to round</param>
         /// <returns>n rounded up to a power of 2</returns>
-        public static int RoundToNearestPowerOfTwo(int n)
+        public static int RoundUpToPowerOfTwo(int n)
         {
             // if n is less than 1, we don't have the capability of finding the nearest power of 2.
             if (n <= 0)

@@ -20,6 +20,6 @@ using Microsoft.Xna.Framework;
         /// <summary>
         /// Only X and Y carry over into the vector; the costs and parent coordinates are dropped.
         /// </summary>
-        public static explicit operator Vector2(PathFinderNode node)         {            return new Vector2((float) node.X, (float) node.Y);        }
+        public static explicit operator Vector2(PathFinderNode node)         {            return new Vector2(node.X, node.Y);        }
     }
 }
