@@ -104,18 +104,18 @@ namespace Firebird
         public void DoDrop()
         {
             // Only one-sided platforms are added to passing; solid platforms stay untouched.
-            foreach (Fixture ape in standing)
+            foreach (Fixture platformFixture in standing)
             {
                 if (IsStanding)
                 {
-                    PlatformCollider pc = ape.UserData as PlatformCollider;
+                    PlatformCollider pc = platformFixture.UserData as PlatformCollider;
                     if (pc.platform.OneSided)
                     {
                         // Both bodies are woken because the physics engine skips contacts between
                         // sleeping bodies, so the drop would not be processed otherwise.
                         fixture.Body.Awake = true;
-                        ape.Body.Awake = true;
-                        passing.Add(ape);
+                        platformFixture.Body.Awake = true;
+                        passing.Add(platformFixture);
                     }
                 }
             }

@@ -148,7 +148,6 @@ namespace Firebird
 			{
 				Fixture projectileFixture = response.projectileFixture;
 				Fixture otherFixture = response.otherFixture;
-				Contact contact = response.contact;
 
 				//Check that there was no fixture destruction
 				if (projectileFixture.UserData != null && otherFixture.UserData != null)
@@ -167,11 +166,11 @@ namespace Firebird
 						{
 							if (otherChar.shield != null)
 							{
-								levelManager.HandleShieldProjectileCollision((otherFixture.UserData as CharacterCollider).character, proj);
+								levelManager.HandleShieldProjectileCollision(otherChar.character, proj);
 							}
 							else
 							{
-								levelManager.HandleCharacterProjectileCollision((otherFixture.UserData as CharacterCollider).character, proj);
+								levelManager.HandleCharacterProjectileCollision(otherChar.character, proj);
 							}
 						}
 					}
@@ -444,8 +443,8 @@ namespace Firebird
                 if (!cc.movedSideways)
                 {
                     int dir = Math.Sign(cc.Velocity.X);
-                    float _X = (cc.standing[0].UserData as PlatformCollider).platform.Icy ? 1 / iceFrictionReduction : 1;
-                    float dec = cc.character.GroundAcceleration * dt * _X;
+                    float frictionScale = (cc.standing[0].UserData as PlatformCollider).platform.Icy ? 1 / iceFrictionReduction : 1;
+                    float dec = cc.character.GroundAcceleration * dt * frictionScale;
                     if (cc.Velocity.X * dir > dec) //Decceleration step
                     {
                         cc.Velocity = new Vector2(cc.Velocity.X - (dec * dir), cc.Velocity.Y);
@@ -463,7 +462,7 @@ namespace Firebird
 		{
 			List<AbstractCharacter> list = new List<AbstractCharacter>();
 
-			Manifold manifold2 = new Manifold();
+			Manifold manifold = new Manifold();
 			CircleShape circle = new CircleShape(radius, 0);
 
 			Mat22 m = new Mat22(1, 0, 0, 1);
@@ -476,8 +475,8 @@ namespace Firebird
 					Fixture fixture = c.fixture.Body.FixtureList[0];
 					c.fixture.Body.GetTransform(out t1);
 
-					FarseerPhysics.Collision.Collision.CollidePolygonAndCircle(ref manifold2, fixture.Shape as PolygonShape, ref t1, circle, ref t2);
-					if (manifold2.PointCount > 0)
+					FarseerPhysics.Collision.Collision.CollidePolygonAndCircle(ref manifold, fixture.Shape as PolygonShape, ref t1, circle, ref t2);
+					if (manifold.PointCount > 0)
 					{
 						list.Add(c.character);
 					}

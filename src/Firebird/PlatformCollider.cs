@@ -15,11 +15,11 @@ namespace Firebird
         public float Width { get; private set; }
 
 
-        public PlatformCollider(Fixture f, Platform ape, float w, float h) : base(f)
+        public PlatformCollider(Fixture f, Platform platform, float width, float height) : base(f)
         {
-            platform = ape;
-            Height = h;
-            Width = w;
+            this.platform = platform;
+            Height = height;
+            Width = width;
         }
 
 
