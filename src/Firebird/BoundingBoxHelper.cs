@@ -7,12 +7,12 @@ namespace Firebird
 {
     static class BoundingBoxHelper
     {
-        public static BoundingBox CalculateBoundingBox(Model m_model)
+        public static BoundingBox CalculateBoundingBox(Model model)
         {
             Vector3 MaxBB = new Vector3(Single.MinValue, Single.MinValue, Single.MinValue);
             Vector3 MinBB = new Vector3(Single.MaxValue, Single.MaxValue, Single.MaxValue);
 
-            foreach (ModelMesh mesh in m_model.Meshes)
+            foreach (ModelMesh mesh in model.Meshes)
             {
                 Vector3 meshMaxBB = new Vector3(Single.MinValue, Single.MinValue, Single.MinValue);
                 Vector3 meshMinBB = new Vector3(Single.MaxValue, Single.MaxValue, Single.MaxValue);

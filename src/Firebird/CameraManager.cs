@@ -99,31 +99,31 @@ namespace Firebird
         public void Project(Vector2 coord, out Vector2 position)
         {
             Vector4 result;
-            Unproject(new Vector4(coord, 0, 1), out result);
+            ProjectToScreen(new Vector4(coord, 0, 1), out result);
             position = new Vector2(result.X, result.Y);
         }
         public void Project(Vector3 coord, out Vector2 position)
         {
             Vector4 result;
-            Unproject(new Vector4(coord, 1), out result);
+            ProjectToScreen(new Vector4(coord, 1), out result);
             position = new Vector2(result.X, result.Y);
         }
         public void Project(Vector4 coord, out Vector2 position)
         {
             Vector4 result;
-            Unproject(coord, out result);
+            ProjectToScreen(coord, out result);
             position = new Vector2(result.X, result.Y);
         }
         public void Project(Vector2 coord, out Vector3 position)
         {
             Vector4 result;
-            Unproject(new Vector4(coord, 0, 1), out result);
+            ProjectToScreen(new Vector4(coord, 0, 1), out result);
             position = new Vector3(result.X, result.Y, result.Z);
         }
         public void Project(Vector3 coord, out Vector3 position)
         {
             Vector4 result;
-            Unproject(new Vector4(coord, 1), out result);
+            ProjectToScreen(new Vector4(coord, 1), out result);
             position = new Vector3(result.X, result.Y, result.Z);
         }
         /// <summary>
@@ -131,7 +131,7 @@ namespace Firebird
         /// It then scales X from -1..1 to 0..width and flips Y so +1 is the top. For example, (0,0)
         /// after the divide lands at the screen centre.
         /// </summary>
-        public void Unproject(Vector4 coord, out Vector4 position)
+        public void ProjectToScreen(Vector4 coord, out Vector4 position)
         {
             Vector4.Transform(ref coord, ref ViewProjection, out position);
             position /= position.W;

@@ -35,7 +35,7 @@ namespace Firebird
         private int currentRound = 1;
         private int roundsToWin;
         private Texture2D roundEndOverlay;
-        private Color roundEndOverlayTransparency = Color.White;
+        private Color roundEndOverlayColor = Color.White;
         private bool isOnePlayerTest;
 
         private TimeSpan TimeAttackMax = new TimeSpan();
@@ -89,7 +89,7 @@ namespace Firebird
             }
             else
             {
-                platformManager.LoadLevel(GameScreens.SelectionParts.LevelSelectRectangleGrid.FileNames[NetworkManager.GetMapNum]);
+                platformManager.LoadLevel(GameScreens.SelectionParts.LevelSelectRectangleGrid.FileNames[NetworkManager.MapNum]);
                 for (int i = 0; i < players.Count; i++)
                 {
                     PlayerSelection player = players[i];
@@ -202,15 +202,15 @@ namespace Firebird
                 }
             }
 
-            bool setGridForAI = false;
+            bool isGridSet = false;
             foreach (AbstractCharacter character in CharacterManager.characters)
             {
                 if (character.ControlMethod is AIControl)
                 {
                     ((AIControl)character.ControlMethod).setLevelManager(this);
                     ((AIControl)character.ControlMethod).setCharacterList(CharacterManager.characters);
-                    ((AIControl)character.ControlMethod).SetAIGrid(platformManager.levelElements, setGridForAI);
-                    setGridForAI = true;
+                    ((AIControl)character.ControlMethod).SetAIGrid(platformManager.levelElements, isGridSet);
+                    isGridSet = true;
                 }
             }
 
@@ -327,7 +327,7 @@ namespace Firebird
 
             if (!IsPaused && roundState == RoundState.Playing)
             {
-                gameTime = new GameTime(gameTime.TotalGameTime, new TimeSpan((long) (gameTime.ElapsedGameTime.Ticks*2)), gameTime.IsRunningSlowly);
+                gameTime = new GameTime(gameTime.TotalGameTime, new TimeSpan(gameTime.ElapsedGameTime.Ticks*2), gameTime.IsRunningSlowly);
                 characterManager.Update(gameTime);
                 platformManager.Update(gameTime);
                 projectileManager.Update(gameTime);
@@ -349,12 +349,10 @@ namespace Firebird
                 AbstractCharacter toSpawn = characterManager.characterToRespawn();
                 if (toSpawn != null)
                 {
-                    characterManager.SpawnCharacter(toSpawn, platformManager.GetRandomRespawn());
+                    characterManager.SpawnCharacter(toSpawn, platformManager.GetFarthestRespawn());
                 }
 
-                var ticks = ElapsedTime.Ticks;
-                var added = gameTime.ElapsedGameTime.Ticks/2;
-                ElapsedTime = TimeSpan.FromTicks(ticks + added);
+                ElapsedTime += TimeSpan.FromTicks(gameTime.ElapsedGameTime.Ticks/2);
 
                 if (gametype.Equals(GameType.TimeAttack) && ElapsedTime > TimeAttackMax)
                 {
@@ -683,7 +681,7 @@ namespace Firebird
 
         public void Draw(GameTime gameTime, SpriteBatch batch)
         {
-            gameTime = new GameTime(gameTime.TotalGameTime, new TimeSpan((long)(gameTime.ElapsedGameTime.Ticks * 2)), gameTime.IsRunningSlowly);
+            gameTime = new GameTime(gameTime.TotalGameTime, new TimeSpan(gameTime.ElapsedGameTime.Ticks * 2), gameTime.IsRunningSlowly);
 
             Game1.graphics.StartDrawing(gameTime, cameraManager);
 
@@ -747,17 +745,17 @@ namespace Firebird
                 if (roundState == RoundState.Ended)
                 {
                     if (winner == -1)
-                        roundEndOverlayTransparency = Color.White;
+                        roundEndOverlayColor = Color.White;
                     else if (CharacterManager.characters[winner] is Caleo)
-                        roundEndOverlayTransparency = Color.Red;
+                        roundEndOverlayColor = Color.Red;
                     else if (CharacterManager.characters[winner] is Vitreus)
-                        roundEndOverlayTransparency = Color.Blue;
+                        roundEndOverlayColor = Color.Blue;
                     else if (CharacterManager.characters[winner] is Tera)
-                        roundEndOverlayTransparency = Color.Yellow;
+                        roundEndOverlayColor = Color.Yellow;
                     else if (CharacterManager.characters[winner] is Nox)
-                        roundEndOverlayTransparency = Color.Gray;
+                        roundEndOverlayColor = Color.Gray;
                     spriteBatch.Draw(roundEndOverlay, new Vector2(Game1.ScreenWidth, Game1.ScreenHeight) / 2, null,
-                        roundEndOverlayTransparency, 0, new Vector2(roundEndOverlay.Width, roundEndOverlay.Height) / 2, 1, SpriteEffects.None, .3f);
+                        roundEndOverlayColor, 0, new Vector2(roundEndOverlay.Width, roundEndOverlay.Height) / 2, 1, SpriteEffects.None, .3f);
                 }
         }
 

@@ -45,8 +45,8 @@ namespace Firebird {
         public static bool IsLocalPlayerHost {
             get { return NetworkSession.LocalGamers[0].IsHost; }
         }
-        public static int GetMapNum {
-            get { return NetworkSession.SessionProperties[0].Value; }
+        public static int MapNum {
+            get { return NetworkSession.SessionProperties[(int)SessionProperty.MapNum].Value; }
         }
         public static PacketTimer PacketTimer {
             get { return packetTimer; }
@@ -209,7 +209,7 @@ namespace Firebird {
                 gamer.Tag = new NetworkedPlayerInGame(playerCursor.PlayerIndex, localPlayerIndex);
             }
 
-            LoadingScreen.Load(Game1.screenManager, true, null, new IngameScreen(null, savedPlayerCursors, new MatchOptions(NetworkSession.SessionProperties[1].Value, 1, false, GameType.Deathmatch)));
+            LoadingScreen.Load(Game1.screenManager, true, null, new IngameScreen(null, savedPlayerCursors, new MatchOptions(NetworkSession.SessionProperties[(int)SessionProperty.NumberOfRounds].Value, 1, false, GameType.Deathmatch)));
         }
 
         /// <summary>

@@ -19,16 +19,16 @@ namespace Firebird {
 
         /*--STATIC METHODS--*/
         private static void LoadContent() {
-            int N = 5;
-            LoadParticle(ParticleType.IceTrail, "Game\\ParticleEffects\\iceTrail", N);
-            LoadParticle(ParticleType.FireTrail, "Game\\ParticleEffects\\fireTrail", N);
-            LoadParticle(ParticleType.ShadowTrail, "Game\\ParticleEffects\\shadowTrail", N);
-            LoadParticle(ParticleType.NoxShield, "Game\\ParticleEffects\\noxShield", N);
-            LoadParticle(ParticleType.CaleoShield, "Game\\ParticleEffects\\caleoShield", N);
-            LoadParticle(ParticleType.VitreusShield, "Game\\ParticleEffects\\vitShield", N);
-            LoadParticle(ParticleType.YellowWhiteStars, "Game\\ParticleEffects\\yellowWhiteStars", N);
-            LoadParticle(ParticleType.SmokePoof, "Game\\ParticleEffects\\smokePoof", N);
-            LoadParticle(ParticleType.TeraSpecial, "Game\\ParticleEffects\\teraSpecial", N);
+            int bufferAmount = 5;
+            LoadParticle(ParticleType.IceTrail, "Game\\ParticleEffects\\iceTrail", bufferAmount);
+            LoadParticle(ParticleType.FireTrail, "Game\\ParticleEffects\\fireTrail", bufferAmount);
+            LoadParticle(ParticleType.ShadowTrail, "Game\\ParticleEffects\\shadowTrail", bufferAmount);
+            LoadParticle(ParticleType.NoxShield, "Game\\ParticleEffects\\noxShield", bufferAmount);
+            LoadParticle(ParticleType.CaleoShield, "Game\\ParticleEffects\\caleoShield", bufferAmount);
+            LoadParticle(ParticleType.VitreusShield, "Game\\ParticleEffects\\vitShield", bufferAmount);
+            LoadParticle(ParticleType.YellowWhiteStars, "Game\\ParticleEffects\\yellowWhiteStars", bufferAmount);
+            LoadParticle(ParticleType.SmokePoof, "Game\\ParticleEffects\\smokePoof", bufferAmount);
+            LoadParticle(ParticleType.TeraSpecial, "Game\\ParticleEffects\\teraSpecial", bufferAmount);
 
             LoadParticle(ParticleType.FieryExplosion, "Game\\ParticleEffects\\fireExplosion", 1);
             LoadParticle(ParticleType.IcyExplosion, "Game\\ParticleEffects\\icyExplosion", 1);

@@ -29,7 +29,7 @@ namespace Firebird
         public List<Platform> levelElements;
         public List<SpawnPoint> spawnPoints;
 
-        private List<SpawnPoint> doSpawns = new List<SpawnPoint>();
+        private List<SpawnPoint> spawnSequence = new List<SpawnPoint>();
 
         private LevelManager levelManager;
 
@@ -275,7 +275,7 @@ namespace Firebird
         private void LoadGlobalLights(BinaryReader reader, int version)
         {
             // read in the ambient light color
-            Game1.graphics.Ambient = new Color((int)reader.ReadByte(), (int)reader.ReadByte(), (int)reader.ReadByte());
+            Game1.graphics.Ambient = new Color(reader.ReadByte(), reader.ReadByte(), reader.ReadByte());
             if (version >= 8)
             {
                 Game1.graphics.OuterBackgroundColor = new Vector3(
@@ -451,7 +451,7 @@ namespace Firebird
 
         public void ResetSpawnSequence()
         {
-            this.doSpawns.Clear();
+            this.spawnSequence.Clear();
             List<SpawnPoint> SpawnBuffer = new List<SpawnPoint>();
 
             foreach (SpawnPoint p in this.spawnPoints)
@@ -471,7 +471,7 @@ namespace Firebird
                     
                 }
                 SpawnPoint theChosenOne = highestSpawns[Game1.random.Next(highestSpawns.Count)];
-                doSpawns.Add(theChosenOne);
+                spawnSequence.Add(theChosenOne);
                 SpawnBuffer.Remove(theChosenOne);
             }
             foreach (Platform p in levelElements)
@@ -483,16 +483,16 @@ namespace Firebird
 
         public Vector2 GetRandomSpawn()
         {
-            var spawn = this.doSpawns[0].position;
-            this.doSpawns.RemoveAt(0);
+            var spawn = this.spawnSequence[0].position;
+            this.spawnSequence.RemoveAt(0);
             return spawn;
         }
 
-        public Vector2 GetRandomRespawn()
+        public Vector2 GetFarthestRespawn()
         {
-            Vector2 respawn = this.doSpawns[0].position;
+            Vector2 respawn = this.spawnSequence[0].position;
             float maxScore = 0;
-            foreach(SpawnPoint  p in this.doSpawns)
+            foreach(SpawnPoint  p in this.spawnSequence)
             {
                 float score = 0;
                 foreach(AbstractCharacter a in CharacterManager.characters)
