@@ -317,7 +317,7 @@ namespace Firebird
                     collider.DoHorizontalMove(ControlMethod.moveVector.X);
                     // Mage rotation, based on which direction they're moving
                     yaw += Math.Sign(ControlMethod.moveVector.X) * movementRotationSpeed * (float)gameTime.ElapsedGameTime.TotalSeconds;
-                    yaw = Math.Max(yaw, -1.57079633f); yaw = Math.Min(yaw, 1.57079633f); // Magic number = pi/2
+                    yaw = Math.Max(yaw, -MathHelper.PiOver2); yaw = Math.Min(yaw, MathHelper.PiOver2);
                     // Jump animation
                     if (collider.IsStanding)
                     {                      
@@ -444,7 +444,7 @@ namespace Firebird
                     }
                     lastProjectiles = augmentList;
                     foreach (AbstractProjectile ap in lastProjectiles) ap.OnDestroyed += LastProjectileDestroyed;
-                    augmentCooldown = TimeSpan.FromSeconds(Config.GetValue("MoveAugmentCooldown"));
+                    augmentCooldown = TimeSpan.FromSeconds(augmentCooldownRate);
                 }
             }
             else
@@ -529,16 +529,15 @@ namespace Firebird
         }
         public void SendNetworkedAttack()
         {
-            LocalNetworkGamer networkPlayer = NetworkManager.LocalGamer;
-            var localPlayer = networkPlayer.Tag as NetworkedPlayerInGame;
+            LocalNetworkGamer localGamer = NetworkManager.LocalGamer;
+            var localPlayer = localGamer.Tag as NetworkedPlayerInGame;
             if (localPlayer.playerIndex == this.playerIndex)
             {
                 PacketWriter netWriter = NetworkManager.PacketWriter;
-                NetworkedPlayerInGame netPlayerInGame = (NetworkManager.LocalGamer.Tag as NetworkedPlayerInGame);
-                netPlayerInGame.ProjectilesToSend.Enqueue(new ProjectilePacket(playerIndex, collider.Position,
+                localPlayer.ProjectilesToSend.Enqueue(new ProjectilePacket(playerIndex, collider.Position,
                     lastProjectileVector));
-                Firebird.Networking.PacketProcessor.WritePacket(PacketHeader.ProjectileShot, netWriter, netPlayerInGame);
-                networkPlayer.SendData(netWriter, SendDataOptions.ReliableInOrder);
+                Firebird.Networking.PacketProcessor.WritePacket(PacketHeader.ProjectileShot, netWriter, localPlayer);
+                localGamer.SendData(netWriter, SendDataOptions.ReliableInOrder);
             }
         }
 
@@ -598,7 +597,7 @@ namespace Firebird
         }
         public float AugmentCooldown()
         {
-            TimeSpan augCooldown = TimeSpan.FromSeconds(Config.GetValue("MoveAugmentCooldown"));
+            TimeSpan augCooldown = TimeSpan.FromSeconds(augmentCooldownRate);
             return (float)((augCooldown - augmentCooldown).TotalMilliseconds / augCooldown.TotalMilliseconds);
         }
         /// <summary>
@@ -619,7 +618,7 @@ namespace Firebird
             if (deferred)
             {
                 pitch = 0;
-                if (isDead) pitch = 1.57079633f; // Magic number = pi/2
+                if (isDead) pitch = MathHelper.PiOver2;
                 if (animationPlayer != null)
                 {
                     Game1.graphics.DrawModel(Game1.graphics.GetModel(mesh), position, 

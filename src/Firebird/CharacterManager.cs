@@ -31,11 +31,11 @@ namespace Firebird
 
         public delegate void GameOverEvent(int playerIndex);
         /// <summary>
-        /// Handlers added through RoundIsOver are combined into t, which Update invokes directly
+        /// Handlers added through RoundIsOver are combined into roundIsOver, which Update invokes directly
         /// with the round result.
         /// </summary>
-        private event GameOverEvent t;//get or set our Round is Over event holder
-        public event GameOverEvent RoundIsOver { add { t = (GameOverEvent) Delegate.Combine(t, value); } remove { t = (GameOverEvent)Delegate.Remove(t, value); } }
+        private event GameOverEvent roundIsOver;//get or set our Round is Over event holder
+        public event GameOverEvent RoundIsOver { add { roundIsOver = (GameOverEvent) Delegate.Combine(roundIsOver, value); } remove { roundIsOver = (GameOverEvent)Delegate.Remove(roundIsOver, value); } }
 
         public GameType gametype;
 
@@ -332,7 +332,7 @@ namespace Firebird
                     }
                     // The event receives the list position of the survivor, or -1 when nobody
                     // survived.
-                    if (gametype.Equals(GameType.Deathmatch) && !roundWasOver) { t(last); }
+                    if (gametype.Equals(GameType.Deathmatch) && !roundWasOver) { roundIsOver(last); }
 
                 }
                 else if (numAlive == 0 && characters.Count == 1 && !characters[0].isRoundOver)
@@ -340,7 +340,7 @@ namespace Firebird
                     // With only one fighter in the match, its death reports its own PlayerIndex as
                     // a number, once.
                     characters[0].isRoundOver = true;
-                    t((int)characters[0].playerIndex);
+                    roundIsOver((int)characters[0].playerIndex);
                 }
             }
 

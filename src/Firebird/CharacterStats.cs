@@ -57,9 +57,7 @@ namespace Firebird {
         }
 
         public string getResults(GameType gt) {
-            string RETURNVALUE;
-            RETURNVALUE = "\n" + RoundsWon + "\n" + kills + "\n" + deaths;
-            return RETURNVALUE;
+            return "\n" + RoundsWon + "\n" + kills + "\n" + deaths;
         }
 
         /*--MEMBER VARIABLES--*/

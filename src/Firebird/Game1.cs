@@ -206,7 +206,7 @@ namespace Firebird
             FpsCounter.Draw();
             FpsCounter.Hit(gameTime);
 
-            // try to limit framerate to frameLimitFPS
+            // try to limit framerate to frameLimit
             frameStopwatch.Stop();
             double frameLimitWaitInSeconds = Math.Max(0, 1.0 / frameLimit - frameStopwatch.Elapsed.TotalSeconds);
             if (frameLimitWaitInSeconds > 0)

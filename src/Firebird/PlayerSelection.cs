@@ -37,7 +37,7 @@ namespace Firebird
 
         public Rectangle options;
 
-        int GimmeBox;
+        int ownBoxIndex;
 
         int characterRectangles;
 
@@ -61,7 +61,7 @@ namespace Firebird
                 mIsActive = value;
                 if (!isActive)
                 {
-                    charRectList.cBox[GimmeBox].isUsed = false;
+                    charRectList.cBox[ownBoxIndex].isUsed = false;
                 }
                 setPlayerRectangle();
             }
@@ -140,8 +140,7 @@ namespace Firebird
         }
 
         public Vector2 meshRenderPosition { get { 
-            Rectangle r = drawLocation;
-            return new Vector2(r.Center.X, drawLocation.Center.Y); 
+            return new Vector2(drawLocation.Center.X, drawLocation.Center.Y); 
         } }
 
         public int cPosition;
@@ -209,7 +208,7 @@ namespace Firebird
             timeToPulseSelectionRect = TimeSpan.FromSeconds(0.25);
         }
 
-        float m_iSelectionRectPulse;
+        float selectionRectPulse;
 
         private void LoadContent()
         {
@@ -248,7 +247,7 @@ namespace Firebird
                     animationPlayer = new AnimationPlayer(skinningData);
                     animationPlayer.CreateAnimation("idle", (int)Talmevik.Config.GetValue("AnimIdleStart"),
                                                             (int)Talmevik.Config.GetValue("AnimIdleEnd"),
-                                                            (float)Talmevik.Config.GetValue("AnimIdleTransition"));
+                                                            Talmevik.Config.GetValue("AnimIdleTransition"));
 
                 }
             }
@@ -331,13 +330,13 @@ namespace Firebird
                     {
                         selectedCharacter--;
                         drawArrowRight = false;
-                        ArrowDrawTimer = TimeSpan.FromMilliseconds((int)(300));
+                        ArrowDrawTimer = TimeSpan.FromMilliseconds(SHOW_ARROW_TIME);
                     }
                     else if (input.IsMenuRight(playerIndex))
                     {
                         selectedCharacter++;
                         drawArrowRight = true;
-                        ArrowDrawTimer = TimeSpan.FromMilliseconds((int)(300));
+                        ArrowDrawTimer = TimeSpan.FromMilliseconds(SHOW_ARROW_TIME);
                     }
 
                     if (selectedCharacter > 4)
@@ -431,12 +430,12 @@ namespace Firebird
                             selectedRectangle = charRectList.MoveAnywhere(selectedRectangle, firstCharRect);
                         }
                     }
-                    if (input.IsMenuSelect(playerIndex) && selectedRectangle == GimmeBox)
+                    if (input.IsMenuSelect(playerIndex) && selectedRectangle == ownBoxIndex)
                     {
                         choosingCharacter = true;
                         return;
                     }
-                    else if (input.IsMenuSelect(playerIndex) && selectedRectangle != GimmeBox && selectedRectangle != optionsRect )
+                    else if (input.IsMenuSelect(playerIndex) && selectedRectangle != ownBoxIndex && selectedRectangle != optionsRect )
                     {
                         choosingAICharacter = true;
                         players[selectedRectangle].isAI = true;
@@ -525,7 +524,7 @@ namespace Firebird
         {
             players = CharacterSelect.players;
             selectedRectangle = (int)PlayerIndex;
-            GimmeBox = (int)PlayerIndex;
+            ownBoxIndex = (int)PlayerIndex;
             //makes the selection tile the x and y coordinate of our selection rectangle
             try
             {
@@ -622,7 +621,7 @@ namespace Firebird
 
             ArrowDrawTimer -= gameTime.ElapsedGameTime;
 
-            m_iSelectionRectPulse = (float)Math.Sin(gameTime.TotalGameTime.TotalSeconds * 2) * 10.0f;
+            selectionRectPulse = (float)Math.Sin(gameTime.TotalGameTime.TotalSeconds * 2) * 10.0f;
 
             timeToPulseSelectionRect -= gameTime.ElapsedGameTime;
         }
@@ -659,7 +658,7 @@ namespace Firebird
                 rectCursor.Y = charRectList.cBox[selectedRectangle].rect.Y;
 
                 spriteBatch.Draw(background,
-                    new Rectangle(myRect.X, myRect.Y, charRectList.cBox[GimmeBox].rect.Width, charRectList.cBox[GimmeBox].rect.Height),
+                    new Rectangle(myRect.X, myRect.Y, charRectList.cBox[ownBoxIndex].rect.Width, charRectList.cBox[ownBoxIndex].rect.Height),
                     null, CharacterManager.TeamColor(teamNum), 0f, Vector2.Zero, SpriteEffects.None, 0.5f);
 
                 if (isActive || isAI)
@@ -680,7 +679,7 @@ namespace Firebird
 
                     if (choosingCharacter == false && choosingAICharacter == false && choosingAIDifficulty == false)
                     {
-                        cursorRect.Inflate((int)m_iSelectionRectPulse + 10, (int)m_iSelectionRectPulse + 10);
+                        cursorRect.Inflate((int)selectionRectPulse + 10, (int)selectionRectPulse + 10);
                     }
 
                     spriteBatch.Draw(playerCursor, cursorRect, null, color);
@@ -735,10 +734,10 @@ namespace Firebird
                     //=========DRAW SELECTOR ARROWS=========
                     float leftSide = .1f;
                     float rightSide = .9f;
-                    int leftXPos = myRect.X + (int)((charRectList.cBox[GimmeBox].rect.Width * leftSide) - leftCharArrow.Width / 2);
-                    int leftYPos = myRect.Y + (charRectList.cBox[GimmeBox].rect.Height / 2 - leftCharArrow.Height / 2);
-                    int rightXPos = myRect.X + (int)((charRectList.cBox[GimmeBox].rect.Width * rightSide) - rightCharArrow.Width / 2);
-                    int rightYPos = myRect.Y + (charRectList.cBox[GimmeBox].rect.Height / 2 - rightCharArrow.Height / 2);
+                    int leftXPos = myRect.X + (int)((charRectList.cBox[ownBoxIndex].rect.Width * leftSide) - leftCharArrow.Width / 2);
+                    int leftYPos = myRect.Y + (charRectList.cBox[ownBoxIndex].rect.Height / 2 - leftCharArrow.Height / 2);
+                    int rightXPos = myRect.X + (int)((charRectList.cBox[ownBoxIndex].rect.Width * rightSide) - rightCharArrow.Width / 2);
+                    int rightYPos = myRect.Y + (charRectList.cBox[ownBoxIndex].rect.Height / 2 - rightCharArrow.Height / 2);
 
                     if (!drawArrowRight && ArrowDrawTimer > TimeSpan.Zero)
                     {
@@ -789,17 +788,17 @@ namespace Firebird
 
                 if (choosingAICharacter || choosingAIDifficulty)
                 {
-                    string text2 = "";
+                    string prompt = "";
                     if (choosingAICharacter)
                     {
-                        text2 = "Choose AI character";
+                        prompt = "Choose AI character";
                     }
                     else if (choosingAIDifficulty == true)
                     {
-                        text2 = "Choose AI Difficulty";
+                        prompt = "Choose AI Difficulty";
                     }
 
-                    Game1.font.DrawString(spriteBatch, text2, new Vector2(players[selectedRectangle].myRect.X + 30, players[selectedRectangle].myRect.Y + 20), 0.35f, Talmevik.BitmapFont.Justification.LEFT, Color.White);
+                    Game1.font.DrawString(spriteBatch, prompt, new Vector2(players[selectedRectangle].myRect.X + 30, players[selectedRectangle].myRect.Y + 20), 0.35f, Talmevik.BitmapFont.Justification.LEFT, Color.White);
                 }
 
                 if (choosingAIDifficulty == true)
@@ -812,8 +811,8 @@ namespace Firebird
 
                 if (isReady)
                 {
-                    int xPosition = myRect.X + (charRectList.cBox[GimmeBox].rect.Width / 2 - readinessIndicator.Width / 2);
-                    int yPosition = myRect.Y + (charRectList.cBox[GimmeBox].rect.Height / 2 - readinessIndicator.Height / 2);
+                    int xPosition = myRect.X + (charRectList.cBox[ownBoxIndex].rect.Width / 2 - readinessIndicator.Width / 2);
+                    int yPosition = myRect.Y + (charRectList.cBox[ownBoxIndex].rect.Height / 2 - readinessIndicator.Height / 2);
                     spriteBatch.Draw(readinessIndicator, new Rectangle(xPosition, yPosition, readinessIndicator.Width, readinessIndicator.Height), null, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0);
                 }
             }
@@ -842,7 +841,7 @@ namespace Firebird
                 animationPlayer = new AnimationPlayer(skinningData);
                 animationPlayer.CreateAnimation("idle", (int)Talmevik.Config.GetValue("AnimIdleStart"),
                                                         (int)Talmevik.Config.GetValue("AnimIdleEnd"),
-                                                        (float)Talmevik.Config.GetValue("AnimIdleTransition"));
+                                                        Talmevik.Config.GetValue("AnimIdleTransition"));
                 animationPlayer.CreateAnimation("pose", (int)Talmevik.Config.GetValue(SelectedCharacterName + "animPose"),
                                                         (int)Talmevik.Config.GetValue(SelectedCharacterName + "animPose"), .01f);
                 animationPlayer.StartClip("idle", true);
@@ -881,7 +880,7 @@ namespace Firebird
                 IndependentResolutionRendering.Resolution.ResetViewport();
 
 
-                myRect.Height = charRectList.cBox[GimmeBox].rect.Height;
+                myRect.Height = charRectList.cBox[ownBoxIndex].rect.Height;
                 Rectangle r = myRect;
                 r.Width = r.Height;
                 r.Y += 40;

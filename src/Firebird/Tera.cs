@@ -90,10 +90,10 @@ namespace Firebird
             public float angle;
             public Vector2 initialPosition;
             public Tera tera;
-            public float projCol;
+            public float startAngle;
             public float yaw;
             public float pitch;
-            public int hypotenuse;
+            public int orbitRadius;
             public Light light { get; set; }
             public int projOrbitRotationOffset;
             public TeraSpecialDefenseProjectile(GModel gModel, Vector2 projectilePosition, Tera tera)
@@ -109,8 +109,8 @@ namespace Firebird
                 this.gModel = gModel;
                 position = projectilePosition;
                 // Orbit radius used by Update.
-                hypotenuse = 6;
-                projCol = (float)Math.Atan2(initialPosition.Y, initialPosition.X);
+                orbitRadius = 6;
+                startAngle = (float)Math.Atan2(initialPosition.Y, initialPosition.X);
                 yaw = 0;
                 pitch = 0;
                 angle = 0f;
@@ -122,7 +122,7 @@ namespace Firebird
                 light.Color = Color.Yellow;
                 light.Intensity = 3f;
                 // Z stays 0, since Update only copies X and Y afterward.
-                light.Location = new Vector3(tera.collider.Position + projectilePosition + new Vector2(ColliderWidth / 2f, ColliderHeight / 2f), (float)(0));
+                light.Location = new Vector3(tera.collider.Position + projectilePosition + new Vector2(ColliderWidth / 2f, ColliderHeight / 2f), 0);
             }
 
             public void Draw()
@@ -142,11 +142,11 @@ namespace Firebird
                 int x = -3;
                 position.Y += (ColliderWidth / 2f + y);
                 position.X += (ColliderHeight / 2f + x);
-                // Point on a circle of radius hypotenuse at phase angle + projCol. For example,
-                // projCol 0 and angle 0 put the shard 6 units further along X than the adjusted
+                // Point on a circle of radius orbitRadius at phase angle + startAngle. For example,
+                // startAngle 0 and angle 0 put the shard 6 units further along X than the adjusted
                 // centre.
-                position.X += (float)(Math.Cos(angle+projCol) * hypotenuse);
-                position.Y += (float)(Math.Sin(angle+projCol) * hypotenuse);
+                position.X += (float)(Math.Cos(angle+startAngle) * orbitRadius);
+                position.Y += (float)(Math.Sin(angle+startAngle) * orbitRadius);
                 light.Location.X = position.X;
                 light.Location.Y = position.Y;
                 // Angle falls by 0.05 per update and snaps to 0 once it is below -2π. Starting
@@ -240,7 +240,7 @@ namespace Firebird
             // the direction is replaced, so at most one delayed shot is pending.
             if (projectileManager.projectileList.Count > 0)
             {
-                nextShotCountdown = (float)Talmevik.Config.GetValue("TeraBurstDelay");
+                nextShotCountdown = Talmevik.Config.GetValue("TeraBurstDelay");
                 burstDirection = attackVector;
                 burstActive = true;
                 // Index 0 is the oldest shard, since AddProjectile appends.
