@@ -157,12 +157,12 @@ namespace Firebird.GameScreens
                             if (player.isActive && player.isReady)
                                 numOfPlayersReady++;
                         }
-                        int num = Game1.random.Next(numOfPlayersReady);
-                        while (players[num].isAI || !players[num].isActive)
-                            num = Game1.random.Next(players.Count);
+                        int chosenSlot = Game1.random.Next(numOfPlayersReady);
+                        while (players[chosenSlot].isAI || !players[chosenSlot].isActive)
+                            chosenSlot = Game1.random.Next(players.Count);
                         // The chosen human controls LevelSelect, and the return skips per-slot
                         // input on this frame.
-                        ScreenManager.AddScreen(new LevelSelect(), players[num].PlayerIndex);
+                        ScreenManager.AddScreen(new LevelSelect(), players[chosenSlot].PlayerIndex);
                         return;
                     }
                 }
@@ -209,7 +209,7 @@ namespace Firebird.GameScreens
 
                     int readyPlayers = 0;
                     int activePlayers = 0;
-                    bool anyPlayers = false;
+                    bool anyHumanPlayers = false;
                     foreach (PlayerSelection player in players)
                     {
                         if (player.isReady)
@@ -217,13 +217,13 @@ namespace Firebird.GameScreens
                         if (player.isActive)
                             activePlayers++;
                         if (player.isActive && !player.isAI)
-                            anyPlayers = true;
+                            anyHumanPlayers = true;
                     }
 
                     // Needs every active slot ready, at least two active, and at least one human.
                     // Three active with three ready and one human gives true; two ready AI slots
                     // alone give false.
-                    IsReadyToStart = (readyPlayers == activePlayers && activePlayers > 1 && anyPlayers);
+                    IsReadyToStart = (readyPlayers == activePlayers && activePlayers > 1 && anyHumanPlayers);
 
                     if (IsReadyToStart && !oldIsReady)
                         Talmevik.MusicManager.PlayVoice("StartGame_Ready", false);

@@ -78,8 +78,8 @@ namespace Firebird.GameScreens
                     }
                     else if (gameScreens[gameScreens.Length - 2] is OnlineMatchConfig)
                     {
-                        OnlineMatchConfig charSelect = (OnlineMatchConfig)gameScreens[gameScreens.Length - 2];
-                        charSelect.MapIndex = player.selectedRectangle;
+                        OnlineMatchConfig matchConfig = (OnlineMatchConfig)gameScreens[gameScreens.Length - 2];
+                        matchConfig.MapIndex = player.selectedRectangle;
                     }
                     ExitScreen();
                 }

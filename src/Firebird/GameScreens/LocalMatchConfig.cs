@@ -21,9 +21,9 @@ namespace Firebird.GameScreens
 			Mode = GameType.TimeAttack;
 		}
 
-		public MatchOptions(int RoundsToWin, int HitsToKill, bool FriendlyFireOn, GameType Mode)
+		public MatchOptions(int GameTypeModifier, int HitsToKill, bool FriendlyFireOn, GameType Mode)
 		{
-			this.GameTypeModifier = RoundsToWin;
+			this.GameTypeModifier = GameTypeModifier;
 			this.HitsToKill = HitsToKill;
 			this.FriendlyFireOn = FriendlyFireOn;
 			this.Mode = Mode;

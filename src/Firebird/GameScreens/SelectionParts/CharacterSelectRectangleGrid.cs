@@ -36,7 +36,7 @@ namespace Firebird.GameScreens.SelectionParts
             newRectanglePosition.Y = rectanglePosition.Y;
 
             // The number of rectangles depends on the number of players
-            for (int hp = 0; hp < numPlayers; hp++)
+            for (int i = 0; i < numPlayers; i++)
             {
                 //When column of rectangles is done, make a new line
                 if (horizontalNumber == charactersPerLine)
@@ -47,22 +47,22 @@ namespace Firebird.GameScreens.SelectionParts
                     verticalNumber++;
                 }
 
-                if (hp < numPlayers)
+                if (i < numPlayers)
                 {
                     cBox.Add(new CharactersBox(null));
                         
                     // Set the size of each box.
-                    cBox[hp].SetRectangleSize(charRectangle.Width, charRectangle.Height); 
+                    cBox[i].SetRectangleSize(charRectangle.Width, charRectangle.Height); 
                     //  Set the position of a rectangle after the first.
-                    cBox[hp].rect.X = (int)newRectanglePosition.X-85;
-                    cBox[hp].rect.Y = (int)newRectanglePosition.Y-67;
-                    cBox[hp].rect.X = cBox[hp].rect.X + (this.charRectangle.Width * this.horizontalNumber);
-                    cBox[hp].rect.Y = cBox[hp].rect.Y + (this.verticalRectSpacing * this.verticalNumber);
+                    cBox[i].rect.X = (int)newRectanglePosition.X-85;
+                    cBox[i].rect.Y = (int)newRectanglePosition.Y-67;
+                    cBox[i].rect.X = cBox[i].rect.X + (this.charRectangle.Width * this.horizontalNumber);
+                    cBox[i].rect.Y = cBox[i].rect.Y + (this.verticalRectSpacing * this.verticalNumber);
                 }
 
                 if (horizontalNumber < charactersPerLine)
                 {
-                    cBox[hp].rect.X = cBox[hp].rect.X + (this.horizontalRectSpacing * this.horizontalNumber);
+                    cBox[i].rect.X = cBox[i].rect.X + (this.horizontalRectSpacing * this.horizontalNumber);
                     horizontalNumber++;
                 }
             }
