@@ -50,7 +50,7 @@ namespace Firebird.GameScreens
         Texture2D descriptionBox, lobbyListBackground, selectionFrame;
 
         // location of the big circle with the list of games
-        Vector2 descritptionBoxPosition, lobbyListPosition;
+        Vector2 descriptionBoxPosition, lobbyListPosition;
 
         /// <summary>
         /// Replaced as a whole by FindGamesProcess once a complete new list is built; it is never
@@ -107,7 +107,7 @@ namespace Firebird.GameScreens
             buttons.Add(new Rectangle(150, 800, quickMatch.Width, quickMatch.Height));
             buttons.Add(new Rectangle(150, 900, createGame.Width, createGame.Height));
 
-            descritptionBoxPosition = new Vector2(150, 50);
+            descriptionBoxPosition = new Vector2(150, 50);
 
             lobbyListPosition = new Vector2(550, 100);
             lobbyButtons = new List<Rectangle>();
@@ -324,9 +324,9 @@ namespace Firebird.GameScreens
                 else
                 {
                     CharacterSelect nextScreen = new CharacterSelect();
-                    // Property slot 1 is passed on as the matches-to-win count for character
+                    // The round count is passed on as the matches-to-win count for character
                     // select.
-                    nextScreen.MatchesToWinOverride = sessionProperties[1].Value;
+                    nextScreen.MatchesToWinOverride = sessionProperties[(int)SessionProperty.NumberOfRounds].Value;
                     LoadingScreen.Load(ScreenManager, true, null, nextScreen); 
                     errorMessage = "Game created.";
                     NetworkManager.Password = this.Password;
@@ -421,7 +421,7 @@ namespace Firebird.GameScreens
             spriteBatch.Draw(lobbyListBackground, lobbyListPosition, null, Color.White, 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.9f);
 
             // draws the UI that shows what game is currently selected
-            spriteBatch.Draw(descriptionBox, descritptionBoxPosition, null, Color.White, 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.9f);
+            spriteBatch.Draw(descriptionBox, descriptionBoxPosition, null, Color.White, 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.9f);
 
             if (currentGameChoice > -1)
             {
@@ -495,14 +495,14 @@ namespace Firebird.GameScreens
                     while (!sessions[i].QualityOfService.IsAvailable) { }
                     AvailableNetworkSession sesh = sessions[i];
 
-                    int matches = (int)(sesh.SessionProperties[(int)SessionProperty.MapNum]);
+                    int mapNum = (int)(sesh.SessionProperties[(int)SessionProperty.MapNum]);
                     int rounds = (int)(sesh.SessionProperties[(int)SessionProperty.NumberOfRounds]);
                     int passwordProtected = sesh.SessionProperties[(int)SessionProperty.Passworded].Value;
                     int ping = sesh.QualityOfService.IsAvailable ? (int)sesh.QualityOfService.AverageRoundtripTime.TotalMilliseconds : -1;
 
                     // Index i ties each box to the same position in debugSessions and
-                    // lobbyButtons; the capacity shown is always 4.
-                    tempList.Add(new GameLobbyBox(i, matches, rounds, sesh.CurrentGamerCount, 4, passwordProtected == 1, sesh.HostGamertag, ping));
+                    // lobbyButtons; the capacity shown is always NetworkManager.MaxGamers.
+                    tempList.Add(new GameLobbyBox(i, mapNum, rounds, sesh.CurrentGamerCount, NetworkManager.MaxGamers, passwordProtected == 1, sesh.HostGamertag, ping));
                     // Rows are 100 high with a 10-pixel gap: session 0 starts at Y 100 and
                     // session 2 at Y 320.
                     tempButtons.Add(new Rectangle(300, 100 + 110 * i, 200, 100));
@@ -518,7 +518,7 @@ namespace Firebird.GameScreens
                 // Keeps the earlier choice in range: a choice of 5 with 3 sessions becomes 2,
                 // and -1 becomes 0, so something is selected whenever results exist.
                 if (debugSessions.Count > 0)
-                    currentGameChoice = (int)(MathHelper.Clamp(currentGameChoice, 0, debugSessions.Count - 1));
+                    currentGameChoice = MathHelper.Clamp(currentGameChoice, 0, debugSessions.Count - 1);
                 else
                     currentGameChoice = -1;
             }

@@ -127,8 +127,8 @@ namespace Firebird.GameScreens
                 }
             }
 
-            RoundsToWin = (int)Microsoft.Xna.Framework.MathHelper.Clamp(RoundsToWin, 1, 10);
-            currentMenuOption = (int)Microsoft.Xna.Framework.MathHelper.Clamp(currentMenuOption, 0, 4);
+            RoundsToWin = Microsoft.Xna.Framework.MathHelper.Clamp(RoundsToWin, 1, 10);
+            currentMenuOption = Microsoft.Xna.Framework.MathHelper.Clamp(currentMenuOption, 0, 4);
 
             base.HandleInput(input);
         }
@@ -186,9 +186,9 @@ namespace Firebird.GameScreens
             OnlineMainScreen main = (OnlineMainScreen)screenList[screenList.Length - 2];
             
             main.sessionProperties = new NetworkSessionProperties();
-            main.sessionProperties[0] = MapIndex;
-            main.sessionProperties[1] = RoundsToWin;
-            main.sessionProperties[2] = string.IsNullOrEmpty(password) ? 0 : 1;
+            main.sessionProperties[(int)SessionProperty.MapNum] = MapIndex;
+            main.sessionProperties[(int)SessionProperty.NumberOfRounds] = RoundsToWin;
+            main.sessionProperties[(int)SessionProperty.Passworded] = string.IsNullOrEmpty(password) ? 0 : 1;
             main.Password = password;
 
             ExitScreen();
