@@ -72,34 +72,34 @@ namespace Firebird.GameScreens
             TransitionOffTime = TimeSpan.FromSeconds(0.5);
             TransitionOnTime = TimeSpan.FromSeconds(0.5);
 
-            List<CreditStub> CREDITSTRING = new List<CreditStub>();             //Initalize a list for all the credits you want
-            CREDITSTRING.Add(new CreditStub("Morgan Hale", Department.PRODUCER));
+            List<CreditStub> creditEntries = new List<CreditStub>();            //Initalize a list for all the credits you want
+            creditEntries.Add(new CreditStub("Morgan Hale", Department.PRODUCER));
 
-            CREDITSTRING.Add(new CreditStub("Riley Stone", "CREATIVE DIRECTOR", Department.DESIGNER));
-            CREDITSTRING.Add(new CreditStub("Drew Carver", Department.DESIGNER));
-            CREDITSTRING.Add(new CreditStub("Casey Bloom", Department.DESIGNER));
+            creditEntries.Add(new CreditStub("Riley Stone", "CREATIVE DIRECTOR", Department.DESIGNER));
+            creditEntries.Add(new CreditStub("Drew Carver", Department.DESIGNER));
+            creditEntries.Add(new CreditStub("Casey Bloom", Department.DESIGNER));
 
-            CREDITSTRING.Add(new CreditStub("Jordan Pike", "LEAD PROGRAMMER", Department.PROGRAMMER));
-            CREDITSTRING.Add(new CreditStub("Quinn Harlow", Department.PROGRAMMER));
-            CREDITSTRING.Add(new CreditStub("Taylor Wren", Department.PROGRAMMER));
-            CREDITSTRING.Add(new CreditStub("Avery Lynn Cole", Department.PROGRAMMER));
-            CREDITSTRING.Add(new CreditStub("Parker Dunn", Department.PROGRAMMER));
-            CREDITSTRING.Add(new CreditStub("Rowan Eads", Department.PROGRAMMER));
-            CREDITSTRING.Add(new CreditStub("Sidney Marsh", Department.PROGRAMMER));
+            creditEntries.Add(new CreditStub("Jordan Pike", "LEAD PROGRAMMER", Department.PROGRAMMER));
+            creditEntries.Add(new CreditStub("Quinn Harlow", Department.PROGRAMMER));
+            creditEntries.Add(new CreditStub("Taylor Wren", Department.PROGRAMMER));
+            creditEntries.Add(new CreditStub("Avery Lynn Cole", Department.PROGRAMMER));
+            creditEntries.Add(new CreditStub("Parker Dunn", Department.PROGRAMMER));
+            creditEntries.Add(new CreditStub("Rowan Eads", Department.PROGRAMMER));
+            creditEntries.Add(new CreditStub("Sidney Marsh", Department.PROGRAMMER));
 
-            CREDITSTRING.Add(new CreditStub("Blake Orton", "ENVIRONMENT and PROPS ARTIST", Department.ARTIST));
-            CREDITSTRING.Add(new CreditStub("Emery Fox", "2D ARTIST", Department.ARTIST));
-            CREDITSTRING.Add(new CreditStub("Reese Calder", "3D ENVIRONMENT ARTIST, WRITER", Department.ARTIST));
-            CREDITSTRING.Add(new CreditStub("Sage Holloway", "CHARACTER ARTIST", Department.ARTIST));
-            CREDITSTRING.Add(new CreditStub("Elliot Brandt", "CONCEPT ARTIST", Department.ARTIST));
+            creditEntries.Add(new CreditStub("Blake Orton", "ENVIRONMENT and PROPS ARTIST", Department.ARTIST));
+            creditEntries.Add(new CreditStub("Emery Fox", "2D ARTIST", Department.ARTIST));
+            creditEntries.Add(new CreditStub("Reese Calder", "3D ENVIRONMENT ARTIST, WRITER", Department.ARTIST));
+            creditEntries.Add(new CreditStub("Sage Holloway", "CHARACTER ARTIST", Department.ARTIST));
+            creditEntries.Add(new CreditStub("Elliot Brandt", "CONCEPT ARTIST", Department.ARTIST));
 
-            CREDITSTRING.Add(new CreditStub("Jamie Rusk", "SOUND DESIGNER", Department.SOUND));
-            CREDITSTRING.Add(new CreditStub("Logan Pryce", "COMPOSER", Department.SOUND));
+            creditEntries.Add(new CreditStub("Jamie Rusk", "SOUND DESIGNER", Department.SOUND));
+            creditEntries.Add(new CreditStub("Logan Pryce", "COMPOSER", Department.SOUND));
 
-            CREDITSTRING.Add(new CreditStub("Robin Vale", Department.VOICE));
-            CREDITSTRING.Add(new CreditStub("Finley Shaw", Department.VOICE));
+            creditEntries.Add(new CreditStub("Robin Vale", Department.VOICE));
+            creditEntries.Add(new CreditStub("Finley Shaw", Department.VOICE));
 
-            credits = GetRandomizedCreditString(CREDITSTRING);
+            credits = GetRandomizedCreditString(creditEntries);
 
 
             LoadContent();
@@ -107,9 +107,9 @@ namespace Firebird.GameScreens
             /*
              * m_creditStartPos holds the initial position offset that centers the credits
              */
-            Vector2 main_menu_width = Game1.inGameFont.MeasureString(credits);
+            Vector2 creditsSize = Game1.inGameFont.MeasureString(credits);
 
-            m_creditStartPos = new Vector2(Game1.ScreenWidth / 2, Game1.ScreenHeight + 50) - new Vector2(main_menu_width.X / 2, 0);
+            m_creditStartPos = new Vector2(Game1.ScreenWidth / 2, Game1.ScreenHeight + 50) - new Vector2(creditsSize.X / 2, 0);
         }
 
         public override void HandleInput(InputState input)
@@ -203,31 +203,31 @@ namespace Firebird.GameScreens
         private string GetRandomizedCreditString(List<CreditStub> creditslist)
         {
             Shuffle(creditslist);                               //call the function to randomize the order of the credits
-            string shrimp = "";                                 //holds the string to be returned at the end of the function
+            string creditText = "";                             //holds the string to be returned at the end of the function
             
-            List<Department> used = new List<Department>();
+            List<Department> departments = new List<Department>();
             
             foreach (CreditStub currentStub in creditslist)
             {
-                if (!used.Contains(currentStub.eDepartment))    //only record each department once
+                if (!departments.Contains(currentStub.eDepartment)) //only record each department once
                 {
-                    used.Add(currentStub.eDepartment);          //if the department is new, add it to the list of departments
+                    departments.Add(currentStub.eDepartment);   //if the department is new, add it to the list of departments
                 }
             }
 
-            Shuffle(used);                                      //randomize the order of the departments
+            Shuffle(departments);                               //randomize the order of the departments
 
-            foreach (Department department in used)             //foreach department in list addorder
+            foreach (Department department in departments)      //foreach department in list addorder
             {
-                shrimp += (GetDepartmentString(department) + "\n");
+                creditText += (GetDepartmentString(department) + "\n");
                 
-                foreach (CreditStub orderstring in creditslist)
+                foreach (CreditStub credit in creditslist)
                 {
-                    if (department == orderstring.eDepartment) //if the credit belongs to this department
-                        shrimp += ("\t" + orderstring.getCredit + "\n");
+                    if (department == credit.eDepartment)      //if the credit belongs to this department
+                        creditText += ("\t" + credit.getCredit + "\n");
                 }
             }
-            return shrimp;
+            return creditText;
         }
 
         /// <summary>
