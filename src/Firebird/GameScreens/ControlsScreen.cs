@@ -40,7 +40,7 @@ namespace Firebird.GameScreens {
 
             sBatch.Draw(Game1.white, new Rectangle(0, 0, Game1.graphics.Device.PresentationParameters.BackBufferWidth, 
                 Game1.graphics.Device.PresentationParameters.BackBufferHeight), new 
-                Color(0, 0, 0, (float)Math.Min(1f, TransitionAlpha * 2)));
+                Color(0, 0, 0, Math.Min(1f, TransitionAlpha * 2)));
 
             sBatch.End();
             IndependentResolutionRendering.Resolution.ResetViewport();
@@ -48,7 +48,7 @@ namespace Firebird.GameScreens {
                             IndependentResolutionRendering.Resolution.getTransformationMatrix());
 
             sBatch.Draw(controls, new Vector2(Game1.ScreenWidth, Game1.ScreenHeight) / 2, null, new
-                       Color(1, 1, 1, (float)Math.Max(0, TransitionAlpha - 0.5f) * 2f), 0 , new Vector2(controls.Width / 2, controls.Height/2), 1,
+                       Color(1, 1, 1, Math.Max(0, TransitionAlpha - 0.5f) * 2f), 0 , new Vector2(controls.Width / 2, controls.Height/2), 1,
                        SpriteEffects.None, 0);
         }
         /*MEMBER VARIABLES*/

@@ -201,14 +201,14 @@ namespace Firebird.GameScreens
             rectBackgroundBorder = new Rectangle(0, 0, Game1.ScreenWidth, Game1.ScreenHeight);
 
             {
-                float rectPotionX = .5f;
-                float rectPotionY = .35f;
-                resultsDataPosition = new Vector2(rectanglePosition.X + rectangleWidth * rectPotionX, rectanglePosition.Y + rectangleHeight * rectPotionY);
+                float rectPortionX = .5f;
+                float rectPortionY = .35f;
+                resultsDataPosition = new Vector2(rectanglePosition.X + rectangleWidth * rectPortionX, rectanglePosition.Y + rectangleHeight * rectPortionY);
             }
             {
-                float rectPotionX = .65f;
-                float rectPotionY = .35f;
-                resultsDataScorePosition = new Vector2(rectanglePosition.X + rectangleWidth * rectPotionX, rectanglePosition.Y + rectangleHeight * rectPotionY);
+                float rectPortionX = .65f;
+                float rectPortionY = .35f;
+                resultsDataScorePosition = new Vector2(rectanglePosition.X + rectangleWidth * rectPortionX, rectanglePosition.Y + rectangleHeight * rectPortionY);
             }
 
             for (int i = 0; i < numPlayers; i++)
@@ -283,8 +283,8 @@ namespace Firebird.GameScreens
             int c = 0;
             foreach (string tag in loserTags)
             {
-                loserCharacterDisplay.Add(new CharacterDisplayGameOver(tag, new Rectangle(Game1.ScreenWidth / 2 - (int)((renderBounds.Width )) / 10 + (int)(renderBounds.Width/3) * c,
-                                                        Game1.ScreenHeight - (int)((renderBounds.Height)), (int)(renderBounds.Width), (int)(renderBounds.Height))));
+                loserCharacterDisplay.Add(new CharacterDisplayGameOver(tag, new Rectangle(Game1.ScreenWidth / 2 - renderBounds.Width / 10 + renderBounds.Width/3 * c,
+                                                        Game1.ScreenHeight - renderBounds.Height, renderBounds.Width, renderBounds.Height)));
                 c++;
             }
 

@@ -282,7 +282,7 @@ namespace Firebird.GameScreens
 
             Color modColor = new Color(255, 255, 255, (int)((2 * Math.Max(startTransTimeTotal / 2, startTransTimeCurrent) / startTransTimeTotal - 1) * 255));
             spriteBatch.Draw(selectFrame, new Vector2(getFrameRectangle(m_iCurrentOption).Center.X, getFrameRectangle(m_iCurrentOption).Center.Y),
-                         null, modColor, 0f, new Vector2((float)selectFrame.Width, (float)(selectFrame.Height)) / 2f, 1 + bracketPulseScale * (float)(bracketPulseCurrentTime.TotalMilliseconds / bracketPulseTime.TotalMilliseconds), SpriteEffects.None, 0.01f);
+                         null, modColor, 0f, new Vector2(selectFrame.Width, selectFrame.Height) / 2f, 1 + bracketPulseScale * (float)(bracketPulseCurrentTime.TotalMilliseconds / bracketPulseTime.TotalMilliseconds), SpriteEffects.None, 0.01f);
 
             foreach (Particle p in particles)
             {
@@ -341,7 +341,7 @@ namespace Firebird.GameScreens
 
             public void Draw(SpriteBatch batch)
             {
-                batch.Draw(tex, position, null, new Color(1f, 1f, 1f, 1f - (float)(age.TotalMilliseconds / lifetime.TotalMilliseconds)), 0f, new Vector2((float)tex.Width, (float)tex.Height) / 2f, 1f, SpriteEffects.None, 1f);
+                batch.Draw(tex, position, null, new Color(1f, 1f, 1f, 1f - (float)(age.TotalMilliseconds / lifetime.TotalMilliseconds)), 0f, new Vector2(tex.Width, tex.Height) / 2f, 1f, SpriteEffects.None, 1f);
             }
         }
     }

@@ -244,8 +244,7 @@ namespace Firebird.GameScreens
 
             public override String getOption()
             {
-                String option = optionName + ": " + scale;
-                return option;
+                return optionName + ": " + scale;
             }
 
             /// <summary>
@@ -253,12 +252,12 @@ namespace Firebird.GameScreens
             /// </summary>
             public float getValue()
             {
-                return (float)scale*.1f;
+                return scale*.1f;
             }
 
-            public void setValue(float VScale)
+            public void setValue(float value)
             {
-                scale = (int)(VScale * (max + 1)) ;
+                scale = (int)(value * (max + 1)) ;
                 if (scale > max)
                     scale = max;
                 else if (scale < 0)

@@ -23,7 +23,7 @@ namespace Firebird.GameScreens
         private Vector2 healthPosition; 
         private int pNum;
         public static Vector2 buffer = new Vector2(Game1.ScreenWidth * 0.05f,Game1.ScreenHeight * 0.1f);
-        private Color team
+        private Color teamColor
         {
             get
             {
@@ -167,32 +167,32 @@ namespace Firebird.GameScreens
         public static void LoadContentStatic()
         {
             emblems = new Texture2D[4];
-            emblems[1] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownEmblem_Caleo");
-            emblems[0] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownEmblem_Nox");
-            emblems[3] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownEmblem_Tera");
-            emblems[2] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownEmblem_Vitreus");
+            emblems[(int)Character.CALEO] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownEmblem_Caleo");
+            emblems[(int)Character.NOX] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownEmblem_Nox");
+            emblems[(int)Character.TERA] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownEmblem_Tera");
+            emblems[(int)Character.VITREUS] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownEmblem_Vitreus");
             dead_emblems = new Texture2D[4];
-            dead_emblems[1] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownEmblem_Caleo");
-            dead_emblems[0] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownEmblem_Nox");
-            dead_emblems[3] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownEmblem_Tera");
-            dead_emblems[2] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownEmblem_Vitreus");
+            dead_emblems[(int)Character.CALEO] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownEmblem_Caleo");
+            dead_emblems[(int)Character.NOX] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownEmblem_Nox");
+            dead_emblems[(int)Character.TERA] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownEmblem_Tera");
+            dead_emblems[(int)Character.VITREUS] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownEmblem_Vitreus");
 
             bases = new Texture2D[4];
-            bases[1] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownBase_Caleo");
-            bases[0] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownBase_Nox");
-            bases[3] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownBase_Tera");
-            bases[2] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownBase_Vitreus");
+            bases[(int)Character.CALEO] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownBase_Caleo");
+            bases[(int)Character.NOX] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownBase_Nox");
+            bases[(int)Character.TERA] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownBase_Tera");
+            bases[(int)Character.VITREUS] = Game1.content.Load<Texture2D>("InGameUI/HUD_Alive/CooldownBase_Vitreus");
             dead_bases = new Texture2D[4];
-            dead_bases[1] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownBase_Caleo");
-            dead_bases[0] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownBase_Nox");
-            dead_bases[3] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownBase_Tera");
-            dead_bases[2] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownBase_Vitreus");
+            dead_bases[(int)Character.CALEO] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownBase_Caleo");
+            dead_bases[(int)Character.NOX] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownBase_Nox");
+            dead_bases[(int)Character.TERA] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownBase_Tera");
+            dead_bases[(int)Character.VITREUS] = Game1.content.Load<Texture2D>("InGameUI/HUD_Dead/CooldownBase_Vitreus");
 
             aimingIndicators = new Texture2D[4];
-            aimingIndicators[1] = Game1.content.Load<Texture2D>("InGameUI/AimReticule/RED");
-            aimingIndicators[0] = Game1.content.Load<Texture2D>("InGameUI/AimReticule/PURPLE");
-            aimingIndicators[3] = Game1.content.Load<Texture2D>("InGameUI/AimReticule/YELLOW");
-            aimingIndicators[2] = Game1.content.Load<Texture2D>("InGameUI/AimReticule/BLUE");
+            aimingIndicators[(int)Character.CALEO] = Game1.content.Load<Texture2D>("InGameUI/AimReticule/RED");
+            aimingIndicators[(int)Character.NOX] = Game1.content.Load<Texture2D>("InGameUI/AimReticule/PURPLE");
+            aimingIndicators[(int)Character.TERA] = Game1.content.Load<Texture2D>("InGameUI/AimReticule/YELLOW");
+            aimingIndicators[(int)Character.VITREUS] = Game1.content.Load<Texture2D>("InGameUI/AimReticule/BLUE");
 
             pointers = new Texture2D[4];
             pointers[(int)PlayerIndex.One] = Game1.content.Load<Texture2D>("InGameUI/arrow_1");
@@ -201,16 +201,16 @@ namespace Firebird.GameScreens
             pointers[(int)PlayerIndex.Four] = Game1.content.Load<Texture2D>("InGameUI/arrow_4");
 
             pieColors = new Color[4];
-            pieColors[1] = new Color(98, 8, 8);
-            pieColors[0] = new Color(57, 0, 53);
-            pieColors[3] = new Color(137, 90, 0);
-            pieColors[2] = new Color(14, 25, 90);
+            pieColors[(int)Character.CALEO] = new Color(98, 8, 8);
+            pieColors[(int)Character.NOX] = new Color(57, 0, 53);
+            pieColors[(int)Character.TERA] = new Color(137, 90, 0);
+            pieColors[(int)Character.VITREUS] = new Color(14, 25, 90);
             
             dead_pieColors = new Color[4];
-            dead_pieColors[1] = new Color(49, 4, 4);
-            dead_pieColors[0] = new Color(28, 0, 26);
-            dead_pieColors[3] = new Color(68, 45, 0);
-            dead_pieColors[2] = new Color(7, 12, 45);
+            dead_pieColors[(int)Character.CALEO] = new Color(49, 4, 4);
+            dead_pieColors[(int)Character.NOX] = new Color(28, 0, 26);
+            dead_pieColors[(int)Character.TERA] = new Color(68, 45, 0);
+            dead_pieColors[(int)Character.VITREUS] = new Color(7, 12, 45);
             healthBubble = Game1.content.Load<Texture2D>("InGameUI/life");
         }
         SpriteEffects baseEffect;
@@ -275,14 +275,14 @@ namespace Firebird.GameScreens
                     sb.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                     camera.Project(character.collider.Center, out projectedPos);
                     AnyPlayerEclipsedBy();
-                    sb.Draw(aimingIndicator, projectedPos,null, team, (float)Math.Atan2(character.lastProjectileVector.X, character.lastProjectileVector.Y),
+                    sb.Draw(aimingIndicator, projectedPos,null, teamColor, (float)Math.Atan2(character.lastProjectileVector.X, character.lastProjectileVector.Y),
                         new Vector2(256, 256), 0.25f, SpriteEffects.None, 1);
                     sb.Draw(pointer, projectedPos - new Vector2(0, 33)
                         , null,
                         CharacterManager.PlayerColor((int)character.playerIndex),
                         0, new Vector2(pointer.Width / 2, pointer.Height), 0.38f, SpriteEffects.None, 1f);
                     sb.DrawString(Game1.debugFont, character.name, projectedPos - new Vector2(Game1.debugFont.MeasureString(character.name).X / 2 * 0.75f,
-                        Game1.debugFont.MeasureString(character.name).Y * 0.75f + 50), team, 0, Vector2.Zero, 0.75f, SpriteEffects.None, 0f);
+                        Game1.debugFont.MeasureString(character.name).Y * 0.75f + 50), teamColor, 0, Vector2.Zero, 0.75f, SpriteEffects.None, 0f);
                     sb.End();
                     IndependentResolutionRendering.Resolution.ResetViewport();
                     sb.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, IndependentResolutionRendering.Resolution.getTransformationMatrix());
@@ -291,13 +291,12 @@ namespace Firebird.GameScreens
         }
         public RenderTarget2D GetPieCooldownInfo(out float percentage)
         {
-            percentage = (float)Math.Min(1f, character.AugmentCooldown());
+            percentage = Math.Min(1f, character.AugmentCooldown());
             return renderedPie;
         }
         public void HealthDecreasedEventHandler()
         {
-            ParticleType t = ParticleType.YellowWhiteStars;
-            ParticleManager.triggerUIEffect(t, new Vector3(healthPosition + new Vector2(175, -65), 0));
+            ParticleManager.triggerUIEffect(ParticleType.YellowWhiteStars, new Vector3(healthPosition + new Vector2(175, -65), 0));
             Shake(3f);
         }
         private void ShakeTarget()
@@ -321,29 +320,25 @@ namespace Firebird.GameScreens
                 switch (pNum)
                 {
                     case 1:
-                        Viewport nextViewPort = Game1.graphics.Device.Viewport;
-                        uiBox = new Rectangle((int)((nextViewPort.TitleSafeArea.Width) * 0.05),
+                        uiBox = new Rectangle((int)((Game1.graphics.Device.Viewport.TitleSafeArea.Width) * 0.05),
                         (int)((Game1.graphics.Device.Viewport.TitleSafeArea.Height) * 0.05),
                         (int)((Game1.graphics.Device.Viewport.TitleSafeArea.Width) * 0.25),
                         (int)((Game1.graphics.Device.Viewport.TitleSafeArea.Height) * 0.3));
                         break;
                     case 2:
-                        Viewport nextViewPort2 = Game1.graphics.Device.Viewport;
-                        uiBox = new Rectangle((int)((nextViewPort2.TitleSafeArea.Width) - (Game1.graphics.Device.Viewport.TitleSafeArea.Width * 0.305)),
+                        uiBox = new Rectangle((int)((Game1.graphics.Device.Viewport.TitleSafeArea.Width) - (Game1.graphics.Device.Viewport.TitleSafeArea.Width * 0.305)),
                         (int)((Game1.graphics.Device.Viewport.TitleSafeArea.Height) * 0.05),
                         (int)((Game1.graphics.Device.Viewport.TitleSafeArea.Width) * 0.25),
                         (int)((Game1.graphics.Device.Viewport.TitleSafeArea.Height) * 0.3));
                         break;
                     case 3:
-                        Viewport nextViewPort3 = Game1.graphics.Device.Viewport;
-                        uiBox = new Rectangle((int)((nextViewPort3.TitleSafeArea.Width) * 0.05),
+                        uiBox = new Rectangle((int)((Game1.graphics.Device.Viewport.TitleSafeArea.Width) * 0.05),
                         (int)((Game1.graphics.Device.Viewport.TitleSafeArea.Height) - (Game1.graphics.Device.Viewport.TitleSafeArea.Height * 0.305)),
                         (int)((Game1.graphics.Device.Viewport.TitleSafeArea.Width) * 0.25),
                         (int)((Game1.graphics.Device.Viewport.TitleSafeArea.Height) * 0.3));
                         break;
                     case 4:
-                        Viewport nextViewPort4 = Game1.graphics.Device.Viewport;
-                        uiBox = new Rectangle((int)((nextViewPort4.TitleSafeArea.Width) - (Game1.graphics.Device.Viewport.TitleSafeArea.Width * 0.305)),
+                        uiBox = new Rectangle((int)((Game1.graphics.Device.Viewport.TitleSafeArea.Width) - (Game1.graphics.Device.Viewport.TitleSafeArea.Width * 0.305)),
                         (int)((Game1.graphics.Device.Viewport.TitleSafeArea.Height) - (Game1.graphics.Device.Viewport.TitleSafeArea.Height * 0.305)),
                         (int)((Game1.graphics.Device.Viewport.TitleSafeArea.Width) * 0.25),
                         (int)((Game1.graphics.Device.Viewport.TitleSafeArea.Height) * 0.3));
