@@ -72,7 +72,7 @@ namespace Talmevik
                     switch (words[0].ToLower())
                     {
                         case "key":
-                            System.Enum parsedKey;
+                            Keys parsedKey;
                             try
                             {
                                 // Parsing ignores case, so "key space" and "Key Space" both give
@@ -86,11 +86,11 @@ namespace Talmevik
                                 // the pattern.
                                 break;
                             }
-                            AddKey((Keys)parsedKey);
+                            AddKey(parsedKey);
 
                             break;
                         case "button":
-                            System.Enum parsedButton;
+                            Buttons parsedButton;
                             try
                             {
                                 parsedButton = (Buttons)Enum.Parse(typeof(Buttons), words[1], true);
@@ -100,7 +100,7 @@ namespace Talmevik
                                 Firebird.DebugLog.WriteLine("Warning: button name not valid in controls file, line " + line);
                                 break;
                             }
-                            AddPadButton((Buttons)parsedButton);
+                            AddPadButton(parsedButton);
 
                             break;
                         case "stickdirection":
@@ -109,7 +109,8 @@ namespace Talmevik
                             // ignored.
                             if (words.Length >= 3)
                             {
-                                System.Enum parsedStick, parsedDirection;
+                                Stick parsedStick;
+                                Direction parsedDirection;
                                 try
                                 {
                                     parsedStick = (Stick)Enum.Parse(typeof(Stick), words[1], true);
@@ -120,7 +121,7 @@ namespace Talmevik
                                     Firebird.DebugLog.WriteLine("Warning: stickdirection not valid in controls file, line " + line);
                                     break;
                                 }
-                                AddStickDirection(new StickDirection((Stick)parsedStick, (Direction)parsedDirection));
+                                AddStickDirection(new StickDirection(parsedStick, parsedDirection));
                             }
                             else
                             {
@@ -128,7 +129,7 @@ namespace Talmevik
                             }
                             break;
                         case "mousebutton":
-                            System.Enum parsedMouse;
+                            MouseButton parsedMouse;
                             try
                             {
                                 parsedMouse = (MouseButton)Enum.Parse(typeof(MouseButton), words[1], true);
@@ -138,7 +139,7 @@ namespace Talmevik
                                 Firebird.DebugLog.WriteLine("Warning: mousebutton name not valid in controls file, line " + line);
                                 break;
                             }
-                            AddMouseButton((MouseButton)parsedMouse);
+                            AddMouseButton(parsedMouse);
 
                             break;
                         default:

@@ -104,7 +104,7 @@ namespace Talmevik
         /// <summary>
         /// Reads the latest state of the keyboard and gamepad.
         /// </summary>
-        public void Update(GameTime gameTime, bool IsActive)
+        public void Update(GameTime gameTime, bool isActive)
         {
             // The previous reading must be copied into Last before Current is overwritten. If the
             // order were swapped, Last would equal Current and every IsNew... query would return
@@ -135,7 +135,7 @@ namespace Talmevik
             // to be moved.
             if (LockMouse)
             {
-                if (IsActive)
+                if (isActive)
                 {
                     Mouse.SetPosition(MouseNeutral.X, MouseNeutral.Y);
                 }
@@ -353,8 +353,7 @@ namespace Talmevik
                 // Adding 8 keeps the sum non-negative before the modulo. For example, an angle of
                 // 0 (pointer moving in +X) gives (0+8+2)%8 = 2, π/2 (+Y) gives 4, and -π/2 gives
                 // (−2+10)%8 = 0.
-                int tempint = (((int)Math.Round((float)ang / (Math.PI / 4)) + 8 + 2) % 8);
-                return (Direction)tempint;
+                return (Direction)(((int)Math.Round((float)ang / (Math.PI / 4)) + 8 + 2) % 8);
             }
             else return null;
         }
@@ -366,8 +365,7 @@ namespace Talmevik
             {
                 // The angle is measured from +X toward +Y in mouse coordinates, with the result in
                 // radians between -π and π.
-                float ang = (float)Math.Atan2(sampled.Value.Y, (double)sampled.Value.X);
-                return ang;
+                return (float)Math.Atan2(sampled.Value.Y, sampled.Value.X);
             }
             else return null;
         }
@@ -380,11 +378,11 @@ namespace Talmevik
         public Vector2? GetMouseSampledMovement()
         {
 
-            Vector2 currPos = GetMouseMovement();
+            Vector2 movement = GetMouseMovement();
 
             // The slot is written before the index advances. The index wraps to 0 after slot 19,
             // so the oldest sample is always the one replaced.
-            mouseSamples[mouseSampleWriting] = currPos;
+            mouseSamples[mouseSampleWriting] = movement;
 
             mouseSampleWriting++;
             if (mouseSampleWriting >= mouseSamples.Length)
@@ -436,16 +434,16 @@ namespace Talmevik
         /// For example, (1,0) gives π/2, (0,-1) gives π, and a stick up and to the left gives about
         /// 7π/4.
         /// </summary>
-        public float GetStickAngle(PlayerIndex? player, Stick usestick)
+        public float GetStickAngle(PlayerIndex? player, Stick stick)
         {
-            Vector2 ljsp = GetStick(player, usestick);
+            Vector2 stickVector = GetStick(player, stick);
 
-            ljsp.Normalize();
+            stickVector.Normalize();
             // Acos of the unit Y component gives only the angle from up, from 0 to π. It is
             // mirrored to 2π minus that value when X is negative, so left-hand angles fall between
             // π and 2π.
-            float value = (float)Math.Acos(ljsp.Y);
-            if (ljsp.X < 0)
+            float value = (float)Math.Acos(stickVector.Y);
+            if (stickVector.X < 0)
                 value = (float)((2 * Math.PI) - value);
 
             return value;
@@ -470,13 +468,13 @@ namespace Talmevik
         /// Applies the same formula to the previous frame's stick reading. GetNewDirection uses it
         /// to detect a change of sector.
         /// </summary>
-        public float GetStickAngleLast(PlayerIndex? player, Stick usestick)
+        public float GetStickAngleLast(PlayerIndex? player, Stick stick)
         {
-            Vector2 ljsp = GetStickLast(player, usestick);
+            Vector2 stickVector = GetStickLast(player, stick);
 
-            ljsp.Normalize();
-            float value = (float)Math.Acos(ljsp.Y);
-            if (ljsp.X < 0)
+            stickVector.Normalize();
+            float value = (float)Math.Acos(stickVector.Y);
+            if (stickVector.X < 0)
                 value = (float)((2 * Math.PI) - value);
 
             return value;
@@ -588,27 +586,27 @@ namespace Talmevik
         /// Like GetDirection, but it reports a direction only on the frame it begins. For the
         /// stick, that means entering a new sector; for buttons, it means a fresh press.
         /// </summary>
-        protected Direction? GetNewDirection(PlayerIndex? controllingPlayer, Stick usestick)
+        protected Direction? GetNewDirection(PlayerIndex? controllingPlayer, Stick stick)
         {
-            Vector2 ljsp = GetStick(controllingPlayer, usestick);
-            Vector2 ljsplast = GetStickLast(controllingPlayer, usestick);
+            Vector2 stickVector = GetStick(controllingPlayer, stick);
+            Vector2 lastStickVector = GetStickLast(controllingPlayer, stick);
             Direction? dir = null;
 
-            float value = GetStickAngle(controllingPlayer, usestick);
-            float valuelast = GetStickAngleLast(controllingPlayer, usestick);
+            float value = GetStickAngle(controllingPlayer, stick);
+            float valuelast = GetStickAngleLast(controllingPlayer, stick);
             // The current and previous stick angles are rounded to sectors the same way. A stick
             // shorter than 0.2 is marked -1 on either frame, so moving out of the centre into a
             // sector counts as a change.
             int cmpval = (int)Math.Round(value / (Math.PI / 4));
             if (cmpval == 8)
                 cmpval = 0;
-            if (ljsp.Length() < 0.2f)
+            if (stickVector.Length() < 0.2f)
                 cmpval = -1;
 
             int cmpvallast = (int)Math.Round(valuelast / (Math.PI / 4));
             if (cmpvallast == 8)
                 cmpvallast = 0;
-            if (ljsplast.Length() < 0.2f)
+            if (lastStickVector.Length() < 0.2f)
                 cmpvallast = -1;
 
             PlayerIndex pi;
