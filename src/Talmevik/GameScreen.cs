@@ -323,7 +323,7 @@ namespace Talmevik
                 Game1.graphics.Device.PresentationParameters.BackBufferHeight);
 
             // The destination is the whole back buffer.
-            screen = new Rectangle((int)0f, (int)0f,
+            screen = new Rectangle(0, 0,
                    (int)screenResolution.X, (int)screenResolution.Y);
 
             float targetAspect = screenResolution.X / screenResolution.Y;
@@ -335,15 +335,14 @@ namespace Talmevik
             float pixelScaleX = targetAspect / originalAspect;
 
             float destWidth = image.Width * pixelScaleX;
-            Rectangle destiny = new Rectangle(
+            Rectangle source = new Rectangle(
                 (int)Math.Round((image.Width - destWidth) / 2f),
                 0,
                 (int)Math.Round(destWidth),
                 image.Height);
 
-            // Here destiny is the source rectangle, so the cropped region is stretched over the
-            // full back buffer.
-            batch.Draw(image, screen, destiny, colorMask);
+            // The cropped region is stretched over the full back buffer.
+            batch.Draw(image, screen, source, colorMask);
             batch.End();
             IndependentResolutionRendering.Resolution.ResetViewport();
             // Restarted in the mode that screens draw with, so callers can keep drawing after the
@@ -369,16 +368,16 @@ namespace Talmevik
                 Game1.graphics.Device.PresentationParameters.BackBufferWidth,
                 Game1.graphics.Device.PresentationParameters.BackBufferHeight);
 
-            screen = new Rectangle((int)0f, (int)0f,
+            screen = new Rectangle(0, 0,
                    (int)screenResolution.X, (int)screenResolution.Y);
 
-            Rectangle destiny = new Rectangle(
-                (int)0f,
-                (int)0f,
-                (int)image.Width,
-                (int)image.Height);
+            Rectangle source = new Rectangle(
+                0,
+                0,
+                image.Width,
+                image.Height);
 
-            batch.Draw(image, screen, destiny, colorMask);
+            batch.Draw(image, screen, source, colorMask);
             batch.End();
             IndependentResolutionRendering.Resolution.ResetViewport();
             batch.Begin(SpriteSortMode.Deferred,

@@ -68,7 +68,6 @@ namespace Talmevik
 
         protected override void LoadContent()
         {
-            ContentManager content = Game.Content;
             spriteBatch = new SpriteBatch(GraphicsDevice);
 
             // Loads content for screens that were added before the sprite batch existed.
