@@ -133,7 +133,7 @@ namespace Talmevik
                     int imgSize = (int)(gridSize.X * gridSize.Y);
                     Color[] data = new Color[imgSize];
 
-                    image[index].GetData<Color>(0, GetGrid((char)charVal), data, 0, (int)imgSize);
+                    image[index].GetData<Color>(0, GetGrid((char)charVal), data, 0, imgSize);
 
                     int leftmost = (int)gridSize.X;
                     for (int i = 0; i < data.Length; i++)
@@ -393,7 +393,7 @@ namespace Talmevik
             }
 
             // Calculate scalar
-            float scale = (float)Math.Min((float)destination.Height / stringHeight, (float)destination.Width / stringWidth);
+            float scale = Math.Min((float)destination.Height / stringHeight, (float)destination.Width / stringWidth);
             float yscale = (float)destination.Height / stringHeight;
 
             switch (align)
@@ -449,8 +449,8 @@ namespace Talmevik
             else
             {
                 return new Rectangle(
-                    ((ConvertToIndex((byte)character) % 10) * (int)gridSize.X),
-                    ((int)(Math.Floor(ConvertToIndex((byte)character) / 10f)) * (int)gridSize.Y),
+                    ((ConvertToIndex((byte)character) % tilesAcross) * (int)gridSize.X),
+                    ((int)(Math.Floor(ConvertToIndex((byte)character) / (float)tilesAcross)) * (int)gridSize.Y),
                     (int)gridSize.X,
                     (int)gridSize.Y
                 );

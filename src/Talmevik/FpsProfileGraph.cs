@@ -94,7 +94,6 @@ namespace Talmevik
 
         public void EndProfile(int id)
         {
-            Profile profile = currentProfiles[id];
             currentProfiles[id].End();
             int limit = 0;
 
@@ -150,9 +149,6 @@ namespace Talmevik
 
         public void EventHit(Color color)
         {
-            int point = currentPoint - 1;
-            if (point < 0)
-                point = width - 1;
             for (int y = 0; y < height; y++)
             {
                 if (data[y] == bgcolor)

@@ -36,8 +36,8 @@ namespace Talmevik
 
         public void Plot(float fps)
         {
-            for (int x = 1; x < height - 1; x++)
-                data[currentPoint + (x * width)] = bgcolor;
+            for (int y = 1; y < height - 1; y++)
+                data[currentPoint + (y * width)] = bgcolor;
 
             if (!float.IsInfinity(fps))
                 data[currentPoint + (height - 1 - Math.Min(59, (int)Math.Round(fps))) * width] = new Color(0, 255, 0);
@@ -47,8 +47,8 @@ namespace Talmevik
             if (currentPoint > width - 1)
                 currentPoint = 0;
             
-            for (int x = 0; x < height; x++)
-                data[currentPoint + (x * width)] = Color.White;
+            for (int y = 0; y < height; y++)
+                data[currentPoint + (y * width)] = Color.White;
 
             render.SetData(data);
         }
