@@ -31,12 +31,12 @@ namespace Firebird
             // and splitting continues while the count is at most VitreusSplitTimes. Past that
             // limit, null is returned and this projectile is left in place.
             if (augmentTimes <= Talmevik.Config.GetValue("VitreusSplitTimes")) {
-                List<AbstractProjectile> spawner = new List<AbstractProjectile>();
-                spawner.Add(SpawnAngledProjectile(1));
-                spawner.Add(SpawnAngledProjectile(-1));
+                List<AbstractProjectile> spawned = new List<AbstractProjectile>();
+                spawned.Add(SpawnAngledProjectile(1));
+                spawned.Add(SpawnAngledProjectile(-1));
                 owner.RemoveProjectile(this);
                 Talmevik.MusicManager.PlaySound("Augment_Vitreus");
-                return spawner;
+                return spawned;
             }
             
             return null;
