@@ -31,8 +31,8 @@ namespace Firebird
 
         public delegate void GameOverEvent(int playerIndex);
         /// <summary>
-        /// Handlers added through RoundIsOver are combined into roundIsOver, which Update invokes directly
-        /// with the round result.
+        /// Handlers added through RoundIsOver are combined into roundIsOver, which Update invokes
+        /// directly with the round result.
         /// </summary>
         private event GameOverEvent roundIsOver;//get or set our Round is Over event holder
         public event GameOverEvent RoundIsOver { add { roundIsOver = (GameOverEvent) Delegate.Combine(roundIsOver, value); } remove { roundIsOver = (GameOverEvent)Delegate.Remove(roundIsOver, value); } }
